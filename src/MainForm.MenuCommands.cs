@@ -1,0 +1,6 @@
+namespace SchiesssportManagerW
+{
+    public partial class MainForm
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace SchiesssportManagerW
+{
+    internal enum SmxJsonKind
+    {
+        Object,
+        Array,
+        String,
+        Number,
+        Boolean,
+        Null
+    }
+}

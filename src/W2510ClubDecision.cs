@@ -1,0 +1,11 @@
+using System.Windows.Forms;
+
+namespace SchiesssportManagerW
+{
+    internal enum W2510ClubDecision
+    {
+        Unresolved,
+        Keep,
+        Apply
+    }
+}

@@ -1,0 +1,10 @@
+namespace SchiesssportManagerW
+{
+    internal enum W6100NetworkRole
+    {
+        Local,
+        Server,
+        Client,
+        Unavailable
+    }
+}
