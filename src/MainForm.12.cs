@@ -312,7 +312,7 @@ namespace SchiesssportManagerW
             if (grid == null || grid.Columns.Count < 6) return;
             int width = grid.ClientSize.Width - 2; // fixed DataGridView borders
             if (width <= 0) return;
-            int dpi = grid.DeviceDpi > 0 ? grid.DeviceDpi : 96;
+            int dpi = W2309DeviceDpi(grid);
             // Eight millimetres converted to pixels at the grid's DPI. At 96 DPI this is 8 * 96 /
             // 25.4 ≈ 30.24 px, and it grows with higher DPI.
             float px = (float)(8.0 * dpi / 25.4); // 8 mm

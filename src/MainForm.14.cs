@@ -115,7 +115,7 @@ namespace SchiesssportManagerW
             if (pnlProfileDetailOverlay == null || txtProfileSummary == null || disciplineGroupControl == null || lblProfileDetailText == null) return;
             try
             {
-                int dpi = DeviceDpi <= 0 ? 96 : DeviceDpi;
+                int dpi = W2309DeviceDpi(this);
                 // 75.6 px at 96 dpi, scaled to the device. At 144 dpi this is 75.6 * 144 / 96 =
                 // 113.4, rounded to 113. Never below 40.
                 int handleWidth = Math.Max(40, (int)Math.Round((75.6 * dpi) / 96.0));

@@ -219,12 +219,12 @@ namespace SchiesssportManagerW
         {
             if (control != null)
             {
-                if (control.IsHandleCreated && control.DeviceDpi > 0) return control.DeviceDpi;
+                if (control.IsHandleCreated && W2309Dpi(control) > 0) return W2309Dpi(control);
                 Form owner = control as Form ?? control.FindForm();
-                if (owner != null && owner.IsHandleCreated && owner.DeviceDpi > 0) return owner.DeviceDpi;
+                if (owner != null && owner.IsHandleCreated && W2309Dpi(owner) > 0) return W2309Dpi(owner);
             }
             foreach (Form open in Application.OpenForms)
-                if (open != null && !open.IsDisposed && open.IsHandleCreated && open.DeviceDpi > 0) return open.DeviceDpi;
+                if (open != null && !open.IsDisposed && open.IsHandleCreated && W2309Dpi(open) > 0) return W2309Dpi(open);
             try
             {
                 using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromHwnd(IntPtr.Zero))
@@ -232,6 +232,13 @@ namespace SchiesssportManagerW
             }
             catch { return 96; }
         }
+
+        /// <summary>
+        /// Control.DeviceDpi read through reflection, because Mono's Windows Forms lacks it and a
+        /// method naming it fails when compiled. 0 where it does not exist.
+        /// </summary>
+        static readonly System.Reflection.PropertyInfo W2309DpiProperty = typeof(Control).GetProperty("DeviceDpi");
+        static int W2309Dpi(Control control) { return W2309DpiProperty == null ? 0 : (int)W2309DpiProperty.GetValue(control, null); }
 
         /// <summary>
         /// Converts millimetres to pixels at the current DPI and never returns a negative value.

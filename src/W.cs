@@ -510,7 +510,7 @@ namespace SchiesssportManagerW
                     Padding = desired;
                 if (keepFixedMargin)
                 {
-                    Int32 deviceDpi = DeviceDpi > 0 ? DeviceDpi : 96;
+                    Int32 deviceDpi = MainForm.W2309DeviceDpi(this);
                     // For example, 3 logical pixels at 120 DPI is 3.75, which rounds to 4. A DPI
                     // of 0 or less is treated as 96.
                     Func<Int32, Int32> dpiPixels = value => (Int32)Math.Round(value * deviceDpi / 96.0, MidpointRounding.AwayFromZero);

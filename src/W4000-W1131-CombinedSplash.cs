@@ -529,7 +529,7 @@ namespace SchiesssportManagerW
                 if (dt >= 0.0)
                     Ellipse(g, HitPoints[i].X, HitPoints[i].Y, 5, 5,
                         C("f6dc80"));
-                DrawImpact(g, HitPoints[i], dt, C(""));
+                DrawImpact(g, HitPoints[i], dt, C("fff4bf"));
             }
             g.Restore(save);
         }
@@ -616,7 +616,7 @@ namespace SchiesssportManagerW
                 PointF tail = Lerp(origin, target,
                     Math.Max(0, u - (pistol ? 0.07 : 0.14)));
                 Line(g, tail.X, tail.Y, p.X, p.Y, C("ffe6a6"), 3.5f);
-                Ellipse(g, p.X, p.Y, 3, 2, C(""));
+                Ellipse(g, p.X, p.Y, 3, 2, C("fff4bf"));
             }
         }
 

@@ -639,7 +639,7 @@ namespace SchiesssportManagerW
         private static int Scale(Control control, int logical)
         {
             var form = control as Form ?? control.FindForm();
-            var dpi = form == null ? 96 : form.DeviceDpi;
+            var dpi = form == null ? 96 : MainForm.W2309DeviceDpi(form);
             return Math.Max(1, (int)Math.Round(logical * dpi / 96d));
         }
     }
