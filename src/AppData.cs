@@ -48,7 +48,7 @@ namespace SchiesssportManagerW
         public string ProfileSummary { get; set; } = "";
         public int SeriesCount { get; set; }
         public int ShotsPerSeries { get; set; }
-        public int MaxPerShot { get; set; }
+        public decimal MaxPerShot { get; set; }
         public decimal OfficialMaximumResultSnapshot { get; set; }
         public string Status { get; set; } = "Entwurf";
         public string DemoGroupId { get; set; } = "";
@@ -59,6 +59,16 @@ namespace SchiesssportManagerW
         public string SourceSystem { get; set; } = "W";
         public string RecordStatus { get; set; } = "aktiv";
         public List<ParticipantResult> Participants { get; set; } = new List<ParticipantResult>();
+
+        /// <summary>
+        /// The text of the competition in the history combo and the selection lists, e.g.
+        /// "14.03.2026 · Frühjahrspokal · 1.10 – Luftgewehr". Blank parts are left out.
+        /// </summary>
+        public override string ToString()
+        {
+            string discipline = string.IsNullOrWhiteSpace(DisciplineCode) ? (DisciplineName ?? "").Trim() : DisciplineCode.Trim() + (string.IsNullOrWhiteSpace(DisciplineName) ? "" : " – " + DisciplineName.Trim());
+            return string.Join(" · ", new[] { Date.ToString("dd.MM.yyyy"), string.IsNullOrWhiteSpace(Name) ? "Wettkampf ohne Namen" : Name.Trim(), discipline }.Where(x => x.Length > 0).ToArray());
+        }
     }
 
     public class ParticipantResult
@@ -81,7 +91,6 @@ namespace SchiesssportManagerW
         public string OrganizationNameSnapshot { get; set; } = "";
         public string FederationSnapshot { get; set; } = "";
         public List<decimal> SeriesValues { get; set; } = new List<decimal>();
-        public decimal Total { get; set; }
         public bool HasTotalCorrection { get; set; }
         public decimal CorrectedTotal { get; set; }
         public decimal CalculatedTotalAtCorrection { get; set; }
@@ -97,14 +106,20 @@ namespace SchiesssportManagerW
         public string SourceSystem { get; set; } = "W";
         public string RecordStatus { get; set; } = "aktiv";
 
-        [XmlIgnore]
         public string FullName { get { return ((FirstName ?? "") + " " + (LastName ?? "")).Trim(); } }
 
-        [XmlIgnore]
+        /// <summary>The sum of the series values.</summary>
         public decimal CalculatedTotal { get { return SeriesValues == null ? 0m : SeriesValues.Sum(); } }
 
-        [XmlIgnore]
-        public string TotalDisplay { get { return Total.ToString("0.##"); } }
+        /// <summary>
+        /// The total that ranks: the corrected total while a correction is set, otherwise the
+        /// series sum. ReadParticipantFields stores only the series, the flag and the corrected
+        /// value, so the total is never stored on its own.
+        /// </summary>
+        public decimal Total { get { return HasTotalCorrection ? CorrectedTotal : CalculatedTotal; } }
+
+        /// <summary>The total for the participant grid; a corrected total is marked.</summary>
+        public string TotalDisplay { get { return Total.ToString("0.##") + (HasTotalCorrection ? " (korrigiert)" : ""); } }
     }
 
     public class MemberRecord
@@ -133,7 +148,6 @@ namespace SchiesssportManagerW
         public string SourceSystem { get; set; } = "W";
         public string RecordStatus { get; set; } = "aktiv";
 
-        [XmlIgnore]
         public string FullName { get { return ((FirstName ?? "") + " " + (LastName ?? "")).Trim(); } }
     }
 
@@ -221,13 +235,12 @@ namespace SchiesssportManagerW
         public string SourceSystem { get; set; } = "W";
         public string RecordStatus { get; set; } = "aktiv";
 
-        [XmlIgnore]
-        public string SelectionText { get { return (Code ?? "") + " – " + (Name ?? ""); } }
+        /// <summary>"Code – Name", the form ParseDisciplineText (MainForm.14.cs) splits again.</summary>
+        public string SelectionText { get { return (Code ?? "").Trim() + " – " + (Name ?? "").Trim(); } }
     }
 
     public class ImportLogRecord
     {
-        public DateTime ImportedAt { get; set; } = DateTime.Now;
         public string ImportType { get; set; } = "";
         public string SourceSystem { get; set; } = "";
         public string SourceFile { get; set; } = "";
@@ -242,7 +255,7 @@ namespace SchiesssportManagerW
         public int Number { get; set; }
         public List<decimal> Values { get; set; } = new List<decimal>();
 
-        [XmlIgnore]
+        /// <summary>The series total, from the shot values: "9 | 10 | 8.5" gives 27.5.</summary>
         public decimal Total { get { return Values == null ? 0m : Values.Sum(); } }
     }
 
@@ -380,10 +393,16 @@ namespace SchiesssportManagerW
         public bool Active { get; set; } = true;
     }
 
+    /// <summary>
+    /// Stored in AppData.DemoGroups; no member of it is read by the program.
+    /// </summary>
     public class DemoGroupRecord
     {
     }
 
+    /// <summary>
+    /// A certificate body text for a range of places, e.g. places 1 to 3.
+    /// </summary>
     public class CertificateTextRule
     {
         public int FromPlace { get; set; }
@@ -391,23 +410,36 @@ namespace SchiesssportManagerW
         public string Text { get; set; } = "";
     }
 
+    /// <summary>
+    /// The program settings stored in AppData (ShowStandSettings in MainForm.19.cs writes them).
+    /// A blank certificate body text means the built-in wording (MainForm.Forms.Part4.cs).
+    /// </summary>
     public class StandSettings
     {
+        /// <summary>The schema the settings dialog writes; older settings get the stand defaults once.</summary>
+        internal const int CurrentSchemaVersion = 9;
+        // The distances the settings dialog offers per stand (MainForm.19.cs); all are released by default.
+        static readonly string[] DefaultHomeHandgun = { "5 m", "10 m", "15 m", "20 m", "25 m", "50 m" };
+        static readonly string[] DefaultHomeLonggun = { "50 m", "100 m" };
+        static readonly string[] DefaultAwayHandgun = { "5 m", "10 m", "15 m", "20 m", "25 m", "50 m", "100 m" };
+        static readonly string[] DefaultAwayLonggun = { "50 m", "100 m", "300 m", "500 m", "600 m", "1000 m", "1200 m" };
+
         public int SchemaVersion { get; set; }
         public string DefaultHostClub { get; set; } = "";
         public bool EnableMultipleClubs { get; set; }
-        public int AdditionalGuestClubCount { get; set; }
+        public int AdditionalGuestClubCount { get; set; } = 1;
         public bool EnableDualStandView { get; set; }
         public bool ShowHomeHandgun50RifleRange { get; set; }
         public List<string> HomeHandgunDistances { get; set; } = new List<string>();
         public List<string> HomeLonggunDistances { get; set; } = new List<string>();
         public List<string> AwayHandgunDistances { get; set; } = new List<string>();
         public List<string> AwayLonggunDistances { get; set; } = new List<string>();
-        public string PrintMode { get; set; } = "";
+        /// <summary>"Direct" prints without the printer dialog; anything else shows it.</summary>
+        public string PrintMode { get; set; } = "Dialog";
         public string TemplateFolder { get; set; } = "";
         public string UpdateFolder { get; set; } = "";
         public bool K2DemoDataProvisioned { get; set; }
-        public string CertificatePlacementStyle { get; set; } = "";
+        public string CertificatePlacementStyle { get; set; } = "Platz: 1";
         public string CertificateLeftLogoPath { get; set; } = "";
         public string CertificateRightLogoPath { get; set; } = "";
         public string CertificateBodyWinner { get; set; } = "";
@@ -416,6 +448,10 @@ namespace SchiesssportManagerW
         public string CertificateBodyTeam { get; set; } = "";
         public List<CertificateTextRule> CertificateTextRules { get; set; } = new List<CertificateTextRule>();
 
+        /// <summary>
+        /// The settings of a new data store. The lists stay empty in the constructor, because
+        /// XmlSerializer adds the stored entries to the list it finds.
+        /// </summary>
         public static StandSettings CreateDefaults()
         {
             StandSettings settings = new StandSettings();
@@ -423,17 +459,44 @@ namespace SchiesssportManagerW
             return settings;
         }
 
+        /// <summary>
+        /// Repairs what a stored or edited copy may lack: null values become empty, distances are
+        /// trimmed without blanks and duplicates, the guest club count stays within 1..8 as in the
+        /// settings dialog, and rules without text are dropped. Settings from before schema 9 get
+        /// the default stand distances for lists that are still empty.
+        /// </summary>
         public void Normalize()
         {
-            if (HomeHandgunDistances == null) HomeHandgunDistances = new List<string>();
-            if (HomeLonggunDistances == null) HomeLonggunDistances = new List<string>();
-            if (AwayHandgunDistances == null) AwayHandgunDistances = new List<string>();
-            if (AwayLonggunDistances == null) AwayLonggunDistances = new List<string>();
-            if (CertificateTextRules == null) CertificateTextRules = new List<CertificateTextRule>();
+            if (SchemaVersion < CurrentSchemaVersion)
+            {
+                if (HomeHandgunDistances == null || HomeHandgunDistances.Count == 0) HomeHandgunDistances = DefaultHomeHandgun.ToList();
+                if (HomeLonggunDistances == null || HomeLonggunDistances.Count == 0) HomeLonggunDistances = DefaultHomeLonggun.ToList();
+                if (AwayHandgunDistances == null || AwayHandgunDistances.Count == 0) AwayHandgunDistances = DefaultAwayHandgun.ToList();
+                if (AwayLonggunDistances == null || AwayLonggunDistances.Count == 0) AwayLonggunDistances = DefaultAwayLonggun.ToList();
+                SchemaVersion = CurrentSchemaVersion;
+            }
+            HomeHandgunDistances = CleanDistances(HomeHandgunDistances);
+            HomeLonggunDistances = CleanDistances(HomeLonggunDistances);
+            AwayHandgunDistances = CleanDistances(AwayHandgunDistances);
+            AwayLonggunDistances = CleanDistances(AwayLonggunDistances);
+            AdditionalGuestClubCount = Math.Max(1, Math.Min(8, AdditionalGuestClubCount));
+            DefaultHostClub = (DefaultHostClub ?? "").Trim();
+            if (string.IsNullOrWhiteSpace(PrintMode)) PrintMode = "Dialog";
+            if (string.IsNullOrWhiteSpace(CertificatePlacementStyle)) CertificatePlacementStyle = "Platz: 1";
+            TemplateFolder = TemplateFolder ?? ""; UpdateFolder = UpdateFolder ?? "";
+            CertificateLeftLogoPath = CertificateLeftLogoPath ?? ""; CertificateRightLogoPath = CertificateRightLogoPath ?? "";
+            CertificateBodyWinner = CertificateBodyWinner ?? ""; CertificateBodyStandard = CertificateBodyStandard ?? "";
+            CertificateBodyParticipation = CertificateBodyParticipation ?? ""; CertificateBodyTeam = CertificateBodyTeam ?? "";
+            CertificateTextRules = (CertificateTextRules ?? new List<CertificateTextRule>()).Where(x => x != null && !string.IsNullOrWhiteSpace(x.Text)).ToList();
+        }
+
+        static List<string> CleanDistances(List<string> values)
+        {
+            return (values ?? new List<string>()).Where(x => !string.IsNullOrWhiteSpace(x)).Select(x => x.Trim()).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
         }
     }
 
-    public class DisciplineStage
+    internal class DisciplineStage
     {
         public string Title { get; set; } = "";
         public string Distance { get; set; } = "";
@@ -442,7 +505,10 @@ namespace SchiesssportManagerW
         public int ShotsPerSeries { get; set; }
     }
 
-    public class DisciplineProfile
+    /// <summary>
+    /// A discipline of the built-in or loaded catalogue (MainForm.5.cs to MainForm.8.cs).
+    /// </summary>
+    internal class DisciplineProfile
     {
         public string Code { get; set; } = "";
         public string Name { get; set; } = "";
@@ -470,17 +536,44 @@ namespace SchiesssportManagerW
         public DisciplineDetailLevel DetailLevel { get; set; }
         public List<DisciplineStage> Stages { get; set; } = new List<DisciplineStage>();
 
-        public string SelectionText { get { return (Code ?? "") + " – " + (Name ?? ""); } }
+        /// <summary>"Code – Name", the form ParseDisciplineText (MainForm.14.cs) splits again.</summary>
+        public string SelectionText { get { return (Code ?? "").Trim() + " – " + (Name ?? "").Trim(); } }
 
+        /// <summary>
+        /// The complete scoring triple (the "Wertungstrias" of MainForm.8.cs): series count, shots
+        /// per series and maximum per shot are all positive. Only then can results be scored
+        /// from the profile.
+        /// </summary>
         public bool HasNumericScoring { get { return SeriesCount > 0 && ShotsPerSeries > 0 && MaxPerShot > 0m; } }
 
+        /// <summary>
+        /// The short description of the discipline with distance, times, position, calibres and
+        /// course of fire (the "Profil" field help of MainForm.12.cs). Blank values are left out.
+        /// </summary>
         public string BuildInfoText()
         {
-            return SelectionText;
+            List<string> lines = new List<string>();
+            Action<string, string> add = (label, value) => { if (!string.IsNullOrWhiteSpace(value)) lines.Add(label + value.Trim()); };
+            add("", (Federation ?? "").Trim() + (string.IsNullOrWhiteSpace(WeaponType) ? "" : " · " + WeaponType.Trim()) + " · " + SelectionText);
+            add("Entfernung: ", string.Join(" / ", new[] { Distance }.Concat(AlternativeDistances ?? new string[0]).Where(x => !string.IsNullOrWhiteSpace(x)).Select(x => x.Trim()).Distinct(StringComparer.OrdinalIgnoreCase).ToArray()));
+            decimal maximum = MaximumResult > 0m ? MaximumResult : SeriesCount * ShotsPerSeries * MaxPerShot;
+            add("Wertung: ", HasNumericScoring
+                ? SeriesCount + " Serie(n) × " + ShotsPerSeries + " Schuss, höchstens " + MaxPerShot.ToString("0.##") + " je Schuss, Höchstergebnis " + maximum.ToString("0.##")
+                : "keine automatische Wertung – nach Regelwerk und Ausschreibung eintragen");
+            foreach (DisciplineStage stage in Stages ?? new List<DisciplineStage>())
+                if (stage != null) add("Ablauf: ", string.Join(", ", new[] { stage.Title, stage.Distance, stage.Series + " × " + stage.ShotsPerSeries + " Schuss", stage.Time }.Where(x => !string.IsNullOrWhiteSpace(x)).ToArray()));
+            add("Zeit: ", TimeText);
+            add("Anschlag: ", Position);
+            add("Kaliber: ", Calibers);
+            add("Scheibe: ", Targets);
+            add("", Description);
+            add("Regelstand: ", RuleStatus);
+            return string.Join(Environment.NewLine, lines.ToArray());
         }
     }
 
-    public class RankedRow
+    /// <summary>One line of the ranking (W1130Ranking.Build).</summary>
+    internal class RankedRow
     {
         public int Place { get; set; }
         public string ParticipantId { get; set; } = "";
@@ -493,7 +586,8 @@ namespace SchiesssportManagerW
         public string Decision { get; set; } = "";
     }
 
-    public class DemoLicenseState
+    /// <summary>The trial state shown in the banner and dialogs (EvaluateLicense in MainForm.8.cs).</summary>
+    internal class DemoLicenseState
     {
         public DateTime FirstStartUtc { get; set; }
         public DateTime LastRunUtc { get; set; }
@@ -503,7 +597,8 @@ namespace SchiesssportManagerW
         public bool ClockRollbackDetected { get; set; }
     }
 
-    public class CertificatePrintItem
+    /// <summary>The texts of one certificate page.</summary>
+    internal class CertificatePrintItem
     {
         public string Recipient { get; set; } = "";
         public string Place { get; set; } = "";
@@ -519,7 +614,8 @@ namespace SchiesssportManagerW
         public string BodyText { get; set; } = "";
     }
 
-    public class RegistrationImportFile
+    /// <summary>A read Excel registration: its header and the rows of its two sheets.</summary>
+    internal class RegistrationImportFile
     {
         public string CompetitionName { get; set; } = "";
         public DateTime CompetitionDate { get; set; }
@@ -528,7 +624,12 @@ namespace SchiesssportManagerW
         public List<Dictionary<string, string>> MemberRows { get; set; } = new List<Dictionary<string, string>>();
     }
 
-    public class ShooterRow
+    /// <summary>
+    /// An entry of the shooter combo of the M exchange views (W1101ShooterCombo, MainForm.W11.cs,
+    /// whose items are W1101ShooterChoice, MainForm.31.cs). A null Member stands for all shooters.
+    /// </summary>
+    internal class ShooterRow
     {
+        internal MemberRecord Member;
     }
 }

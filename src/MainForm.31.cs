@@ -223,9 +223,8 @@ public partial class MainForm
             internal ParticipantResult Participant;
         }
 
-        private sealed class W1101ShooterChoice
+        private sealed class W1101ShooterChoice : ShooterRow
         {
-            internal MemberRecord Member;
             public override string ToString()
             {
                 if (Member != null) return Member.FullName + (string.IsNullOrWhiteSpace(Member.Club) ? "" : " · " + Member.Club);
