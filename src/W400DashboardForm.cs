@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 
 namespace SchiesssportManagerW
@@ -24,7 +25,7 @@ namespace SchiesssportManagerW
             active = this;
             // The dashboard speaks the stored language from its first text on; the workspace
             // initialises the same file again when it loads.
-            W500Localization.Initialize(W1703DataSeparation.DataRoot(W400Edition.DataSubfolder), W500Localization.CurrentIndex);
+            W500Localization.Initialize(W1703DataSeparation.DataRoot(W1703EditionConfig.DataSubfolder), W500Localization.CurrentIndex);
             Icon = SystemIcons.Application; StartPosition = FormStartPosition.CenterScreen;
             ClientSize = new Size(1120, 780); MinimumSize = new Size(900, 640); AutoScaleMode = AutoScaleMode.Dpi;
             Font = new Font("Segoe UI", 9.5F);
@@ -228,9 +229,10 @@ namespace SchiesssportManagerW
                     choices[i] = new RadioButton { Text = W6400Text.NetworkRoleText(roles[i]), AutoSize = true, Checked = W6100MultiUser.ConfiguredRole == roles[i], Tag = "NO_LOCALIZE" };
                     root.Controls.Add(choices[i], 0, i); root.SetColumnSpan(choices[i], 2);
                 }
-                TextBox server = new TextBox { Dock = DockStyle.Fill, Text = W6100MultiUser.ServerAddress ?? "" };
-                TextBox code = new TextBox { Dock = DockStyle.Fill };
-                root.Controls.Add(new Label { Text = "Server-Adresse", Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleLeft }, 0, 3); root.Controls.Add(server, 1, 3);
+                W6100NetworkSettings stored = W6100NetworkSettings.Load(Path.Combine(W1703DataSeparation.DataRoot(W1703EditionConfig.DataSubfolder), W6100NetworkSettings.FileName));
+                TextBox server = new TextBox { Dock = DockStyle.Fill, Text = stored.Server };
+                TextBox code = new TextBox { Dock = DockStyle.Fill, Text = stored.Role == W6100NetworkRole.Client ? stored.Code : "" };
+                root.Controls.Add(new Label { Text = "Server (leer: suchen)", Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleLeft }, 0, 3); root.Controls.Add(server, 1, 3);
                 root.Controls.Add(new Label { Text = "Kopplungscode", Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleLeft }, 0, 4); root.Controls.Add(code, 1, 4);
                 EventHandler clientFields = delegate { server.Enabled = code.Enabled = choices[2].Checked; };
                 choices[2].CheckedChanged += clientFields; clientFields(null, EventArgs.Empty);
@@ -245,7 +247,17 @@ namespace SchiesssportManagerW
                     string failure;
                     if (workspace != null && !workspace.TryPrepareClientDisconnect(out failure))
                     { W500Localization.ShowMessage(form, failure, form.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning); return; }
-                    try { W6100MultiUser.ChangeRole(role, server.Text.Trim(), code.Text.Trim()); }
+                    // The role lives in w6100-netzwerk.ini beside the data; initialising again
+                    // stops the previous server or client and starts the new role.
+                    try
+                    {
+                        string competitionFile = W1703DataSeparation.WCompetitionFile(W1703EditionConfig.DataSubfolder), file = Path.Combine(Path.GetDirectoryName(competitionFile), W6100NetworkSettings.FileName);
+                        W6100NetworkSettings settings = W6100NetworkSettings.Load(file);
+                        settings.Role = role;
+                        if (role == W6100NetworkRole.Client) { settings.Server = server.Text.Trim(); settings.Code = code.Text.Replace(" ", "").Trim(); }
+                        settings.Save(file);
+                        W6100MultiUser.Initialize(competitionFile, W1703DataSeparation.SharedFile(W1703EditionConfig.DataSubfolder));
+                    }
                     catch (Exception ex) { W500Localization.ShowMessage(form, ex.Message, form.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning); return; }
                     if (workspace != null && !workspace.TryReloadAfterNetworkModeChange(out failure))
                         W500Localization.ShowMessage(form, failure, form.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
