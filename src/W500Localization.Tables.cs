@@ -310,7 +310,7 @@ Diopter|Диоптр|Diopter|Diopter|Dioptre|Dióptrico|Dióptrico|Διόπτρ�
 Geburtsdatum|Дата рождения|Date of birth|Geboortedatum|Date de naissance|Fecha de nacimiento|Data de nascimento|Ημερομηνία γέννησης
 Geschlecht|Пол|Gender|Geslacht|Sexe|Sexo|Sexo|Φύλο
 Mannschaft|Команда|Team|Team|Équipe|Equipo|Equipa|Ομάδα
-Ausführung|Исполнение|Variant|Uitvoering|Version|Versión|Versão|Εκτέλεση
+Ausführung|Исполнение|Variant|Uitvoering|Variante|Versión|Versão|Εκτέλεση
 Visierung|Прицел|Sights|Vizier|Visée|Miras|Miras|Σκοπευτικά
 Abbrechen|Отмена|Cancel|Annuleren|Annuler|Cancelar|Cancelar|Ακύρωση
 Übernehmen|Применить|Apply|Toepassen|Appliquer|Aplicar|Aplicar|Εφαρμογή
@@ -401,6 +401,56 @@ Fehlender Code: |Нет кода: |Missing code: |Ontbrekende code: |Code manqua
 Fehlender Name: |Нет названия: |Missing name: |Ontbrekende naam: |Nom manquant : |Nombre ausente: |Nome em falta: |Λείπει όνομα: 
 Unvollständige Wertungsangaben: |Неполные данные зачёта: |Incomplete scoring data: |Onvolledige klassementsgegevens: |Données de classement incomplètes : |Datos de puntuación incompletos: |Dados de pontuação incompletos: |Ελλιπή στοιχεία βαθμολόγησης: 
 Abhängige Teilnehmer und Ergebnisse: |Связанные участники и результаты: |Dependent participants and results: |Afhankelijke deelnemers en resultaten: |Participants et résultats liés : |Participantes y resultados dependientes: |Participantes e resultados dependentes: |Εξαρτώμενοι συμμετέχοντες και αποτελέσματα: 
+Kein Wettkampf geöffnet.|Соревнование не открыто.|No competition open.|Geen wedstrijd geopend.|Aucune compétition ouverte.|No hay ninguna competición abierta.|Nenhuma competição aberta.|Δεν υπάρχει ανοικτός αγώνας.
+Bezeichnung fehlt.|Нет названия.|Name missing.|Naam ontbreekt.|Désignation manquante.|Falta la denominación.|Falta a designação.|Λείπει η ονομασία.
+Gastgeber fehlt.|Нет организатора.|Host missing.|Gastheer ontbreekt.|Organisateur manquant.|Falta el anfitrión.|Falta o anfitrião.|Λείπει ο διοργανωτής.
+Wettkampfleitung fehlt.|Нет руководства соревнования.|Competition director missing.|Wedstrijdleiding ontbreekt.|Direction de la compétition manquante.|Falta la dirección de la competición.|Falta a direção da competição.|Λείπει η διεύθυνση αγώνα.
+Verband fehlt.|Нет федерации.|Federation missing.|Bond ontbreekt.|Fédération manquante.|Falta la federación.|Falta a federação.|Λείπει η ομοσπονδία.
+Disziplin fehlt.|Нет дисциплины.|Discipline missing.|Discipline ontbreekt.|Discipline manquante.|Falta la disciplina.|Falta a disciplina.|Λείπει το αγώνισμα.
+W-04 enthält keine Teilnehmer und Ergebnisse.|W-04 не содержит участников и результатов.|W-04 contains no participants and results.|W-04 bevat geen deelnemers en resultaten.|W-04 ne contient ni participants ni résultats.|W-04 no contiene participantes ni resultados.|W-04 não contém participantes nem resultados.|Το W-04 δεν περιέχει συμμετέχοντες και αποτελέσματα.
+Mindestens ein Gleichstand ist in W-03.60/W-03.62 noch nicht nachvollziehbar entschieden.|Как минимум одно равенство в W-03.60/W-03.62 ещё не разрешено.|At least one tie in W-03.60/W-03.62 is not yet decided in a traceable way.|Ten minste één gelijkspel is in W-03.60/W-03.62 nog niet navolgbaar beslist.|Au moins une égalité n’est pas encore départagée de façon traçable en W-03.60/W-03.62.|Al menos un empate aún no está decidido de forma comprobable en W-03.60/W-03.62.|Pelo menos um empate ainda não está decidido de forma rastreável em W-03.60/W-03.62.|Τουλάχιστον μία ισοβαθμία δεν έχει ακόμη αποφασιστεί στο W-03.60/W-03.62.
+Die Abschlussprüfung hat keine offenen Pflichtpunkte gefunden. Der Status wird auf 'Geprüft' gesetzt.|Проверка перед завершением не нашла открытых обязательных пунктов. Статус меняется на «Проверено».|The closing check found no open mandatory items. The status is set to 'Checked'.|De afsluitcontrole heeft geen open verplichte punten gevonden. De status wordt op 'Gecontroleerd' gezet.|Le contrôle final n’a trouvé aucun point obligatoire ouvert. Le statut passe à « Vérifié ».|La comprobación final no encontró puntos obligatorios abiertos. El estado pasa a 'Comprobado'.|A verificação final não encontrou pontos obrigatórios em aberto. O estado passa a 'Verificado'.|Ο τελικός έλεγχος δεν βρήκε ανοικτά υποχρεωτικά σημεία. Η κατάσταση ορίζεται σε «Ελέγχθηκε».
+Offene Punkte:|Открытые пункты:|Open items:|Open punten:|Points ouverts :|Puntos abiertos:|Pontos em aberto:|Ανοικτά σημεία:
+Doppelte Startnummern: |Повторяющиеся стартовые номера: |Duplicate start numbers: |Dubbele startnummers: |Numéros de départ en double : |Dorsales duplicados: |Números de partida duplicados: |Διπλοί αριθμοί εκκίνησης: 
+Unbenannter Teilnehmer|Участник без имени|Unnamed participant|Naamloze deelnemer|Participant sans nom|Participante sin nombre|Participante sem nome|Ανώνυμος συμμετέχων
+Bitte eingeben|Введите|Please enter|Invoeren a.u.b.|Veuillez saisir|Introduzca|Introduza|Εισαγάγετε
+W-03 Eingaben noch nicht übernommen|Ввод W-03 ещё не применён|W-03 input not yet applied|W-03-invoer nog niet overgenomen|Saisies W-03 pas encore reprises|Datos de W-03 aún no aplicados|Dados de W-03 ainda não aplicados|Οι καταχωρίσεις W-03 δεν εφαρμόστηκαν ακόμη
+In W-03 stehen noch nicht übernommene Angaben.|В W-03 есть неприменённые данные.|W-03 contains input that has not been applied.|In W-03 staan nog niet overgenomen gegevens.|W-03 contient des saisies non reprises.|W-03 contiene datos no aplicados.|W-03 contém dados não aplicados.|Το W-03 περιέχει μη εφαρμοσμένα στοιχεία.
+Ja: Angaben jetzt speichern|Да: сохранить данные сейчас|Yes: save the input now|Ja: gegevens nu opslaan|Oui : enregistrer les saisies maintenant|Sí: guardar los datos ahora|Sim: guardar os dados agora|Ναι: αποθήκευση τώρα
+Nein: Angaben verwerfen|Нет: отбросить данные|No: discard the input|Nee: gegevens verwerpen|Non : abandonner les saisies|No: descartar los datos|Não: descartar os dados|Όχι: απόρριψη στοιχείων
+Gastvereine bearbeiten|Изменить клубы-гости|Edit guest clubs|Gastverenigingen bewerken|Modifier les clubs invités|Editar clubes invitados|Editar clubes convidados|Επεξεργασία φιλοξενούμενων συλλόγων
+Bitte die zusätzlichen Gastvereine eintragen.|Введите дополнительные клубы-гости.|Please enter the additional guest clubs.|Voer de extra gastverenigingen in.|Veuillez saisir les clubs invités supplémentaires.|Introduzca los clubes invitados adicionales.|Introduza os clubes convidados adicionais.|Εισαγάγετε τους επιπλέον φιλοξενούμενους συλλόγους.
+Gastvereine unvollständig|Клубы-гости заполнены не полностью|Guest clubs incomplete|Gastverenigingen onvolledig|Clubs invités incomplets|Clubes invitados incompletos|Clubes convidados incompletos|Ελλιπείς φιλοξενούμενοι σύλλογοι
+Ein Gastverein wurde mehrfach eingetragen.|Клуб-гость введён несколько раз.|A guest club was entered more than once.|Een gastvereniging is meermaals ingevoerd.|Un club invité a été saisi plusieurs fois.|Un club invitado se ha introducido varias veces.|Um clube convidado foi introduzido várias vezes.|Ένας φιλοξενούμενος σύλλογος καταχωρίστηκε πολλές φορές.
+Doppelter Verein|Повторяющийся клуб|Duplicate club|Dubbele vereniging|Club en double|Club duplicado|Clube duplicado|Διπλός σύλλογος
+Der gastgebende Verein darf nicht zusätzlich als Gastverein eingetragen werden.|Клуб-организатор нельзя указать ещё и гостем.|The host club must not also be entered as a guest club.|De organiserende vereniging mag niet ook als gastvereniging worden ingevoerd.|Le club organisateur ne peut pas être saisi aussi comme club invité.|El club anfitrión no puede figurar además como club invitado.|O clube anfitrião não pode ser também clube convidado.|Ο διοργανωτής σύλλογος δεν μπορεί να είναι και φιλοξενούμενος.
+Gastgeber doppelt|Организатор указан дважды|Host entered twice|Gastheer dubbel|Organisateur en double|Anfitrión duplicado|Anfitrião duplicado|Διπλός διοργανωτής
+Eigene Disziplin eintragen|Ввести свою дисциплину|Enter own discipline|Eigen discipline invoeren|Saisir une discipline propre|Introducir disciplina propia|Introduzir disciplina própria|Καταχώριση δικού αγωνίσματος
+Disziplin eintragen|Ввести дисциплину|Enter discipline|Discipline invoeren|Saisir la discipline|Introducir disciplina|Introduzir disciplina|Καταχώριση αγωνίσματος
+Benutzerdefiniert – keine offizielle Verbandsdisziplin|Пользовательская – не официальная дисциплина федерации|Custom – not an official federation discipline|Zelf gedefinieerd – geen officiële bondsdiscipline|Personnalisée – pas une discipline officielle de fédération|Personalizada – no es una disciplina oficial de federación|Personalizada – não é uma disciplina oficial de federação|Προσαρμοσμένο – όχι επίσημο αγώνισμα ομοσπονδίας
+Neuanlage am Server|Создание на сервере|Create on the server|Aanmaken op de server|Création sur le serveur|Alta en el servidor|Criação no servidor|Δημιουργία στον διακομιστή
+Löschen am Server|Удаление на сервере|Delete on the server|Verwijderen op de server|Suppression sur le serveur|Eliminar en el servidor|Eliminar no servidor|Διαγραφή στον διακομιστή
+Daten|Данные|Data|Gegevens|Données|Datos|Dados|Δεδομένα
+Updates|Обновления|Updates|Updates|Mises à jour|Actualizaciones|Atualizações|Ενημερώσεις
+Updateprüfung|Проверка обновлений|Update check|Updatecontrole|Vérification des mises à jour|Comprobación de actualizaciones|Verificação de atualizações|Έλεγχος ενημερώσεων
+Update gefunden|Найдено обновление|Update found|Update gevonden|Mise à jour trouvée|Actualización encontrada|Atualização encontrada|Βρέθηκε ενημέρωση
+Keine neuere Version gefunden|Новая версия не найдена|No newer version found|Geen nieuwere versie gevonden|Aucune version plus récente trouvée|No se encontró una versión más reciente|Não foi encontrada versão mais recente|Δεν βρέθηκε νεότερη έκδοση
+Dokumentordner öffnen|Открыть папку документов|Open document folder|Documentmap openen|Ouvrir le dossier des documents|Abrir carpeta de documentos|Abrir pasta de documentos|Άνοιγμα φακέλου εγγράφων
+Excel-Teilnehmermeldungen für Gastvereine|Заявки Excel для клубов-гостей|Excel participant entries for guest clubs|Excel-deelnemersinschrijvingen voor gastverenigingen|Inscriptions Excel pour les clubs invités|Inscripciones Excel para clubes invitados|Inscrições Excel para clubes convidados|Δηλώσεις Excel για φιλοξενούμενους συλλόγους
+Excel-Datei importieren|Импорт файла Excel|Import Excel file|Excel-bestand importeren|Importer le fichier Excel|Importar archivo Excel|Importar ficheiro Excel|Εισαγωγή αρχείου Excel
+Excel-Meldungen|Заявки Excel|Excel entries|Excel-inschrijvingen|Inscriptions Excel|Inscripciones Excel|Inscrições Excel|Δηλώσεις Excel
+W deinstallieren|Удалить W|Uninstall W|W verwijderen|Désinstaller W|Desinstalar W|Desinstalar W|Απεγκατάσταση W
+Komplettreset|Полный сброс|Complete reset|Volledige reset|Réinitialisation complète|Restablecimiento completo|Reposição completa|Πλήρης επαναφορά
+Datenbestand zurückgesetzt|Данные сброшены|Data reset|Gegevens teruggezet|Données réinitialisées|Datos restablecidos|Dados repostos|Τα δεδομένα επαναφέρθηκαν
+Zurücksetzen gesperrt|Сброс заблокирован|Reset locked|Terugzetten geblokkeerd|Réinitialisation bloquée|Restablecimiento bloqueado|Reposição bloqueada|Η επαναφορά κλειδώθηκε
+Zurücksetzen fehlgeschlagen|Сброс не удался|Reset failed|Terugzetten mislukt|Échec de la réinitialisation|Error al restablecer|Falha na reposição|Η επαναφορά απέτυχε
+Datenübernahme abgebrochen|Перенос данных прерван|Data transfer cancelled|Gegevensoverdracht afgebroken|Reprise des données interrompue|Traspaso de datos cancelado|Transferência de dados cancelada|Η μεταφορά δεδομένων ακυρώθηκε
+Es sind keine K2-Demodaten vorhanden.|Демоданных K2 нет.|There is no K2 demo data.|Er zijn geen K2-demogegevens.|Aucune donnée de démonstration K2.|No hay datos de demostración K2.|Não há dados de demonstração K2.|Δεν υπάρχουν δεδομένα επίδειξης K2.
+K2-Demodaten|Демоданные K2|K2 demo data|K2-demogegevens|Données de démonstration K2|Datos de demostración K2|Dados de demonstração K2|Δεδομένα επίδειξης K2
+Nur K2-Demodaten löschen|Удалить только демоданные K2|Delete K2 demo data only|Alleen K2-demogegevens verwijderen|Supprimer uniquement les données K2|Eliminar solo los datos de demostración K2|Eliminar apenas os dados de demonstração K2|Διαγραφή μόνο δεδομένων επίδειξης K2
+K2-Demodaten gelöscht|Демоданные K2 удалены|K2 demo data deleted|K2-demogegevens verwijderd|Données K2 supprimées|Datos de demostración K2 eliminados|Dados de demonstração K2 eliminados|Τα δεδομένα επίδειξης K2 διαγράφηκαν
+Echte Daten wurden nicht verändert.|Реальные данные не изменены.|Real data was not changed.|Echte gegevens zijn niet gewijzigd.|Les données réelles n’ont pas été modifiées.|Los datos reales no se han modificado.|Os dados reais não foram alterados.|Τα πραγματικά δεδομένα δεν άλλαξαν.
+Rangliste drucken|Печать протокола|Print ranking|Ranglijst afdrukken|Imprimer le classement|Imprimir clasificación|Imprimir classificação|Εκτύπωση κατάταξης
 ";
 
         // Fragments of discipline profiles (names, descriptions, values) that ProfileText replaces
