@@ -47,6 +47,8 @@ namespace SchiesssportManagerW.Tests
                 W500Localization.Apply(form);
                 Assert.Equal("Datum", label.Text);
                 Assert.Equal("Neuer Wettkampf", W500Localization.T("New competition"));
+                // "Name" is also the English text of "Bezeichnung"; a German key stays itself.
+                Assert.Equal("Name", W500Localization.T("Name"));
                 Assert.Equal("Neuer Wettkampf", W500Localization.ProgramTextForLanguage("Neuer Wettkampf", "xx"));
             }
         }
