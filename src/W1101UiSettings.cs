@@ -168,7 +168,6 @@ namespace SchiesssportManagerW
                 Button close = new Button { Text = "Schließen", AutoSize = true, MinimumSize = new Size(135, 40), DialogResult = DialogResult.OK, Anchor = AnchorStyles.Right };
                 root.Controls.Add(close, 1, 3);
                 form.Controls.Add(root); form.AcceptButton = close; form.CancelButton = close;
-                W500Localization.Apply(form);
                 W400ThemeManager.ShowDialogPrepared(form, owner);
             }
         }

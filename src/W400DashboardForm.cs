@@ -265,7 +265,6 @@ namespace SchiesssportManagerW
                     form.DialogResult = DialogResult.OK;
                 };
                 form.Controls.Add(root); form.AcceptButton = apply; form.CancelButton = cancel;
-                W500Localization.Apply(form);
                 W400ThemeManager.ShowDialogPrepared(form, owner);
             }
         }
