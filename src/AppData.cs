@@ -50,14 +50,14 @@ namespace SchiesssportManagerW
         public int ShotsPerSeries { get; set; }
         public decimal MaxPerShot { get; set; }
         public decimal OfficialMaximumResultSnapshot { get; set; }
-        public string Status { get; set; } = "Entwurf";
+        public string Status { get; set; } = "";
         public string DemoGroupId { get; set; } = "";
         public bool IsDemo { get; set; }
         public DateTime CreatedAt { get; set; }
         public DateTime ModifiedAt { get; set; }
         public int Revision { get; set; }
-        public string SourceSystem { get; set; } = "W";
-        public string RecordStatus { get; set; } = "aktiv";
+        public string SourceSystem { get; set; } = "";
+        public string RecordStatus { get; set; } = "";
         public List<ParticipantResult> Participants { get; set; } = new List<ParticipantResult>();
 
         /// <summary>
@@ -103,8 +103,8 @@ namespace SchiesssportManagerW
         public DateTime CreatedAt { get; set; }
         public DateTime ModifiedAt { get; set; }
         public int Revision { get; set; }
-        public string SourceSystem { get; set; } = "W";
-        public string RecordStatus { get; set; } = "aktiv";
+        public string SourceSystem { get; set; } = "";
+        public string RecordStatus { get; set; } = "";
 
         public string FullName { get { return ((FirstName ?? "") + " " + (LastName ?? "")).Trim(); } }
 
@@ -145,8 +145,8 @@ namespace SchiesssportManagerW
         public DateTime CreatedAt { get; set; }
         public DateTime ModifiedAt { get; set; }
         public int Revision { get; set; }
-        public string SourceSystem { get; set; } = "W";
-        public string RecordStatus { get; set; } = "aktiv";
+        public string SourceSystem { get; set; } = "";
+        public string RecordStatus { get; set; } = "";
 
         public string FullName { get { return ((FirstName ?? "") + " " + (LastName ?? "")).Trim(); } }
     }
@@ -165,8 +165,8 @@ namespace SchiesssportManagerW
         public DateTime CreatedAt { get; set; }
         public DateTime ModifiedAt { get; set; }
         public int Revision { get; set; }
-        public string SourceSystem { get; set; } = "W";
-        public string RecordStatus { get; set; } = "aktiv";
+        public string SourceSystem { get; set; } = "";
+        public string RecordStatus { get; set; } = "";
     }
 
     public class OrganizationRecord
@@ -182,8 +182,8 @@ namespace SchiesssportManagerW
         public DateTime CreatedAt { get; set; }
         public DateTime ModifiedAt { get; set; }
         public int Revision { get; set; }
-        public string SourceSystem { get; set; } = "W";
-        public string RecordStatus { get; set; } = "aktiv";
+        public string SourceSystem { get; set; } = "";
+        public string RecordStatus { get; set; } = "";
     }
 
     public class StartRegistration
@@ -207,8 +207,8 @@ namespace SchiesssportManagerW
         public DateTime CreatedAt { get; set; }
         public DateTime ModifiedAt { get; set; }
         public int Revision { get; set; }
-        public string SourceSystem { get; set; } = "W";
-        public string RecordStatus { get; set; } = "aktiv";
+        public string SourceSystem { get; set; } = "";
+        public string RecordStatus { get; set; } = "";
     }
 
     public class CustomDisciplineRecord
@@ -232,8 +232,8 @@ namespace SchiesssportManagerW
         public decimal MaxPerShot { get; set; }
         public bool Hidden { get; set; }
         public int Revision { get; set; }
-        public string SourceSystem { get; set; } = "W";
-        public string RecordStatus { get; set; } = "aktiv";
+        public string SourceSystem { get; set; } = "";
+        public string RecordStatus { get; set; } = "";
 
         /// <summary>"Code – Name", the form ParseDisciplineText (MainForm.14.cs) splits again.</summary>
         public string SelectionText { get { return (Code ?? "").Trim() + " – " + (Name ?? "").Trim(); } }
@@ -329,7 +329,7 @@ namespace SchiesssportManagerW
         public DateTime ModifiedAt { get; set; }
         public int Revision { get; set; }
         public string SourceSystem { get; set; } = "";
-        public string RecordStatus { get; set; } = "aktiv";
+        public string RecordStatus { get; set; } = "";
     }
 
     public class InvitationRecipientRecord
@@ -370,7 +370,7 @@ namespace SchiesssportManagerW
         public string AdditionalNotes { get; set; } = "";
         public string Subject { get; set; } = "";
         public string MailBody { get; set; } = "";
-        public string OutputMode { get; set; } = "E-Mail-Programm";
+        public string OutputMode { get; set; } = "";
         public string OutputFolder { get; set; } = "";
         public bool CreateWsxPackages { get; set; }
         public string InternalReportPath { get; set; } = "";
@@ -427,7 +427,7 @@ namespace SchiesssportManagerW
         public int SchemaVersion { get; set; }
         public string DefaultHostClub { get; set; } = "";
         public bool EnableMultipleClubs { get; set; }
-        public int AdditionalGuestClubCount { get; set; } = 1;
+        public int AdditionalGuestClubCount { get; set; }
         public bool EnableDualStandView { get; set; }
         public bool ShowHomeHandgun50RifleRange { get; set; }
         public List<string> HomeHandgunDistances { get; set; } = new List<string>();
@@ -435,11 +435,11 @@ namespace SchiesssportManagerW
         public List<string> AwayHandgunDistances { get; set; } = new List<string>();
         public List<string> AwayLonggunDistances { get; set; } = new List<string>();
         /// <summary>"Direct" prints without the printer dialog; anything else shows it.</summary>
-        public string PrintMode { get; set; } = "Dialog";
+        public string PrintMode { get; set; } = "";
         public string TemplateFolder { get; set; } = "";
         public string UpdateFolder { get; set; } = "";
         public bool K2DemoDataProvisioned { get; set; }
-        public string CertificatePlacementStyle { get; set; } = "Platz: 1";
+        public string CertificatePlacementStyle { get; set; } = "";
         public string CertificateLeftLogoPath { get; set; } = "";
         public string CertificateRightLogoPath { get; set; } = "";
         public string CertificateBodyWinner { get; set; } = "";
@@ -481,8 +481,7 @@ namespace SchiesssportManagerW
             AwayLonggunDistances = CleanDistances(AwayLonggunDistances);
             AdditionalGuestClubCount = Math.Max(1, Math.Min(8, AdditionalGuestClubCount));
             DefaultHostClub = (DefaultHostClub ?? "").Trim();
-            if (string.IsNullOrWhiteSpace(PrintMode)) PrintMode = "Dialog";
-            if (string.IsNullOrWhiteSpace(CertificatePlacementStyle)) CertificatePlacementStyle = "Platz: 1";
+            PrintMode = PrintMode ?? ""; CertificatePlacementStyle = CertificatePlacementStyle ?? "";
             TemplateFolder = TemplateFolder ?? ""; UpdateFolder = UpdateFolder ?? "";
             CertificateLeftLogoPath = CertificateLeftLogoPath ?? ""; CertificateRightLogoPath = CertificateRightLogoPath ?? "";
             CertificateBodyWinner = CertificateBodyWinner ?? ""; CertificateBodyStandard = CertificateBodyStandard ?? "";

@@ -54,11 +54,10 @@ namespace SchiesssportManagerW.Tests
         [Fact]
         public void SettingsNormalizeKeepsTheDialogRules()
         {
-            var stored = new StandSettings { SchemaVersion = 9, AdditionalGuestClubCount = 12, PrintMode = null, HomeLonggunDistances = new List<string> { " 50 m", "50 M", "" }, HomeHandgunDistances = null };
+            var stored = new StandSettings { SchemaVersion = 9, AdditionalGuestClubCount = 12, HomeLonggunDistances = new List<string> { " 50 m", "50 M", "" }, HomeHandgunDistances = null };
             stored.CertificateTextRules.Add(new CertificateTextRule { FromPlace = 4, ToPlace = 10 });
             stored.Normalize();
             Assert.Equal(8, stored.AdditionalGuestClubCount);
-            Assert.Equal("Dialog", stored.PrintMode);
             Assert.Equal(new[] { "50 m" }, stored.HomeLonggunDistances);
             Assert.Empty(stored.HomeHandgunDistances);
             Assert.Empty(stored.CertificateTextRules);
