@@ -1,13 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Xml.Serialization;
 
 namespace SchiesssportManagerW
 {
     /// <summary>
     /// The whole W data store. It is written and read with XmlSerializer (W-MandatorInstallation.cs,
     /// MainForm.30.cs); NormalizeLoadedData (MainForm.13.cs) fills what an older file lacks.
+    /// A new record has its 32-hex-digit id at once, because callers add it and read .Id straight
+    /// after new; text members start as "". Computed members have no setter, so XmlSerializer
+    /// leaves them out of the file.
     /// </summary>
     public class AppData
     {
