@@ -15,8 +15,6 @@ namespace SchiesssportManagerW
 {
     public partial class MainForm : Form
     {
-        private bool readOnlyMode { get; set; }
-
         /// <summary>
         /// Removes only records carrying the fixed demo marking, working on a fresh authoritative
         /// copy rather than the in-memory data. It runs under exclusive maintenance and takes a

@@ -14,18 +14,6 @@ namespace SchiesssportManagerW
 {
     public partial class MainForm : Form
     {
-        /// <summary>
-        /// Root for the invitation folders, the communication settings and the exchange store.
-        /// </summary>
-        readonly string dataDirectory;
-        /// <summary>
-        /// Holds the club directory and the saved campaigns; SaveData persists changes to it.
-        /// </summary>
-        AppData data;
-
-        readonly Dictionary<string, DisciplineProfile> disciplines;
-
-
 
         /// <summary>
         /// Returns null after showing a message when the input is incomplete. Rows count only when

@@ -11,8 +11,6 @@ namespace SchiesssportManagerW
 {
     public partial class MainForm : Form
     {
-        AppData data;
-        bool readOnlyMode { get; set; }
 
         void ShowW1101PersonalDevelopment()
         {

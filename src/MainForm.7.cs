@@ -18,21 +18,6 @@ namespace SchiesssportManagerW
 {
     public partial class MainForm : Form
     {
-        private bool readOnlyMode { get; set; }
-
-        private CompetitionRecord current;
-        private string selectedParticipantId;
-        private bool hasUnsavedChanges;
-        private bool dataWriteBlocked;
-        private System.Windows.Forms.Timer w6100SyncTimer;
-        private bool dashboardReusableInstance;
-        private string dataLoadFailure;
-        /// <summary>
-        /// Keys ignore case, so a lookup matches regardless of the letter case of federation,
-        /// weapon type or code.
-        /// </summary>
-        private readonly Dictionary<string, DisciplineProfile> disciplines = new Dictionary<string, DisciplineProfile>(StringComparer.OrdinalIgnoreCase);
-
         /// <summary>
         /// Adds the BSSB catalogue. Rows whose program is disputed or has variants carry zero
         /// counts and the Unstructured level, so they never score automatically.

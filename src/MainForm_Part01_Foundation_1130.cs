@@ -8,54 +8,6 @@ using System.Linq;
 using System.Web.Script.Serialization;
 using System.Windows.Forms;
 
-namespace SchiesssportManagerW
-{
-    public partial class MainForm : Form
-    {
-        private AppData data;
-
-        private CompetitionRecord current;
-        /// <summary>
-        /// Null means a new entry is being typed. Otherwise this holds the participant whose fields
-        /// are shown and whose record lock this workstation holds.
-        /// </summary>
-        private string selectedParticipantId;
-        private bool isLoadingControls;
-        private bool hasUnsavedChanges;
-        private bool readOnlyMode { get; set; }
-
-        private NumericUpDown numSeriesCount;
-        private NumericUpDown numShotsPerSeries;
-        private NumericUpDown numMaxPerShot;
-        private TextBox txtStartNumber;
-        private TextBox txtFirstName;
-        private TextBox txtLastName;
-        private ComboBox cmbParticipantClub;
-        private CheckBox chkUseCorrectedTotal;
-        private NumericUpDown numCorrectedTotal;
-        private TextBox txtTotalCorrectionReason;
-        private NumericUpDown numTieDistance;
-        private CheckBox chkTieDistanceEntered;
-        private NumericUpDown numManualPriority;
-        private TextBox txtParticipantNote;
-        private DataGridView gridParticipants;
-        private DataGridView gridRanking;
-        private Label lblSummary;
-
-        private PrintDocument printDocument;
-        private List<RankedRow> printRows;
-        private bool w1805SelectionGuard;
-
-        // Felder, die im Teilnehmer-Dialog bearbeitet werden
-        // und keine eigenen Controls im Hauptformular haben.
-        private string participantBirthDate;
-        private string participantGender;
-        private string participantValueClass;
-        private string participantExecution;
-        private string participantSight;
-        private string participantTeam;
-
-        }
 }
 namespace SchiesssportManagerW
 {

@@ -9,8 +9,6 @@ namespace SchiesssportManagerW
 {
     public partial class MainForm : Form
     {
-        private readonly string dataDirectory;
-        private AppData data;
         private void ShowW1800FeatureSettings()
         {
             W1800FeatureSettings settings = W1800Storage.LoadSettings(dataDirectory);
