@@ -213,7 +213,7 @@ namespace SchiesssportManagerW
             control.Leave += (sender, e) => { control.BackColor = Color.White; control.ForeColor = Color.Black; };
         }
 
-        private Button MakeButton(string text, EventHandler handler, bool primary)
+        private Button MakeButton(string text, EventHandler handler = null, bool primary = false)
         {
             Button b = new Button
             {

@@ -206,20 +206,20 @@ namespace SchiesssportManagerW
                     // An export with no competition, or with no participants, is refused.
                     if (current == null || current.Participants.Count == 0) throw new InvalidOperationException(F2510("NoRows"));
                     var ranking = new W2510Sheet { Name = F2510("Ranking"), Headers = new[] { "Place", "StartNumber", "Name", "Club", "ValueClass", "Series", "Total", "Decision", "Id" }.Select(F2510).ToArray(), Widths = new double[] { 10, 17, 29, 27, 25, 40, 16, 30, 35 } };
-                    foreach (var r in BuildRanking()) ranking.Rows.Add(r.Place, r.StartNumber ?? "", r.Name ?? "", r.Club ?? "", W500Localization.T(r.ValueClass), W500Localization.ProgramText(r.Series), r.Total, W500Localization.ProgramText(r.Decision), r.ParticipantId ?? "");
+                    foreach (var r in BuildRanking()) ranking.Rows.Add(new object[] { r.Place, r.StartNumber ?? "", r.Name ?? "", r.Club ?? "", W500Localization.T(r.ValueClass), W500Localization.ProgramText(r.Series), r.Total, W500Localization.ProgramText(r.Decision), r.ParticipantId ?? "" });
                     sheets.Add(ranking);
                     var series = new W2510Sheet { Name = F2510("Series"), Headers = new[] { "Id", "StartNumber", "Name", "SeriesNumber", "Total", "Correction", "Note" }.Select(F2510).ToArray(), Widths = new double[] { 35, 18, 30, 18, 16, 18, 45 } };
                     // One row per series value, numbered from 1. A null SeriesValues gives no
                     // rows. A total correction is repeated on every row of that participant.
-                    foreach (var p in current.Participants) for (int i = 0; i < (p.SeriesValues ?? new List<decimal>()).Count; i++) series.Rows.Add(p.Id ?? "", p.StartNumber ?? "", p.FullName, i + 1, p.SeriesValues[i], p.HasTotalCorrection ? p.CorrectedTotal.ToString("0.##", CultureInfo.InvariantCulture) : "", p.TotalCorrectionReason ?? "");
+                    foreach (var p in current.Participants) for (int i = 0; i < (p.SeriesValues ?? new List<decimal>()).Count; i++) series.Rows.Add(new object[] { p.Id ?? "", p.StartNumber ?? "", p.FullName, i + 1, p.SeriesValues[i], p.HasTotalCorrection ? p.CorrectedTotal.ToString("0.##", CultureInfo.InvariantCulture) : "", p.TotalCorrectionReason ?? "" });
                     sheets.Add(series);
                     var comp = new W2510Sheet { Name = F2510("Competition"), Headers = new[] { F2510("Field"), F2510("After") }, Widths = new double[] { 30, 75 } };
-                    comp.Rows.Add(F2510("Name"), current.Name ?? ""); comp.Rows.Add(F2510("DateLabel"), current.Date); comp.Rows.Add(F2510("Club"), current.HostClub ?? ""); comp.Rows.Add(W500Localization.T("Disziplin"), current.DisciplineCode + " – " + current.DisciplineName); comp.Rows.Add(W500Localization.T("Regelversion"), current.RuleVersion ?? "");
+                    comp.Rows.Add(new object[] { F2510("Name"), current.Name ?? "" }); comp.Rows.Add(new object[] { F2510("DateLabel"), current.Date }); comp.Rows.Add(new object[] { F2510("Club"), current.HostClub ?? "" }); comp.Rows.Add(new object[] { W500Localization.T("Disziplin"), current.DisciplineCode + " – " + current.DisciplineName }); comp.Rows.Add(new object[] { W500Localization.T("Regelversion"), current.RuleVersion ?? "" });
                     sheets.Add(comp);
                 }
                 var notes = new W2510Sheet { Name = F2510("Notes"), Headers = new[] { F2510("Field"), F2510("After") }, Widths = new double[] { 26, 95 } };
-                notes.Rows.Add("Version", "SSV-W-2.0.0-R1-ID2533"); notes.Rows.Add(F2510("DateLabel"), DateTime.Now); notes.Rows.Add(F2510("Notes"), F2510("Help"));
-                if (W6320DemoOutput.IsDemo) notes.Rows.Add("DEMO", F2510("Demo"));
+                notes.Rows.Add(new object[] { "Version", "SSV-W-2.0.0-R1-ID2533" }); notes.Rows.Add(new object[] { F2510("DateLabel"), DateTime.Now }); notes.Rows.Add(new object[] { F2510("Notes"), F2510("Help") });
+                if (W6320DemoOutput.IsDemo) notes.Rows.Add(new object[] { "DEMO", F2510("Demo") });
                 sheets.Add(notes); return sheets;
             }
         }

@@ -132,7 +132,7 @@ namespace SchiesssportManagerW
             W500Localization.ShowMessage("Katalogprofile: " + total + "\nFehlender Verband: " + missingFederation + "\nFehlender Code: " + missingCode + "\nFehlender Name: " + missingName + "\nUnvollständige Wertungsangaben: " + incompleteScoring, "4.5 Katalogdaten prüfen", MessageBoxButtons.OK, missingCode + missingName + missingFederation > 0 ? MessageBoxIcon.Warning : MessageBoxIcon.Information);
         }
         void ShowW1805AdministrationHub() { ShowW2530AdministrationHub(); }
-        void ShowW1805Hub(string title, IEnumerable<Tuple<string,EventHandler>> actions) {
+        void ShowW1805Hub(string title, params Tuple<string,EventHandler>[] actions) {
             using (Form form = new Form()) {
                 // A null action list shows just the header and the back button.
                 List<Tuple<string,EventHandler>> items = actions == null ? new List<Tuple<string,EventHandler>>() : actions.ToList();
