@@ -605,7 +605,7 @@ namespace SchiesssportManagerW
                 Tuple.Create<string, EventHandler>("6.4 Sicherung prüfen und einlesen",
                     delegate (object sender, EventArgs e) { RestoreData(); }),
                 Tuple.Create<string, EventHandler>("9.9 " + W2500Text.T("Title"),
-                    delegate (object sender, EventArgs e) { ShowW2500OneDrive(); }),
+                    delegate (object sender, EventArgs e) { ShowW2500CloudFolder(); }),
                 Tuple.Create<string, EventHandler>("5.6 " + W2520LanText.T("Title"),
                     delegate (object sender, EventArgs e) { ShowW2520Lan(); })
             });

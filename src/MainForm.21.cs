@@ -133,7 +133,7 @@ namespace SchiesssportManagerW
                 }
                 else if (target.Equals("onedrive", StringComparison.OrdinalIgnoreCase))
                 {
-                    ShowW2500OneDrive();
+                    ShowW2500CloudFolder();
                 }
                 else if (target.Equals("help", StringComparison.OrdinalIgnoreCase))
                 {

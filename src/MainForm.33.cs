@@ -15,34 +15,41 @@ namespace SchiesssportManagerW
     /// </summary>
     public partial class MainForm : Form
     {
-        private async Task SaveAndApplyW2500()
+        /// <summary>
+        /// The four awaited actions of the cloud-folder dialog (MainForm.W2106.cs), joined into its
+        /// control scope: dialogScope.settingsScope.owner is the form, dialogScope.form the dialog.
+        /// </summary>
+        private sealed partial class CloudControlsScope
         {
-            // Settings are saved first, so the merge gets the values now shown in the form.
-            this.persist();
-            await this.bwl.bwi.bwg.W2500Merge(this.bwl.f, this.bwl.bwi.settings);
-        }
+            private async Task FirstCloudActionAsync()
+            {
+                // Settings are saved first, so the merge gets the values now shown in the form.
+                this.persist();
+                await this.dialogScope.settingsScope.owner.W2500Merge(this.dialogScope.form, this.dialogScope.settingsScope.settings);
+            }
 
-        private async Task BackupW2500()
-        {
-            this.persist();
-            // The status changes only when the backup reports success.
-            if (await this.bwl.bwi.bwg.W2500Backup(this.bwl.f, this.bwl.bwi.settings)) status.Text = W2500Text.T("Verified");
-        }
+            private async Task SecondCloudActionAsync()
+            {
+                this.persist();
+                // The status changes only when the backup reports success.
+                if (await this.dialogScope.settingsScope.owner.W2500Backup(this.dialogScope.form, this.dialogScope.settingsScope.settings)) status.Text = W2500Text.T("Verified");
+            }
 
-        private async Task RestoreW2500()
-        {
-            this.persist();
-            await this.bwl.bwi.bwg.W2500Restore(this.bwl.f, this.bwl.bwi.settings);
-        }
+            private async Task ThirdCloudActionAsync()
+            {
+                this.persist();
+                await this.dialogScope.settingsScope.owner.W2500Restore(this.dialogScope.form, this.dialogScope.settingsScope.settings);
+            }
 
-        private async Task SavePathAndMaybeMergeW2500()
-        {
-            // Read before anything is saved, so it is true only when the stored settings still
-            // have sync off and the checkbox now turns it on.
-            bool restore = !this.bwl.bwi.settings.SyncEnabled && this.sync.Checked;
-            if (this.sync.Checked) this.persist(); else this.saveFlags();
-            // The merge runs only on that off-to-on switch, and only with a non-blank folder.
-            if (restore && !String.IsNullOrWhiteSpace(this.bwl.bwi.settings.Folder)) await this.bwl.bwi.bwg.W2500Merge(this.bwl.f, this.bwl.bwi.settings);
+            private async Task BackupCheckedChangedAsync()
+            {
+                // Read before anything is saved, so it is true only when the stored settings still
+                // have sync off and the checkbox now turns it on.
+                bool restore = !this.dialogScope.settingsScope.settings.SyncEnabled && this.sync.Checked;
+                if (this.sync.Checked) this.persist(); else this.saveFlags();
+                // The merge runs only on that off-to-on switch, and only with a non-blank folder.
+                if (restore && !String.IsNullOrWhiteSpace(this.dialogScope.settingsScope.settings.Folder)) await this.dialogScope.settingsScope.owner.W2500Merge(this.dialogScope.form, this.dialogScope.settingsScope.settings);
+            }
         }
     }
 }
