@@ -8,7 +8,6 @@ using System.Linq;
 using System.Web.Script.Serialization;
 using System.Windows.Forms;
 
-}
 namespace SchiesssportManagerW
 {
     public partial class MainForm
