@@ -238,7 +238,7 @@ namespace SchiesssportManagerW
                 if (viaLan) prepare.Text = W2520LanText.T("Prepare");
                 actions.Controls.AddRange(new Control[] { close, prepare, editEvent });
                 Action refresh = delegate {
-                var selected = shooter.SelectedItem as W1101ShooterChoice;
+                var selected = shooter.SelectedItem as ShooterRow;
                 // The status column prefers "returned", then "exportable", then the event block,
                 // then the missing-mapping block. The row Tag holds the internal session id used
                 // by both buttons.
@@ -248,7 +248,7 @@ namespace SchiesssportManagerW
                 // Exports only the selected session, and only if it is among the shooter's
                 // returnable rows. The grid is refreshed afterwards so the status reflects the
                 // return.
-                prepare.Click += delegate { if (grid.SelectedRows.Count != 1) { W500Localization.ShowMessage(W1101Text.T("ExactlyOne")); return; } var selection = W1101ReturnableRows(shooter.SelectedItem as W1101ShooterChoice).Select(x => x.Data).Where(m => m.InternalSessionId == grid.SelectedRows[0].Tag as string); W1101ExportMobileSelection(selection, W1101StoreNativeReturns(selection), viaLan); refresh(); };
+                prepare.Click += delegate { if (grid.SelectedRows.Count != 1) { W500Localization.ShowMessage(W1101Text.T("ExactlyOne")); return; } var selection = W1101ReturnableRows(shooter.SelectedItem as ShooterRow).Select(x => x.Data).Where(m => m.InternalSessionId == grid.SelectedRows[0].Tag as string); W1101ExportMobileSelection(selection, W1101StoreNativeReturns(selection), viaLan); refresh(); };
                 editEvent.Click += delegate { var selected = grid.SelectedRows.Count == 0 ? null : W1101RecordById(afResultsLookup(), grid.SelectedRows[0].Tag as string); if (selected != null) W1101EditMobileSession(selected); refresh(); };
                 // Both actions that change data are disabled in read-only mode and in multi-user
                 // client mode.

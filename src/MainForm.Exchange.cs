@@ -61,7 +61,7 @@ namespace SchiesssportManagerW
         /// blocks its event; without a known M identity of the shooter nothing is returnable. Via
         /// LAN a row is returnable only while the receiver runs.
         /// </summary>
-        private List<W1101ExchangeRow> W1101PersonalExchangeRows(W1101ShooterChoice shooter, bool viaLan)
+        private List<W1101ExchangeRow> W1101PersonalExchangeRows(ShooterRow shooter, bool viaLan)
         {
             List<W1101ExchangeRow> rows = new List<W1101ExchangeRow>();
             MemberRecord member = shooter == null || shooter.Member == null ? null : (data.Members ?? new List<MemberRecord>()).FirstOrDefault(x => x != null && string.Equals(x.Id, shooter.Member.Id, StringComparison.OrdinalIgnoreCase));
@@ -122,7 +122,7 @@ namespace SchiesssportManagerW
         /// <summary>
         /// The rows that can be returned to M now (file route).
         /// </summary>
-        private List<W1101ExchangeRow> W1101ReturnableRows(W1101ShooterChoice shooter)
+        private List<W1101ExchangeRow> W1101ReturnableRows(ShooterRow shooter)
         {
             return W1101PersonalExchangeRows(shooter, false).Where(x => x.Exportable).ToList();
         }
