@@ -27,7 +27,7 @@ namespace SchiesssportManagerW
             AddProfile(new DisciplineProfile
             {
                 Federation = "DSB", WeaponType = "Kurzwaffe", Code = "2.30", Name = "Olympische Schnellfeuerpistole 25 m", Distance = "25 m", SeriesCount = 12, ShotsPerSeries = 5, MaxPerShot = 10m,
-                Position = "stehend, freihändig, einhändig", Calibers = ".22 l.r. (Short-Pistole gemäß Sportordnung)", TimeText = "je Programmhälfte 2 Serien in 8 s, 2 Serien in 6 s, 2 Serien in 4 s", Targets = "5 Schnellfeuerscheiben 25 m",
+                Position = "stehend, freihändig, einhändig", Calibers = ".22 l.r.", TimeText = "je Programmhälfte 2 Serien in 8 s, 2 Serien in 6 s, 2 Serien in 4 s", Targets = "5 Schnellfeuerscheiben 25 m",
                 Description = "60 Schuss in zwei Programmhälften zu je 30 Schuss; jede Serie mit einem Schuss auf jede der fünf Scheiben.", RuleStatus = "DSB-Sportordnung Stand 01.01.2026 – Ablauf geprüft",
                 DetailLevel = DisciplineDetailLevel.FullyModeled, TotalShotsFired = 60, CountedShots = 60, MaximumResult = 600m,
                 Stages = new List<DisciplineStage>
