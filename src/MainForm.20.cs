@@ -15,8 +15,6 @@ namespace SchiesssportManagerW
 {
     public partial class MainForm : Form
     {
-        private bool readOnlyMode { get; set; }
-
         /// <summary>
         /// Removes only records carrying the fixed demo marking, working on a fresh authoritative
         /// copy rather than the in-memory data. It runs under exclusive maintenance and takes a
@@ -607,7 +605,7 @@ namespace SchiesssportManagerW
                 Tuple.Create<string, EventHandler>("6.4 Sicherung prüfen und einlesen",
                     delegate (object sender, EventArgs e) { RestoreData(); }),
                 Tuple.Create<string, EventHandler>("9.9 " + W2500Text.T("Title"),
-                    delegate (object sender, EventArgs e) { ShowW2500OneDrive(); }),
+                    delegate (object sender, EventArgs e) { ShowW2500CloudFolder(); }),
                 Tuple.Create<string, EventHandler>("5.6 " + W2520LanText.T("Title"),
                     delegate (object sender, EventArgs e) { ShowW2520Lan(); })
             });
