@@ -8,8 +8,8 @@ namespace SchiesssportManagerW
     /// <summary>
     /// The program's main window after the intro. Its buttons are the routes of
     /// MainForm.OpenDashboardTarget. One MainForm(true), made when the dashboard is first shown
-    /// and reused until the dashboard closes, runs the routes unseen (opacity 0, hidden) and is
-    /// also the competition workspace: shown modally over the dashboard, it hides itself again on
+    /// and reused until the dashboard closes, runs the routes unseen (opacity 0) and is also the
+    /// competition workspace: shown modally over the dashboard, it hides itself again on
     /// "← Zurück" or its close box. Closing the dashboard ends the program after the workspace
     /// has saved open input.
     /// </summary>
@@ -108,9 +108,12 @@ namespace SchiesssportManagerW
         static FlowLayoutPanel Column()
         {
             FlowLayoutPanel panel = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true, Margin = new Padding(0, 0, 12, 0) };
-            panel.ClientSizeChanged += delegate { foreach (Control child in panel.Controls) child.Width = Math.Max(200, panel.ClientSize.Width - 10); };
+            panel.ClientSizeChanged += delegate { foreach (Control child in panel.Controls) child.Width = ButtonWidth(panel); };
             return panel;
         }
+
+        /// <summary>Room is kept for the vertical scroll bar, so no horizontal one is needed.</summary>
+        static int ButtonWidth(FlowLayoutPanel panel) { return Math.Max(200, panel.ClientSize.Width - SystemInformation.VerticalScrollBarWidth - 8); }
 
         /// <summary>
         /// Adds a route button. navigation names the optional area (W1101UiSettings) that may
@@ -118,7 +121,7 @@ namespace SchiesssportManagerW
         /// </summary>
         Button Add(FlowLayoutPanel panel, string caption, string route, string navigation)
         {
-            Button button = new Button { Text = caption, Height = 40, Width = Math.Max(200, panel.ClientSize.Width - 10), Margin = new Padding(3), TextAlign = ContentAlignment.MiddleLeft, Padding = new Padding(8, 0, 0, 0) };
+            Button button = new Button { Text = caption, Height = 36, Width = ButtonWidth(panel), Margin = new Padding(2), TextAlign = ContentAlignment.MiddleLeft, Padding = new Padding(8, 0, 0, 0) };
             if (route != null) button.Click += delegate { Open(route); };
             panel.Controls.Add(button);
             if (navigation != null) W1101UiSettings.RegisterNavigation(button, navigation);
@@ -137,9 +140,16 @@ namespace SchiesssportManagerW
                 host = new MainForm(true) { Opacity = 0 };
                 host.EnableDashboardReuse();
                 // A route that leads into the workspace leaves its section pending; it is
-                // scrolled to once the workspace is in front.
+                // scrolled to once the workspace is in front. Mono can leave a form that owned a
+                // dialog disabled when it is next shown modally, so a shown workspace is enabled.
                 MainForm created = host;
-                created.Activated += delegate { if (created.HasPendingW1805Workspace) created.BeginInvoke((Action)created.ActivatePendingW1805Workspace); };
+                EventHandler settle = delegate
+                {
+                    if (!created.Visible) return;
+                    if (!created.Enabled) created.Enabled = true;
+                    if (created.HasPendingW1805Workspace) created.BeginInvoke((Action)created.ActivatePendingW1805Workspace);
+                };
+                created.VisibleChanged += settle; created.Activated += settle;
             }
             catch (Exception ex)
             {
@@ -151,15 +161,20 @@ namespace SchiesssportManagerW
         }
 
         /// <summary>
-        /// Runs a route on the unseen workspace. Dialogs it opens are owned by the workspace; a
-        /// route into a workspace section (3.1, 3.2 ...) shows the workspace afterwards.
+        /// Runs a route on the unseen workspace. Dialogs it opens are owned by the workspace (a
+        /// hidden owner would hide them under Mono), so it is shown for the route, fully
+        /// transparent, on the dashboard's place, and hidden again afterwards. A route into a
+        /// workspace section (3.1, 3.2 ...) shows the workspace.
         /// </summary>
         void Open(string route)
         {
             MainForm workspace = Host();
             if (workspace == null) return;
             workspace.Opacity = 0;
-            workspace.OpenDashboardTarget(route);
+            workspace.WindowState = FormWindowState.Normal; workspace.Bounds = Bounds;
+            workspace.Show(); Activate();
+            try { workspace.OpenDashboardTarget(route); }
+            finally { if (!workspace.IsDisposed) workspace.Hide(); }
             if (!workspace.IsDisposed && workspace.HasPendingW1805Workspace) ShowWorkspace();
             RefreshStatus();
         }
@@ -169,16 +184,17 @@ namespace SchiesssportManagerW
             MainForm workspace = Host();
             if (workspace == null || workspace.Visible) return;
             workspace.PrepareForFirstDisplay();
-            workspace.Opacity = 1;
-            // Returns when the workspace hides itself.
+            workspace.Opacity = 1; workspace.WindowState = FormWindowState.Maximized;
+            // Returns when the workspace hides itself. Mono then leaves the owner disabled.
             workspace.ShowDialog(this);
+            Enabled = true;
             RefreshStatus();
         }
 
         void RefreshStatus()
         {
             if (status == null || status.IsDisposed) return;
-            status.Text = W400Edition.VersionText + (host == null ? "" : " · " + W6400Text.NetworkRoleText(W6100MultiUser.ActiveRole) + (string.IsNullOrWhiteSpace(W6100MultiUser.StatusMessage) ? "" : " · " + W6100MultiUser.StatusMessage));
+            status.Text = W400Edition.VersionText + (host == null ? "" : " · " + W6100MultiUser.StatusMessage);
         }
 
         protected override void OnFormClosing(FormClosingEventArgs e)
