@@ -65,13 +65,21 @@ namespace SchiesssportManagerW
             if (File.Exists(path)) File.Replace(temporary, path, null, true); else File.Move(temporary, path);
         }
 
+        /// <summary>The German captions of the W1101 dialog buttons by key.</summary>
+        static readonly Dictionary<string, string> Captions = new Dictionary<string, string>
+        {
+            { "Close", "Schließen" }, { "ReturnToM", "An M zurückgeben" }, { "EditEvent", "Veranstaltung bearbeiten" },
+            { "PrintPdf", "Drucken / PDF" }, { "ExportCsv", "CSV exportieren" }
+        };
+
         /// <summary>
-        /// The buttons of the W1101 dialogs: the caption comes from W1101Text by key, e.g.
-        /// "Close" or "PrintPdf", and is already translated.
+        /// A button of the W1101 dialogs by key, e.g. "Close" or "PrintPdf". The caption is German
+        /// and is translated with the dialog, like the program's other captions.
         /// </summary>
         internal static Button NewButton(string key)
         {
-            return new Button { Text = W1101Text.T(key), AutoSize = true, MinimumSize = new Size(130, 40), Margin = new Padding(6), Tag = "NO_LOCALIZE" };
+            string caption;
+            return new Button { Text = Captions.TryGetValue(key, out caption) ? caption : key, AutoSize = true, MinimumSize = new Size(130, 40), Margin = new Padding(6) };
         }
 
         /// <summary>
