@@ -33,6 +33,9 @@ namespace SchiesssportManagerW
             EventHandler rebuild = delegate { Build(); };
             W500Localization.LanguageChanged += rebuild;
             FormClosed += delegate { W500Localization.LanguageChanged -= rebuild; };
+            // A rebuild while a dialog disables the dashboard takes the muted colours of disabled
+            // controls; they are themed again once it is enabled.
+            EnabledChanged += delegate { if (Enabled) W400ThemeManager.ApplyNow(this); };
             Shown += delegate
             {
                 // The workspace loads the data, evaluates the trial and starts the multi-user
