@@ -64,7 +64,7 @@ namespace SchiesssportManagerW
             root.Controls.Add(Heading("1 Arbeiten"), 0, 1); root.Controls.Add(Heading("2 Grunddaten, Einstellungen und Verwaltung"), 1, 1);
 
             FlowLayoutPanel work = Column(), administration = Column();
-            Button workspace = Add(work, "1.1 Wettkampf und Ergebnisse bearbeiten", null, null);
+            Button workspace = Add(work, "1.1 Wettkampf öffnen und Grunddaten erfassen", null, null);
             workspace.Click += delegate { ShowWorkspace(); };
             Add(work, "1.2 Ergebnisse und Auswertungen", "analysis", null);
             Add(work, "3.1 Ergebniserfassung - W-03", "entry", null);
