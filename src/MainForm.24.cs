@@ -87,7 +87,7 @@ namespace SchiesssportManagerW
 
         private void ImportW1800SubmissionPackages()
         {
-            using (OpenFileDialog open = new OpenFileDialog { Filter = "W-Starteraustausch (*.wsx)|*.wsx", Multiselect = true, Title = W1800Text.T("Starterliste einlesen") })
+            using (OpenFileDialog open = new OpenFileDialog { Filter = "W-Starteraustausch (*.wss;*.wsx)|*.wss;*.wsx", Multiselect = true, Title = W1800Text.T("Starterliste einlesen") })
             {
                 if (open.ShowDialog(this) != DialogResult.OK) return; int imported = 0, changed = 0, removed = 0, rejected = 0;
                 foreach (string file in open.FileNames)

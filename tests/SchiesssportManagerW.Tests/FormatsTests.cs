@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using Xunit;
@@ -55,6 +56,26 @@ namespace SchiesssportManagerW.Tests
             Assert.Equal(Members().Select(W2510FormatsCore.MemberFields), W2510FormatsCore.ReadMembersJson(Path.Combine(dir, "m.json")).Select(r => r.Fields.ToDictionary(x => x.Key, x => x.Value)));
             File.WriteAllText(Path.Combine(dir, "x.json"), "{\"schema\":\"W-RESULTS-1\",\"members\":[]}");
             Assert.Throws<InvalidDataException>(() => W2510FormatsCore.ReadMembersJson(Path.Combine(dir, "x.json")));
+        }
+
+        [Fact]
+        public void XlsxFromExcelWithSharedStringsGapsAndDateStyleIsRead()
+        {
+            // Excel writes shared and rich-text strings, skips empty cells and marks dates by style only.
+            string path = Path.Combine(dir, "excel.xlsx"), ns = "xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\"";
+            var parts = new Dictionary<string, string>
+            {
+                { "xl/workbook.xml", "<workbook " + ns + " xmlns:r=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships\"><sheets><sheet name=\"Tabelle1\" r:id=\"rId3\"/></sheets></workbook>" },
+                { "xl/_rels/workbook.xml.rels", "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId3\" Target=\"/xl/worksheets/s.xml\"/></Relationships>" },
+                { "xl/sharedStrings.xml", "<sst " + ns + "><si><t>Vorname</t></si><si><r><t>Nach</t></r><r><t>name</t></r><rPh><t>x</t></rPh></si><si><t>Geburtsdatum</t></si><si><t>Anna</t></si></sst>" },
+                { "xl/styles.xml", "<styleSheet " + ns + "><numFmts><numFmt numFmtId=\"165\" formatCode=\"dd/mm/yyyy;@\"/></numFmts><cellXfs><xf numFmtId=\"0\"/><xf numFmtId=\"165\"/></cellXfs></styleSheet>" },
+                { "xl/worksheets/s.xml", "<worksheet " + ns + "><sheetData><row r=\"1\"><c r=\"A1\" t=\"s\"><v>0</v></c><c r=\"B1\" t=\"s\"><v>1</v></c><c r=\"D1\" t=\"s\"><v>2</v></c></row><row r=\"3\"><c r=\"A3\" t=\"s\"><v>3</v></c><c r=\"D3\" s=\"1\"><v>32874</v></c></row></sheetData></worksheet>" }
+            };
+            using (var zip = ZipFile.Open(path, ZipArchiveMode.Create)) foreach (var part in parts) using (var w = new StreamWriter(zip.CreateEntry(part.Key).Open())) w.Write(part.Value);
+            W2510Table table = W2510FormatsCore.ReadXlsx(path, "Tabelle1");
+            Assert.Equal(new[] { "Vorname", "Nachname", "", "Geburtsdatum" }, table.Headers);
+            Assert.Equal(new[] { "Anna", "", "", "01.01.1990" }, table.Rows.Single());
+            Assert.Equal(new Dictionary<string, int> { { "FirstName", 0 }, { "LastName", 1 }, { "BirthDate", 3 } }, W2510FormatsCore.GuessMapping(table));
         }
 
         static W2510ImportRow Row(int number, params string[] pairs)
