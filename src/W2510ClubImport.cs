@@ -229,11 +229,13 @@ namespace SchiesssportManagerW
                 try { long g; AppData now = W6100MultiUser.LoadAuthoritativeData(out g); W31ClubDirectoryTools.EnsureDefaults(now); untouched = W2510ClubImportPlan.Fingerprint(now) == plan.BaseFingerprint; } catch { }
                 throw new W2510ClubCommitException(ex.Message, !untouched, ex);
             }
-            bool confirmed = W2510ClubImportPlan.Fingerprint(saved) == W2510ClubImportPlan.Fingerprint(candidate);
+            // The stored state is read back; only a newer save by someone else excuses a difference.
+            long savedGeneration = W6100MultiUser.KnownGeneration, readGeneration = savedGeneration; bool confirmed = false;
+            try { AppData back = W6100MultiUser.LoadAuthoritativeData(out readGeneration); W31ClubDirectoryTools.EnsureDefaults(back); confirmed = readGeneration != savedGeneration || W2510ClubImportPlan.Fingerprint(back) == W2510ClubImportPlan.Fingerprint(candidate); } catch { }
             int updated = plan.Rows.Count(x => !x.IsNew && !x.Locked && x.Decision == W2510ClubDecision.Apply && x.Status != "Identical");
             return new W2510ClubCommitResult
             {
-                Generation = W6100MultiUser.KnownGeneration, WriteBlocked = !confirmed,
+                Generation = savedGeneration, WriteBlocked = !confirmed,
                 EditorCopy = W6100MultiUser.CloneForTransaction(saved), OtherEditorCopy = W6100MultiUser.CloneForTransaction(saved),
                 Receipt = W2510ClubCommitText.Committed + "\r\n" + W2510ClubText.T("New") + ": " + added.Count + "\r\n" + W2510ClubText.T("Update") + ": " + updated
                     + "\r\n" + W2510ClubText.T("Backup") + ": " + backup + (confirmed ? "" : "\r\n" + W2510ClubText.T("Unconfirmed"))
