@@ -13,7 +13,7 @@ namespace SchiesssportManagerW
     {
         internal int Number;
         internal string Name = "";
-        /// <summary>New, Update, Identical, Duplicate or Invalid (a W2510ClubText key).</summary>
+        /// <summary>New, Different, Identical, Duplicate or Invalid (a W2510ClubText key).</summary>
         internal string Status = "";
         internal bool IsNew;
         internal bool Locked;
@@ -56,7 +56,7 @@ namespace SchiesssportManagerW
             var keys = table.Headers.Select(h => new string((h ?? "").ToLowerInvariant().Replace("ü", "ue").Where(char.IsLetterOrDigit).ToArray())).ToList();
             var columns = new Dictionary<string, int>();
             for (int f = 0; f < Fields.Length; f++) { int i = keys.FindIndex(k => Headers[f].Contains(k)); if (i >= 0 && !columns.ContainsValue(i)) columns[Fields[f]] = i; }
-            if (!columns.ContainsKey("Name")) throw new InvalidDataException(W2510ClubText.T("NoName"));
+            if (!columns.ContainsKey("Name")) throw new InvalidDataException(W500Localization.ProgramText("Die Vereinsliste hat keine Spalte „Verein“ oder „Name“."));
             var seen = new HashSet<string>(StringComparer.Ordinal);
             for (int r = 0; r < table.Rows.Count; r++)
             {
@@ -68,7 +68,7 @@ namespace SchiesssportManagerW
                 if (key == "" || !seen.Add(key)) { row.Status = key == "" ? "Invalid" : "Duplicate"; row.Locked = true; row.Decision = W2510ClubDecision.Keep; }
                 else if (match == null) { row.Status = "New"; row.Decision = W2510ClubDecision.Apply; }
                 else if (Differences(match, v).Count == 0) { row.Status = "Identical"; row.Decision = W2510ClubDecision.Keep; }
-                else { row.Status = "Update"; row.Decision = W2510ClubDecision.Unresolved; }
+                else { row.Status = "Different"; row.Decision = W2510ClubDecision.Unresolved; }
                 Rows.Add(row); values[row] = v;
                 if (match != null) matches[row] = match;
             }
@@ -129,9 +129,9 @@ namespace SchiesssportManagerW
         /// </summary>
         internal void BuildCandidate()
         {
-            if (Rows.Any(x => !x.Locked && x.Decision == W2510ClubDecision.Unresolved)) throw new InvalidOperationException(W2510ClubText.T("Unresolved"));
+            if (Rows.Any(x => !x.Locked && x.Decision == W2510ClubDecision.Unresolved)) throw new InvalidOperationException(W2510ClubText.T("Instruction"));
             var chosen = Rows.Where(x => !x.Locked && x.Decision == W2510ClubDecision.Apply && x.Status != "Identical").ToList();
-            if (chosen.Count == 0) throw new InvalidOperationException(W2510ClubText.T("Nothing"));
+            if (chosen.Count == 0) throw new InvalidOperationException(W500Localization.ProgramText("Die Vereinsliste enthält keine zu übernehmenden Änderungen."));
             List<ClubDirectoryRecord> list = W2510ClubCommit.Clone(directory);
             foreach (W2510ClubImportRow row in chosen)
             {
@@ -232,13 +232,11 @@ namespace SchiesssportManagerW
             // The stored state is read back; only a newer save by someone else excuses a difference.
             long savedGeneration = W6100MultiUser.KnownGeneration, readGeneration = savedGeneration; bool confirmed = false;
             try { AppData back = W6100MultiUser.LoadAuthoritativeData(out readGeneration); W31ClubDirectoryTools.EnsureDefaults(back); confirmed = readGeneration != savedGeneration || W2510ClubImportPlan.Fingerprint(back) == W2510ClubImportPlan.Fingerprint(candidate); } catch { }
-            int updated = plan.Rows.Count(x => !x.IsNew && !x.Locked && x.Decision == W2510ClubDecision.Apply && x.Status != "Identical");
             return new W2510ClubCommitResult
             {
                 Generation = savedGeneration, WriteBlocked = !confirmed,
                 EditorCopy = W6100MultiUser.CloneForTransaction(saved), OtherEditorCopy = W6100MultiUser.CloneForTransaction(saved),
-                Receipt = W2510ClubCommitText.Committed + "\r\n" + W2510ClubText.T("New") + ": " + added.Count + "\r\n" + W2510ClubText.T("Update") + ": " + updated
-                    + "\r\n" + W2510ClubText.T("Backup") + ": " + backup + (confirmed ? "" : "\r\n" + W2510ClubText.T("Unconfirmed"))
+                Receipt = W2510FormatsText.T("Done") + " " + backup + "\r\n" + W2510ClubImportUi.Summary(plan) + (confirmed ? "" : "\r\n" + W500Localization.ProgramText("Der gespeicherte Stand konnte nicht bestätigt werden. Weitere Änderungen bleiben bis zum Neustart gesperrt."))
             };
         }
 

@@ -72,7 +72,7 @@ namespace SchiesssportManagerW
         /// </summary>
         internal static List<W2510ImportRow> Map(W2510Table table, Dictionary<string, int> map)
         {
-            if (!map.ContainsKey("FirstName") || !map.ContainsKey("LastName")) throw new InvalidDataException(T("Required"));
+            if (!map.ContainsKey("FirstName") || !map.ContainsKey("LastName")) throw new InvalidDataException(W500Localization.ProgramText("Vorname und Nachname müssen angegeben und einer Spalte zugeordnet sein."));
             if (map.Any(x => Array.IndexOf(Fields, x.Key) < 0 || x.Value < 0 || x.Value >= table.Headers.Count) || map.Values.Distinct().Count() != map.Count) throw new InvalidDataException(T("Columns"));
             var rows = new List<W2510ImportRow>();
             for (int i = 0; i < table.Rows.Count; i++)
@@ -149,10 +149,10 @@ namespace SchiesssportManagerW
             foreach (W2510ImportRow row in rows)
             {
                 string prefix = T("Row") + " " + row.Number.ToString(Inv) + ": ";
-                if (Get(row, "FirstName") == "" || Get(row, "LastName") == "") { plan.Errors.Add(prefix + T("Required")); continue; }
+                if (Get(row, "FirstName") == "" || Get(row, "LastName") == "") { plan.Errors.Add(prefix + W500Localization.ProgramText("Vorname und Nachname müssen angegeben und einer Spalte zugeordnet sein.")); continue; }
                 MemberRecord match = FindMember(data, row);
                 string key = match != null ? match.Id : Get(row, "Id"); int first;
-                if (key != "" && claimed.TryGetValue(key, out first)) { plan.Errors.Add(prefix + T("Duplicate") + " (" + T("Row") + " " + first.ToString(Inv) + ")"); continue; }
+                if (key != "" && claimed.TryGetValue(key, out first)) { plan.Errors.Add(prefix + W500Localization.ProgramText("Dieser Eintrag kommt in der Datei mehrfach vor") + " (" + T("Row") + " " + first.ToString(Inv) + ")"); continue; }
                 if (key != "") claimed[key] = row.Number;
                 Dictionary<string, string> stored = match == null ? null : MemberFields(match);
                 bool same = stored != null && row.Fields.Where(x => x.Key != "Id" && !string.IsNullOrWhiteSpace(x.Value)).All(x => Normalize(x.Key, x.Value) == stored[x.Key]);

@@ -200,7 +200,7 @@ namespace SchiesssportManagerW
                         table = W2510FormatsCore.ReadCsv(dialog.FileName, new[] { ';', ',', '\t' }.OrderByDescending(c => first.Count(x => x == c)).First());
                     }
                     var plan = new W2510ClubImportPlan(loadSnapshot(), table);
-                    if (plan.Rows.Count == 0) throw new InvalidDataException(W2510ClubText.T("Nothing"));
+                    if (plan.Rows.Count == 0) throw new InvalidDataException(W500Localization.ProgramText("Die Vereinsliste enthält keine zu übernehmenden Änderungen."));
                     if (!W2510ClubImportUi.Review(this, plan)) return;
                     string receipt = commit(plan);
                     LoadGrid();

@@ -94,7 +94,7 @@ namespace SchiesssportManagerW.Tests
             Assert.Equal(fingerprint, W2510ClubImportPlan.Fingerprint(data));
             var table = new W2510Table { Headers = { "Verein", "Ort", "E-Mail" }, Rows = { new List<string> { "sv nord", "Neu", "" }, new List<string> { "Schützengilde Köln", "", "" }, new List<string> { "SV Ost", "Ostdorf", "ost@example.org" }, new List<string> { "SV Ost", "", "" }, new List<string> { "", "x", "" } } };
             var plan = new W2510ClubImportPlan(data, table);
-            Assert.Equal(new[] { "Update", "Identical", "New", "Duplicate", "Invalid" }, plan.Rows.Select(x => x.Status));
+            Assert.Equal(new[] { "Different", "Identical", "New", "Duplicate", "Invalid" }, plan.Rows.Select(x => x.Status));
             var diff = plan.PreviewDifferences(plan.Rows[0]);
             Assert.Equal(new[] { "Name:SV Nord:sv nord", "City:Alt:Neu" }, diff.Select(x => x.Field + ":" + x.Before + ":" + x.After));
             Assert.Throws<InvalidOperationException>(() => plan.BuildCandidate());
