@@ -468,12 +468,6 @@ namespace SchiesssportManagerW
         }
     }
 
-    /// <summary>Lets sheet builders add a row as separate values: sheet.Rows.Add(a, b, c).</summary>
-    internal static class W2510SheetRows
-    {
-        internal static void Add(this List<object[]> rows, params object[] values) { rows.Add(values); }
-    }
-
     /// <summary>
     /// Reads the Excel registration (MainForm.15.cs): sheet "Meldung" with the labels Wettkampf,
     /// Datum and Gastverein in column A and their values in column B; sheet "Schützen" and sheet

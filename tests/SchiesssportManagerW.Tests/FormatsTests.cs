@@ -40,7 +40,7 @@ namespace SchiesssportManagerW.Tests
             var sheet = new W2510Sheet { Name = W2510FormatsText.T("Members"), Headers = W2510FormatsCore.Fields.Select(W2510FormatsText.T).ToArray(), Widths = new double[] { 35, 19 } };
             foreach (var m in Members()) { var v = W2510FormatsCore.MemberFields(m); sheet.Rows.Add(W2510FormatsCore.Fields.Select(x => (object)v[x]).ToArray()); }
             var notes = new W2510Sheet { Name = "Notes", Headers = new[] { "Field", "After" } };
-            notes.Rows.Add("Datum", new DateTime(2025, 3, 4, 10, 30, 0));
+            notes.Rows.Add(new object[] { "Datum", new DateTime(2025, 3, 4, 10, 30, 0) });
             W2510FormatsCore.WriteXlsx(xlsx, new List<W2510Sheet> { sheet, notes });
             Assert.Equal(new[] { sheet.Name, "Notes" }, W2510FormatsCore.SheetNames(xlsx));
             AssertMembers(W2510FormatsCore.ReadXlsx(xlsx, sheet.Name));
@@ -120,11 +120,11 @@ namespace SchiesssportManagerW.Tests
         {
             string path = Path.Combine(dir, "meldung.xlsx");
             var head = new W2510Sheet { Name = "Meldung", Headers = new[] { "Feld", "Wert" } };
-            head.Rows.Add("Wettkampf:", "Frühjahrspokal"); head.Rows.Add("Datum", new DateTime(2025, 5, 17)); head.Rows.Add("Gastverein", "SV Gast");
+            head.Rows.Add(new object[] { "Wettkampf:", "Frühjahrspokal" }); head.Rows.Add(new object[] { "Datum", new DateTime(2025, 5, 17) }); head.Rows.Add(new object[] { "Gastverein", "SV Gast" });
             var shooters = new W2510Sheet { Name = "Schützen", Headers = new[] { "Melde-ID", "Vorname *", "Nachname *", "Geburtsdatum" } };
-            shooters.Rows.Add("1", "Anna", "Müller", "01.02.1990"); shooters.Rows.Add(null, null, null, null); shooters.Rows.Add("2", "Bernd", "Schulz", "");
+            shooters.Rows.Add(new object[] { "1", "Anna", "Müller", "01.02.1990" }); shooters.Rows.Add(new object[] { null, null, null, null }); shooters.Rows.Add(new object[] { "2", "Bernd", "Schulz", "" });
             var starts = new W2510Sheet { Name = "Starts", Headers = new[] { "Melde-ID", "Disziplin", "Mannschaft" } };
-            starts.Rows.Add(1, "KK 50", "A");
+            starts.Rows.Add(new object[] { 1, "KK 50", "A" });
             W2510FormatsCore.WriteXlsx(path, new List<W2510Sheet> { head, shooters, starts });
             RegistrationImportFile file = XlsxLite.ReadRegistrationTemplate(path);
             Assert.Equal(new object[] { "Frühjahrspokal", new DateTime(2025, 5, 17), "SV Gast" }, new object[] { file.CompetitionName, file.CompetitionDate, file.GuestClub });
