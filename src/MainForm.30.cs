@@ -32,10 +32,11 @@ namespace SchiesssportManagerW {
                 layout.RowStyles.Add(new RowStyle(SizeType.Absolute, 35));
                 var hint = new Label { Text = W2520LanText.T("Hint"), Dock = DockStyle.Fill, Tag = "NO_LOCALIZE" };
                 var address = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Dock = DockStyle.Fill, Tag = "NO_LOCALIZE" };
-                // Offers only private addresses of interfaces that are up. Several interfaces can
-                // share an address, so duplicates are skipped.
+                // Offers only private addresses of interfaces that are up (loopback counts as up:
+                // Mono reports it as Unknown; PrivateAddress admits it only with W_LOOPBACK=1).
+                // Several interfaces can share an address, so duplicates are skipped.
                 foreach (var item in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
-                    .Where(x => x.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up))
+                    .Where(x => x.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up || x.NetworkInterfaceType == System.Net.NetworkInformation.NetworkInterfaceType.Loopback))
                     foreach (var ip in item.GetIPProperties().UnicastAddresses)
                         if (W2520LanServer.PrivateAddress(ip.Address, false) && !address.Items.Contains(ip.Address.ToString())) address.Items.Add(ip.Address.ToString());
                 if (address.Items.Count > 0) address.SelectedIndex = 0;
