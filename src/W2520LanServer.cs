@@ -7,7 +7,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Web.Script.Serialization;
 
 namespace SchiesssportManagerW
 {
@@ -186,8 +185,7 @@ namespace SchiesssportManagerW
 
         static void CheckJson(string payload)
         {
-            if (!(new JavaScriptSerializer { MaxJsonLength = int.MaxValue }.DeserializeObject(payload) is Dictionary<string, object>))
-                throw new InvalidDataException("Das Paket ist kein JSON-Objekt.");
+            if (SmxJsonParser.Parse(payload).Kind != SmxJsonKind.Object) throw new InvalidDataException("Das Paket ist kein JSON-Objekt.");
         }
 
         static string ReadLine(Stream stream)
