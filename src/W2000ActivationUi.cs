@@ -120,7 +120,7 @@ internal static class W2000ActivationUi {
         if(!managingFull) {
         // A deactivated installation may not create a request. The confirmation defaults to
         // Cancel, so pressing Enter does not replace an existing request.
-        button(L("Neue Anfrage erstellen","Создать новый запрос","Create new request","Nieuwe aanvraag maken","Créer une demande","Crear nueva solicitud","Criar novo pedido","Νέο αίτημα"),delegate{ if(W1101LicenseMove.IsDeactivated) throw new InvalidOperationException(W1130GuideWords.T("MoveHelp")); if(MessageBox.Show(form,Info,Title,MessageBoxButtons.OKCancel,MessageBoxIcon.Information,MessageBoxDefaultButton.Button2)!=DialogResult.OK) return; pending=store.PrepareRequest(collect(),installation,"2.0.0","A02533",(int)seats.Value,boxes["Proof"].Text,true,W6320Activation.VerifiedPersonalIdentity,move.Checked); });
+        button(L("Neue Anfrage erstellen","Создать новый запрос","Create new request","Nieuwe aanvraag maken","Créer une demande","Crear nueva solicitud","Criar novo pedido","Νέο αίτημα"),delegate{ if(W1101LicenseMove.IsDeactivated) throw new InvalidOperationException(W1130GuideWords.T("MoveHelp")); if(MessageBox.Show(form,Info,Title,MessageBoxButtons.OKCancel,MessageBoxIcon.Information,MessageBoxDefaultButton.Button2)!=DialogResult.OK) return; pending=store.PrepareRequest(collect(),installation,W1703EditionConfig.UpdateTransportVersion,"A02533",(int)seats.Value,boxes["Proof"].Text,true,W6320Activation.VerifiedPersonalIdentity,move.Checked); });
         // Export reloads the pending request and fails with the current status text when there is
         // none. It returns null when the save dialog is cancelled, and the file path after a
         // successful export.
