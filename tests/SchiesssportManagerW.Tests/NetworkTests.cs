@@ -17,9 +17,8 @@ namespace SchiesssportManagerW.Tests
 
         public void Dispose()
         {
-            W6100MultiUser.Initialize(Path.Combine(folder, "w-wettkaempfe.xml"), Path.Combine(folder, "gemeinsame-stammdaten.xml"));
             File.Delete(Path.Combine(folder, W6100NetworkSettings.FileName));
-            W6100MultiUser.Initialize(Path.Combine(folder, "w-wettkaempfe.xml"), Path.Combine(folder, "gemeinsame-stammdaten.xml"));
+            Start(null);
             try { Directory.Delete(folder, true); } catch { }
         }
 
