@@ -103,5 +103,25 @@ namespace SchiesssportManagerW.Tests
             Assert.Equal(new[] { "Alt", "", "Ostdorf" }, plan.Candidate.Select(x => x.City));
             Assert.Equal(fingerprint, W2510ClubImportPlan.Fingerprint(data));
         }
+        [Fact]
+        public void ClubListImportIsCommittedToTheStoredDataAndAdopted()
+        {
+            W6100MultiUser.Initialize(Path.Combine(dir, "w-wettkaempfe.xml"), Path.Combine(dir, "gemeinsame-stammdaten.xml"));
+            long generation; AppData stored = W6100MultiUser.LoadAuthoritativeData(out generation);
+            stored.Clubs.Add("SV Nord"); W31ClubDirectoryTools.EnsureDefaults(stored);
+            W6100MultiUser.SaveAuthoritativeData(stored, generation);
+            AppData editor = W6100MultiUser.CloneForTransaction(stored); int verified = 0;
+            var table = new W2510Table { Headers = { "Verein", "Ort" }, Rows = { new List<string> { "SV Nord", "Nordstadt" }, new List<string> { "SV Ost", "Ostdorf" } } };
+            var plan = new W2510ClubImportPlan(W2510ClubCommit.LoadSnapshot(editor, dir, x => verified++), table);
+            plan.Rows[0].Decision = W2510ClubDecision.Apply;
+            var result = W2510ClubCommit.Commit(plan, editor, dir, x => verified++);
+            Assert.Equal(new object[] { 2, false, W6100MultiUser.KnownGeneration }, new object[] { verified, result.WriteBlocked, result.Generation });
+            Assert.Equal(new[] { "Nordstadt", "Ostdorf" }, W6100MultiUser.LoadAuthoritativeData().ClubDirectory.Select(x => x.City));
+            Assert.Single(Directory.GetFiles(Path.Combine(dir, "Import-Sicherungen"), "*.xml"));
+            W2510ClubCommit.AdoptPreparedClubSections(editor, result.EditorCopy);
+            Assert.Contains("SV Ost", editor.Clubs);
+            // The same plan again meets changed club data: refused, and nothing is written or blocked.
+            Assert.False(Assert.Throws<W2510ClubCommitException>(() => W2510ClubCommit.Commit(plan, editor, dir, x => { })).WriteBlocked);
+        }
     }
 }
