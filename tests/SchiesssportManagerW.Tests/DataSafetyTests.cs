@@ -97,5 +97,39 @@ namespace SchiesssportManagerW.Tests
             data.Settings.K2DemoDataProvisioned = false;
             Assert.Equal(before, Xml(data));
         }
+
+        [Fact]
+        public void MaintenanceCentreRecordsBackupsAndWritesVerifiedReports()
+        {
+            string backup = Path.Combine(folder, "b.xml");
+            W6100DataSafety.SaveVerifiedFullBackup(Sample(), backup);
+            string error;
+            Assert.True(W6400OperationStore.RecordBackup(folder, true, backup, out error), error);
+            string summary = W6400ReportBuilder.BuildMaintenanceSummary(folder, backup, Path.Combine(folder, "fehlt.xml"), Sample());
+            Assert.Contains("geprüft: " + backup, summary);
+            Assert.Contains("1 Wettkämpfe · 1 Teilnehmer", summary);
+            W6400StatusReport report = W6400ReportBuilder.BuildInstalledStatus(folder, Sample());
+            report.CompleteText += "<script>&";
+            string html = Path.Combine(folder, "status.html");
+            string hash = W6400ReportBuilder.WriteVerifiedTextFile(html, W6400ReportBuilder.ToPrintableHtml(report), false);
+            Assert.Equal(Sha(File.ReadAllBytes(html)), hash);
+            Assert.Contains("&lt;script&gt;&amp;", File.ReadAllText(html));
+        }
+
+        [Fact]
+        public void OlderClubNamesBecomeOrganizationsAndMembershipsOnce()
+        {
+            AppData data = Sample();
+            data.Clubs.Add("SV Alt");
+            W3DataTools.EnsureW3Data(data);
+            W3DataTools.EnsureW3Data(data);
+            Assert.Equal(new[] { "ORG-0001", "ORG-0002" }, data.Organizations.Select(x => x.OrganizationCode));
+            Assert.Same(data.Organizations[1], W3DataTools.FindByName(data, " sv echt "));
+            MembershipRecord membership = data.Memberships.Single();
+            Assert.True(membership.IsPrimary && membership.MemberId == data.Members[0].Id && membership.OrganizationId == data.Organizations[1].Id);
+            Assert.Equal("ORG-0003", W3DataTools.NextOrganizationCode(data));
+            data.Members[0].UserCode = "W-DEMO-0007";
+            Assert.Equal("W-DEMO-0008", W3DataTools.NextUserCode(data, "W-DEMO"));
+        }
     }
 }

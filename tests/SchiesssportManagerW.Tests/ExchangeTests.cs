@@ -38,6 +38,24 @@ namespace SchiesssportManagerW.Tests
 
             File.WriteAllText(file, File.ReadAllText(file).Replace("Freies Gewehr", "Freies Gewehx"));
             Assert.Throws<InvalidDataException>(() => W6400FreeDisciplineService.Import(file, new List<CustomDisciplineRecord>(), false));
+
+            // Another customer's record: a note edit stays in place, a changed rule becomes this
+            // customer's variant and leaves the original as it was.
+            other[1].OwnerCustomerId = "FREMDER-VEREIN";
+            string originalHash = W6400FreeDisciplineService.SemanticHash(other[1]);
+            CustomDisciplineRecord note = W6400FreeDisciplineService.CloneRecords(other)[1];
+            note.Note = "nur Bemerkung";
+            Assert.Same(other[1], W6400FreeDisciplineService.SaveEditedRecord(other, other[1], note, out foreign));
+            Assert.False(foreign);
+            CustomDisciplineRecord rule = W6400FreeDisciplineService.CloneRecords(other)[1];
+            rule.SeriesCount = 6;
+            CustomDisciplineRecord variant = W6400FreeDisciplineService.SaveEditedRecord(other, other[1], rule, out foreign);
+            Assert.True(foreign);
+            Assert.Equal(other[1].DisciplineId, variant.OriginDisciplineId);
+            Assert.True(W6400FreeDisciplineService.IsOwnedByCurrentCustomer(variant));
+            Assert.Equal(originalHash, W6400FreeDisciplineService.SemanticHash(other[1]));
+            Assert.Equal(3, other.Count);
+            Assert.Equal(2, other.Count(W6400FreeDisciplineService.IsSubmittedByCurrentCustomer));
         }
 
         [Fact]
