@@ -125,6 +125,28 @@ namespace SchiesssportManagerW
         }
 
         /// <summary>
+        /// Closing with unsaved edits asks first: Yes saves (a failed save keeps the form open),
+        /// No puts the records back as they were when the form opened.
+        /// </summary>
+        internal static void AskBeforeClosing(Form form, Func<bool> dirty, Func<bool> save, Action discard)
+        {
+            form.FormClosing += (s, e) =>
+            {
+                if (!dirty()) return;
+                DialogResult answer = MessageBox.Show(form, "Die Änderungen sind noch nicht gespeichert. Jetzt speichern?", form.Text, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
+                if (answer == DialogResult.Yes) e.Cancel = !save();
+                else if (answer == DialogResult.No) discard();
+                else e.Cancel = true;
+            };
+        }
+
+        internal static List<T> Clone<T>(List<T> list)
+        {
+            System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(List<T>));
+            using (System.IO.MemoryStream buffer = new System.IO.MemoryStream()) { serializer.Serialize(buffer, list); buffer.Position = 0; return (List<T>)serializer.Deserialize(buffer); }
+        }
+
+        /// <summary>
         /// Runs the save callback and shows a refusal (e.g. a reloaded store) instead of throwing.
         /// </summary>
         internal static bool TrySave(IWin32Window owner, Action save, string title)
@@ -179,12 +201,31 @@ namespace SchiesssportManagerW
             };
             organizationsChanged();
             tabs.SelectedIndexChanged += delegate { organizations.EndEdit(); organizationsChanged(); memberships.Refresh(); };
+            List<OrganizationRecord> savedOrganizations = W3DataTools.Clone(data.Organizations);
+            List<MembershipRecord> savedMemberships = W3DataTools.Clone(data.Memberships);
+            bool dirty = false;
+            foreach (DataGridView grid in new[] { organizations, memberships })
+            {
+                grid.CellValueChanged += delegate { dirty = true; };
+                grid.UserAddedRow += delegate { dirty = true; };
+            }
+            Func<bool> store = delegate
+            {
+                organizations.EndEdit(); memberships.EndEdit();
+                if (!W3DataTools.TrySave(this, () => { Complete(); save(); }, Text)) return false;
+                savedOrganizations = W3DataTools.Clone(data.Organizations); savedMemberships = W3DataTools.Clone(data.Memberships); dirty = false;
+                return true;
+            };
+            W3DataTools.AskBeforeClosing(this, () => dirty, store, delegate
+            {
+                data.Organizations.Clear(); data.Organizations.AddRange(savedOrganizations);
+                data.Memberships.Clear(); data.Memberships.AddRange(savedMemberships);
+            });
             FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 58, FlowDirection = FlowDirection.RightToLeft };
             buttons.Controls.Add(W3DataTools.Button("Schließen", delegate { Close(); }));
             buttons.Controls.Add(W3DataTools.Button("Speichern", delegate
             {
-                organizations.EndEdit(); memberships.EndEdit();
-                if (W3DataTools.TrySave(this, () => { Complete(); save(); }, Text)) MessageBox.Show(this, "Die Stammdaten wurden gespeichert.", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                if (store()) MessageBox.Show(this, "Die Stammdaten wurden gespeichert.", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }));
             Controls.Add(tabs); Controls.Add(buttons);
         }
@@ -230,6 +271,8 @@ namespace SchiesssportManagerW
     internal sealed class W3DualStandForm : Form
     {
         private readonly AppData data;
+        // Series, modification time and revision of each participant before its first edit here.
+        private readonly Dictionary<ParticipantResult, Tuple<List<decimal>, DateTime, int>> originals = new Dictionary<ParticipantResult, Tuple<List<decimal>, DateTime, int>>();
 
         internal W3DualStandForm(AppData data, Action save)
         {
@@ -242,7 +285,13 @@ namespace SchiesssportManagerW
             halves.Controls.Add(Stand("Stand 2", 1), 1, 0);
             FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 58, FlowDirection = FlowDirection.RightToLeft };
             buttons.Controls.Add(W3DataTools.Button("Schließen", delegate { Close(); }));
-            buttons.Controls.Add(W3DataTools.Button("Speichern", delegate { Validate(); W3DataTools.TrySave(this, save, Text); }));
+            Func<bool> store = delegate { Validate(); if (!W3DataTools.TrySave(this, save, Text)) return false; originals.Clear(); return true; };
+            buttons.Controls.Add(W3DataTools.Button("Speichern", delegate { store(); }));
+            W3DataTools.AskBeforeClosing(this, () => originals.Count > 0, store, delegate
+            {
+                foreach (KeyValuePair<ParticipantResult, Tuple<List<decimal>, DateTime, int>> item in originals)
+                { item.Key.SeriesValues = item.Value.Item1; item.Key.ModifiedAt = item.Value.Item2; item.Key.Revision = item.Value.Item3; }
+            });
             Controls.Add(halves); Controls.Add(buttons);
         }
 
@@ -256,7 +305,7 @@ namespace SchiesssportManagerW
             choice.Items.AddRange(open.Cast<object>().ToArray());
             choice.SelectedIndexChanged += delegate { Fill(grid, choice.SelectedItem as CompetitionRecord); };
             grid.CellValidating += (s, e) => Check(grid, e);
-            grid.CellEndEdit += (s, e) => Store(grid, e.RowIndex);
+            grid.CellEndEdit += (s, e) => Store(grid, e.RowIndex, originals);
             box.Controls.Add(grid); box.Controls.Add(choice);
             if (open.Count > 0) choice.SelectedIndex = Math.Min(preselect, open.Count - 1);
             return box;
@@ -302,7 +351,7 @@ namespace SchiesssportManagerW
 
         private static bool IsSeries(DataGridViewColumn column) { return column.Name.StartsWith("Serie", StringComparison.Ordinal); }
 
-        private static void Store(DataGridView grid, int rowIndex)
+        private static void Store(DataGridView grid, int rowIndex, Dictionary<ParticipantResult, Tuple<List<decimal>, DateTime, int>> originals)
         {
             ParticipantResult participant = rowIndex < 0 ? null : grid.Rows[rowIndex].Tag as ParticipantResult;
             if (participant == null || participant.HasTotalCorrection) return;
@@ -312,6 +361,7 @@ namespace SchiesssportManagerW
                 if (IsSeries(column) && decimal.TryParse(Convert.ToString(grid.Rows[rowIndex].Cells[column.Index].Value), NumberStyles.Number, CultureInfo.CurrentCulture, out value))
                     values.Add(value);
             if (participant.SeriesValues != null && participant.SeriesValues.SequenceEqual(values)) return;
+            if (!originals.ContainsKey(participant)) originals[participant] = Tuple.Create(participant.SeriesValues, participant.ModifiedAt, participant.Revision);
             participant.SeriesValues = values; participant.ModifiedAt = DateTime.Now; participant.Revision = Math.Max(1, participant.Revision) + 1;
             grid.Rows[rowIndex].Cells["Total"].Value = participant.Total.ToString("0.##", CultureInfo.CurrentCulture);
         }
