@@ -21,7 +21,7 @@ namespace SchiesssportManagerW
     {
         internal const string BackupCategory = "Sicherung";
 
-        internal static string HistoryFile(string dataDirectory)
+        private static string HistoryFile(string dataDirectory)
         {
             return Path.Combine(dataDirectory ?? "", "Betrieb", "W-BETRIEBSHISTORIE.txt");
         }
