@@ -12,7 +12,7 @@ namespace SchiesssportManagerW.Tests
     /// </summary>
     public abstract class DataTestFolder : IDisposable
     {
-        protected readonly string folder = Path.Combine(Path.GetTempPath(), "w-tests-" + Guid.NewGuid().ToString("N"));
+        protected readonly string folder = Path.Combine(Path.GetTempPath(), "w-data-tests-" + Guid.NewGuid().ToString("N"));
 
         protected DataTestFolder() { Directory.CreateDirectory(folder); }
 
