@@ -16,7 +16,7 @@ namespace SchiesssportManagerW
             // A W2 client learns of a revoked server licence only through the server, which
             // reports no such state, and it holds no licence file of its own.
             return W1130GuidePolicy.Resolve(true, client, W1101LicenseMove.IsDeactivated, false,
-                failure.Length > 0, false, W6320Activation.IsFullVersion, false);
+                failure.Length > 0, false, W6320Activation.IsFullVersion, client && W6100MultiUser.ClientConnectionHealthy);
         }
 
         internal static string LicenseCenterStatusText()
