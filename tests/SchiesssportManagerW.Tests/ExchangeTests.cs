@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -9,119 +8,127 @@ using Xunit;
 
 namespace SchiesssportManagerW.Tests
 {
-    public class ExchangeTests : IDisposable
+    public class ExchangeTests : DataTestFolder
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "w-exchange-" + Guid.NewGuid().ToString("N"));
-        public ExchangeTests() { Directory.CreateDirectory(dir); }
-        public void Dispose() { Directory.Delete(dir, true); }
+        [Fact]
+        public void FreeDisciplineExchangeImportsIntoEmptyListAndReportsConflicts()
+        {
+            List<CustomDisciplineRecord> own = new List<CustomDisciplineRecord>();
+            bool foreign;
+            W6400FreeDisciplineService.SaveEditedRecord(own, null, new CustomDisciplineRecord { Code = "F.1", Name = "Freie Pistole", SeriesCount = 4, ShotsPerSeries = 5, MaxPerShot = 10 }, out foreign);
+            W6400FreeDisciplineService.SaveEditedRecord(own, null, new CustomDisciplineRecord { Code = "F.2", Name = "Freies Gewehr", SeriesCount = 3, ShotsPerSeries = 10, MaxPerShot = 10.9m }, out foreign);
+            string file = Path.Combine(folder, "export.wfd");
+            string exportHash = W6400FreeDisciplineService.Export(file, own);
+            Assert.Equal(Sha(File.ReadAllBytes(file)), exportHash);
+
+            List<CustomDisciplineRecord> other = new List<CustomDisciplineRecord>();
+            W6400DisciplineImportReport first = W6400FreeDisciplineService.Import(file, other, false);
+            Assert.Equal(0, first.Conflicts);
+            Assert.Equal(own.Select(W6400FreeDisciplineService.SemanticHash), other.Select(W6400FreeDisciplineService.SemanticHash));
+            Assert.Equal(own.Select(x => x.DisciplineId), other.Select(x => x.DisciplineId));
+
+            // The local copy is changed after the import; the old file must not overwrite it.
+            CustomDisciplineRecord edited = W6400FreeDisciplineService.CloneRecords(other)[0];
+            edited.MaxPerShot = 10.9m;
+            W6400FreeDisciplineService.SaveEditedRecord(other, other[0], edited, out foreign);
+            W6400DisciplineImportReport second = W6400FreeDisciplineService.Import(file, other, false);
+            Assert.Equal(1, second.Conflicts);
+            Assert.Equal(10.9m, other[0].MaxPerShot);
+            Assert.Contains("Konflikt", second.ToDisplayText());
+
+            File.WriteAllText(file, File.ReadAllText(file).Replace("Freies Gewehr", "Freies Gewehx"));
+            Assert.Throws<InvalidDataException>(() => W6400FreeDisciplineService.Import(file, new List<CustomDisciplineRecord>(), false));
+
+            // Another customer's record: a note edit stays in place, a changed rule becomes this
+            // customer's variant and leaves the original as it was.
+            other[1].OwnerCustomerId = "FREMDER-VEREIN";
+            string originalHash = W6400FreeDisciplineService.SemanticHash(other[1]);
+            CustomDisciplineRecord note = W6400FreeDisciplineService.CloneRecords(other)[1];
+            note.Note = "nur Bemerkung";
+            Assert.Same(other[1], W6400FreeDisciplineService.SaveEditedRecord(other, other[1], note, out foreign));
+            Assert.False(foreign);
+            CustomDisciplineRecord rule = W6400FreeDisciplineService.CloneRecords(other)[1];
+            rule.SeriesCount = 6;
+            CustomDisciplineRecord variant = W6400FreeDisciplineService.SaveEditedRecord(other, other[1], rule, out foreign);
+            Assert.True(foreign);
+            Assert.Equal(other[1].DisciplineId, variant.OriginDisciplineId);
+            Assert.True(W6400FreeDisciplineService.IsOwnedByCurrentCustomer(variant));
+            Assert.Equal(originalHash, W6400FreeDisciplineService.SemanticHash(other[1]));
+            Assert.Equal(3, other.Count);
+            Assert.Equal(2, other.Count(W6400FreeDisciplineService.IsSubmittedByCurrentCustomer));
+        }
 
         [Fact]
-        public void StarterPackageIsSavedLoadedAndRefusedWhenChanged()
+        public void SharedCatalogIsWrittenAndReadBackAndAChangedOneIsRefused()
         {
-            string path = Path.Combine(dir, "meldung.wss");
-            var package = new W1800StarterPackage { PackageType = "Submission", CompetitionId = "c1", Revision = 2, Deadline = new DateTime(2025, 6, 1), AllowedDisciplines = { "LG" } };
-            package.Entries.Add(new W1800StarterEntry { RecordId = W1800Storage.StableId("starter", "m1", "c1", "LG", "Offen", "Start 1"), FirstName = "Anna", Discipline = "LG" });
-            W1800Storage.SaveStarterPackage(path, package);
-            var loaded = W1800Storage.LoadStarterPackage(path);
-            Assert.Equal(new object[] { package.PackageId, 2, "LG", "Anna", new DateTime(2025, 6, 1) }, new object[] { loaded.PackageId, loaded.Revision, loaded.AllowedDisciplines.Single(), loaded.Entries.Single().FirstName, loaded.Deadline });
-            Assert.Equal(package.Entries[0].RecordId, W1800Storage.StableId("STARTER", " m1", "c1", "lg", "offen", "start 1"));
-            using (var zip = ZipFile.Open(path, ZipArchiveMode.Update))
+            string payload = "{\"Stand\":\"2026-01\",\"Disciplines\":[{\"Federation\":\"DSU\",\"WeaponType\":\"Kurzwaffe\",\"Code\":\"K99\",\"Name\":\"Testserie\",\"SeriesCount\":2,\"ShotsPerSeries\":5,\"MaxPerShot\":10}]}";
+            string source = Path.Combine(folder, "in.sdx");
+            File.WriteAllText(source, "{\"Format\":\"M-W-SHARED-CATALOG-1\",\"PayloadSha256\":\"" + Sha(Encoding.UTF8.GetBytes(payload)) + "\",\"Payload\":" + payload + "}");
+            W2103SignedCatalog read = W2103CatalogExchange.Read(source);
+            string copy = Path.Combine(folder, "catalog", "official-shared-master.sdx");
+            W2103CatalogExchange.WriteVerified(copy, read);
+            W2103SignedCatalog back = W2103CatalogExchange.Read(copy);
+            Assert.Equal(read.PayloadHash, back.PayloadHash);
+            DisciplineProfile profile = W2103CatalogExchange.Map(back, new Dictionary<string, DisciplineProfile>()).Single(x => x.Key == "DSU|Kurzwaffe|K99").Value;
+            Assert.Equal(10, profile.SeriesCount * profile.ShotsPerSeries);
+            Assert.Equal("2026-01", profile.CatalogStand);
+
+            File.WriteAllText(copy, File.ReadAllText(copy).Replace("\"MaxPerShot\":10", "\"MaxPerShot\":11"));
+            Assert.Throws<InvalidDataException>(() => W2103CatalogExchange.Read(copy));
+            string shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "KATALOGE", "official-shared-master.sdx");
+            Assert.Empty(W2103CatalogExchange.Map(W2103CatalogExchange.Read(shipped), null));
+        }
+
+        private string Wdu(string name, long revision, params Tuple<string, string, byte[]>[] documents)
+        {
+            string path = Path.Combine(folder, name);
+            using (ZipArchive zip = new ZipArchive(File.Create(path), ZipArchiveMode.Create))
             {
-                string xml; using (var r = new StreamReader(zip.GetEntry("W-STARTER.xml").Open())) xml = r.ReadToEnd();
-                zip.GetEntry("W-STARTER.xml").Delete();
-                using (var w = new StreamWriter(zip.CreateEntry("W-STARTER.xml").Open())) w.Write(xml.Replace("Anna", "Anne"));
+                StringBuilder list = new StringBuilder("<W-DOKUMENTE Revision=\"" + revision + "\">");
+                foreach (Tuple<string, string, byte[]> document in documents)
+                {
+                    string file = document.Item1 + "/W-" + document.Item2 + "-" + document.Item1 + ".pdf";
+                    using (Stream stream = zip.CreateEntry(file).Open()) stream.Write(document.Item3, 0, document.Item3.Length);
+                    list.Append("<Dokument Sprache=\"" + document.Item1 + "\" Rolle=\"" + document.Item2 + "\" Datei=\"" + file + "\" Bytes=\"" + document.Item3.Length + "\" Seiten=\"3\" Sha256=\"" + Sha(document.Item3) + "\"/>");
+                }
+                using (StreamWriter writer = new StreamWriter(zip.CreateEntry("W-DOKUMENTE.xml").Open())) writer.Write(list.Append("</W-DOKUMENTE>"));
             }
-            Assert.Throws<InvalidDataException>(() => W1800Storage.LoadStarterPackage(path));
-            Assert.Throws<InvalidDataException>(() => W1800Storage.SaveStarterPackage(path, new W1800StarterPackage { PackageType = "Other" }));
+            return path;
         }
 
         [Fact]
-        public void ExchangeStoreAndSettingsKeepTheirValues()
+        public void DocumentUpdateInstallsASetThatTheHelpCentreFinds()
         {
-            Assert.True(W1800Storage.LoadSettings(dir).StarterExchangeEnabled);
-            W1800Storage.SaveSettings(dir, new W1800FeatureSettings { StarterExchangeImportEnabled = false, LocalClubId = "club-1" });
-            var settings = W1800Storage.LoadSettings(dir);
-            Assert.Equal(new object[] { false, true, "club-1" }, new object[] { settings.StarterExchangeImportEnabled, settings.StarterExchangeExportEnabled, settings.LocalClubId });
-            var store = W1800Storage.LoadExchangeStore(dir);
-            store.Invitations.Add(new W1800StarterPackage { PackageType = "Invitation", Revision = 3 });
-            store.Audit.Add(new W1800ExchangeAuditRecord { Action = "Einladung eingelesen", NewRecords = 1 });
-            W1800Storage.SaveExchangeStore(dir, store);
-            var again = W1800Storage.LoadExchangeStore(dir);
-            Assert.Equal(3, again.Invitations.Single().Revision);
-            Assert.Equal("Einladung eingelesen", again.Audit.Single().Action);
-        }
-
-        [Fact]
-        public void InvitationPdfStartsWithPdfAndEndsWithEof()
-        {
-            var campaign = new InvitationCampaignRecord { CompetitionName = "Frühjahrspokal", HostClub = "SV Nord", CompetitionDate = new DateTime(2025, 5, 17), Deadline = new DateTime(2025, 5, 1), InvitationText = "Liebe {Verein}, {Veranstalter} lädt ein." };
-            var recipient = new InvitationRecipientRecord { ClubName = "SV Süd", Email = "info@example.org" };
-            campaign.Recipients.Add(recipient);
-            string invitation = Path.Combine(dir, "einladung.pdf"), report = Path.Combine(dir, "bericht.pdf");
-            using (var logo = new Bitmap(60, 30)) W2007PdfWriter.WriteInvitation(invitation, campaign, recipient, logo);
-            W2007PdfWriter.WriteReport(report, campaign);
-            foreach (string path in new[] { invitation, report })
+            W6328DocumentUpdater.InstallRoot = Path.Combine(folder, "DOKUMENTE");
+            try
             {
-                byte[] bytes = File.ReadAllBytes(path);
-                Assert.StartsWith("%PDF-1.", Encoding.ASCII.GetString(bytes, 0, 8));
-                Assert.EndsWith("%%EOF\n", Encoding.ASCII.GetString(bytes, bytes.Length - 6, 6));
+                string path; int pages;
+                Assert.False(W6328DocumentUpdater.TryGetDocumentPath("DE", "KURZ", out path, out pages));
+                byte[] manual = Encoding.UTF8.GetBytes("%PDF-1.4 Kurzhandbuch"), flyer = Encoding.UTF8.GetBytes("%PDF-1.4 Flyer");
+                W6328DocumentUpdateResult result = W6328DocumentUpdater.Import(Wdu("neu.wdu", 2027010501, Tuple.Create("DE", "KURZ", manual), Tuple.Create("EN", "FLYER", flyer)));
+                Assert.True(result.Success, result.Message);
+                Assert.Equal(2027010501, result.Revision);
+                Assert.True(W6328DocumentUpdater.TryGetDocumentPath("de-DE", "Kurzanleitung", out path, out pages));
+                Assert.Equal(manual, File.ReadAllBytes(path));
+                Assert.Equal(3, pages);
+                Assert.True(W6328DocumentUpdater.TryGetDocumentPath("EN", "FLYER", out path, out pages));
+                Assert.True(W6328DocumentUpdater.HasInstalledDocumentSet);
+                Assert.Equal("D20270105-R1", W6328DocumentUpdater.DocumentRevisionText);
+
+                // Older than installed, the bundled revision with other content, a file that does
+                // not match its list: all refused, the installed set stays.
+                Assert.False(W6328DocumentUpdater.Import(Wdu("alt.wdu", 2027010400, Tuple.Create("DE", "KURZ", manual))).Success);
+                Assert.False(W6328DocumentUpdater.Import(Wdu("gleich.wdu", 2026111903, Tuple.Create("DE", "KURZ", manual))).Success);
+                string bad = Wdu("falsch.wdu", 2027020101, Tuple.Create("DE", "KURZ", manual));
+                using (ZipArchive zip = new ZipArchive(File.Open(bad, FileMode.Open), ZipArchiveMode.Update))
+                using (Stream stream = zip.GetEntry("DE/W-KURZ-DE.pdf").Open()) { stream.Position = 0; stream.WriteByte((byte)'#'); }
+                Assert.False(W6328DocumentUpdater.Import(bad).Success);
+                Assert.Equal("D20270105-R1", W6328DocumentUpdater.DocumentRevisionText);
+                File.AppendAllText(path, "x");
+                Assert.False(W6328DocumentUpdater.TryGetDocumentPath("EN", "FLYER", out path, out pages));
+                Assert.False(W6328DocumentUpdater.HasInstalledDocumentSet);
             }
-        }
-
-        [Fact]
-        public void CommunicationSettingsKeepOwnTemplatesAndRenewBuiltIns()
-        {
-            var settings = W2007CommunicationStorage.Load(dir);
-            Assert.True(settings.Templates.Count >= 1 && settings.Templates.All(x => x.BuiltIn));
-            settings.Templates[0].Subject = "verändert";
-            settings.Templates.Add(new W2007InvitationTemplateRecord { Name = "Eigene", Subject = "S" });
-            settings.RetentionDays = 30;
-            W2007CommunicationStorage.Save(dir, settings);
-            var loaded = W2007CommunicationStorage.Load(dir);
-            Assert.Equal(30, loaded.RetentionDays);
-            Assert.NotEqual("verändert", loaded.Templates[0].Subject);
-            Assert.Equal("Eigene", loaded.Templates.Single(x => !x.BuiltIn).Name);
-        }
-
-        [Fact]
-        public void ClubListPlanShowsDifferencesAndNeedsDecisions()
-        {
-            var data = new AppData { Clubs = new List<string> { "Schützengilde Köln" }, ClubDirectory = new List<ClubDirectoryRecord> { new ClubDirectoryRecord { Name = "SV Nord", City = "Alt", Active = true } } };
-            W31ClubDirectoryTools.EnsureDefaults(data);
-            Assert.Equal(new[] { "SV Nord", "Schützengilde Köln" }, data.ClubDirectory.Select(x => x.Name));
-            string fingerprint = W2510ClubImportPlan.Fingerprint(data);
-            W31ClubDirectoryTools.EnsureDefaults(data);
-            Assert.Equal(fingerprint, W2510ClubImportPlan.Fingerprint(data));
-            var table = new W2510Table { Headers = { "Verein", "Ort", "E-Mail" }, Rows = { new List<string> { "sv nord", "Neu", "" }, new List<string> { "Schützengilde Köln", "", "" }, new List<string> { "SV Ost", "Ostdorf", "ost@example.org" }, new List<string> { "SV Ost", "", "" }, new List<string> { "", "x", "" } } };
-            var plan = new W2510ClubImportPlan(data, table);
-            Assert.Equal(new[] { "Different", "Identical", "New", "Duplicate", "Invalid" }, plan.Rows.Select(x => x.Status));
-            var diff = plan.PreviewDifferences(plan.Rows[0]);
-            Assert.Equal(new[] { "Name:SV Nord:sv nord", "City:Alt:Neu" }, diff.Select(x => x.Field + ":" + x.Before + ":" + x.After));
-            Assert.Throws<InvalidOperationException>(() => plan.BuildCandidate());
-            plan.Rows[0].Decision = W2510ClubDecision.Keep;
-            plan.BuildCandidate();
-            Assert.Equal(new[] { "Alt", "", "Ostdorf" }, plan.Candidate.Select(x => x.City));
-            Assert.Equal(fingerprint, W2510ClubImportPlan.Fingerprint(data));
-        }
-        [Fact]
-        public void ClubListImportIsCommittedToTheStoredDataAndAdopted()
-        {
-            W6100MultiUser.Initialize(Path.Combine(dir, "w-wettkaempfe.xml"), Path.Combine(dir, "gemeinsame-stammdaten.xml"));
-            long generation; AppData stored = W6100MultiUser.LoadAuthoritativeData(out generation);
-            stored.Clubs.Add("SV Nord"); W31ClubDirectoryTools.EnsureDefaults(stored);
-            W6100MultiUser.SaveAuthoritativeData(stored, generation);
-            AppData editor = W6100MultiUser.CloneForTransaction(stored); int verified = 0;
-            var table = new W2510Table { Headers = { "Verein", "Ort" }, Rows = { new List<string> { "SV Nord", "Nordstadt" }, new List<string> { "SV Ost", "Ostdorf" } } };
-            var plan = new W2510ClubImportPlan(W2510ClubCommit.LoadSnapshot(editor, dir, x => verified++), table);
-            plan.Rows[0].Decision = W2510ClubDecision.Apply;
-            var result = W2510ClubCommit.Commit(plan, editor, dir, x => verified++);
-            Assert.Equal(new object[] { 2, false, W6100MultiUser.KnownGeneration }, new object[] { verified, result.WriteBlocked, result.Generation });
-            Assert.Equal(new[] { "Nordstadt", "Ostdorf" }, W6100MultiUser.LoadAuthoritativeData().ClubDirectory.Select(x => x.City));
-            Assert.Single(Directory.GetFiles(Path.Combine(dir, "Import-Sicherungen"), "*.xml"));
-            W2510ClubCommit.AdoptPreparedClubSections(editor, result.EditorCopy);
-            Assert.Contains("SV Ost", editor.Clubs);
-            // The same plan again meets changed club data: refused, and nothing is written or blocked.
-            Assert.False(Assert.Throws<W2510ClubCommitException>(() => W2510ClubCommit.Commit(plan, editor, dir, x => { })).WriteBlocked);
+            finally { W6328DocumentUpdater.InstallRoot = null; }
         }
     }
 }

@@ -8,11 +8,8 @@ using Xunit;
 
 namespace SchiesssportManagerW.Tests
 {
-    public class FormatsTests : IDisposable
+    public class FormatsTests : DataTestFolder
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "w-formats-" + Guid.NewGuid().ToString("N"));
-        public FormatsTests() { Directory.CreateDirectory(dir); }
-        public void Dispose() { Directory.Delete(dir, true); }
 
         static List<MemberRecord> Members()
         {
@@ -36,7 +33,7 @@ namespace SchiesssportManagerW.Tests
         public void MembersWrittenAsXlsxCsvAndJsonReadBackWithGuessedMapping()
         {
             // XLSX as F2510Sheets builds it (translated headers), plus a second sheet with a date.
-            string xlsx = Path.Combine(dir, "m.xlsx");
+            string xlsx = Path.Combine(folder, "m.xlsx");
             var sheet = new W2510Sheet { Name = W2510FormatsText.T("Members"), Headers = W2510FormatsCore.Fields.Select(W2510FormatsText.T).ToArray(), Widths = new double[] { 35, 19 } };
             foreach (var m in Members()) { var v = W2510FormatsCore.MemberFields(m); sheet.Rows.Add(W2510FormatsCore.Fields.Select(x => (object)v[x]).ToArray()); }
             var notes = new W2510Sheet { Name = "Notes", Headers = new[] { "Field", "After" } };
@@ -49,20 +46,20 @@ namespace SchiesssportManagerW.Tests
             // CSV as ExportW2510Data writes it: marker header, SafeCsv cells, UTF-8 with BOM.
             var csv = new StringBuilder(string.Join(";", W2510FormatsCore.Fields.Select((x, i) => W2510FormatsCore.SafeCsv(i == 0 ? "WCSV1:Id:DEMO" : x))) + "\r\n");
             foreach (var m in Members()) { var v = W2510FormatsCore.MemberFields(m); csv.Append(string.Join(";", W2510FormatsCore.Fields.Select(x => W2510FormatsCore.SafeCsv(v[x]))) + "\r\n"); }
-            File.WriteAllText(Path.Combine(dir, "m.csv"), csv.ToString(), new UTF8Encoding(true));
-            AssertMembers(W2510FormatsCore.ReadCsv(Path.Combine(dir, "m.csv"), ';'));
+            File.WriteAllText(Path.Combine(folder, "m.csv"), csv.ToString(), new UTF8Encoding(true));
+            AssertMembers(W2510FormatsCore.ReadCsv(Path.Combine(folder, "m.csv"), ';'));
 
-            File.WriteAllText(Path.Combine(dir, "m.json"), W2510FormatsCore.MembersJson(Members(), "v", false));
-            Assert.Equal(Members().Select(W2510FormatsCore.MemberFields), W2510FormatsCore.ReadMembersJson(Path.Combine(dir, "m.json")).Select(r => r.Fields.ToDictionary(x => x.Key, x => x.Value)));
-            File.WriteAllText(Path.Combine(dir, "x.json"), "{\"schema\":\"W-RESULTS-1\",\"members\":[]}");
-            Assert.Throws<InvalidDataException>(() => W2510FormatsCore.ReadMembersJson(Path.Combine(dir, "x.json")));
+            File.WriteAllText(Path.Combine(folder, "m.json"), W2510FormatsCore.MembersJson(Members(), "v", false));
+            Assert.Equal(Members().Select(W2510FormatsCore.MemberFields), W2510FormatsCore.ReadMembersJson(Path.Combine(folder, "m.json")).Select(r => r.Fields.ToDictionary(x => x.Key, x => x.Value)));
+            File.WriteAllText(Path.Combine(folder, "x.json"), "{\"schema\":\"W-RESULTS-1\",\"members\":[]}");
+            Assert.Throws<InvalidDataException>(() => W2510FormatsCore.ReadMembersJson(Path.Combine(folder, "x.json")));
         }
 
         [Fact]
         public void XlsxFromExcelWithSharedStringsGapsAndDateStyleIsRead()
         {
             // Excel writes shared and rich-text strings, skips empty cells and marks dates by style only.
-            string path = Path.Combine(dir, "excel.xlsx"), ns = "xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\"";
+            string path = Path.Combine(folder, "excel.xlsx"), ns = "xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\"";
             var parts = new Dictionary<string, string>
             {
                 { "xl/workbook.xml", "<workbook " + ns + " xmlns:r=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships\"><sheets><sheet name=\"Tabelle1\" r:id=\"rId3\"/></sheets></workbook>" },
@@ -118,7 +115,7 @@ namespace SchiesssportManagerW.Tests
         [Fact]
         public void RegistrationWorkbookIsReadByXlsxLite()
         {
-            string path = Path.Combine(dir, "meldung.xlsx");
+            string path = Path.Combine(folder, "meldung.xlsx");
             var head = new W2510Sheet { Name = "Meldung", Headers = new[] { "Feld", "Wert" } };
             head.Rows.Add(new object[] { "Wettkampf:", "Frühjahrspokal" }); head.Rows.Add(new object[] { "Datum", new DateTime(2025, 5, 17) }); head.Rows.Add(new object[] { "Gastverein", "SV Gast" });
             var shooters = new W2510Sheet { Name = "Schützen", Headers = new[] { "Melde-ID", "Vorname *", "Nachname *", "Geburtsdatum" } };
