@@ -11,7 +11,6 @@ namespace SchiesssportManagerW.Tests
 {
     public class ClubAndInvitationTests : DataTestFolder
     {
-
         [Fact]
         public void StarterPackageIsSavedLoadedAndRefusedWhenChanged()
         {

@@ -10,7 +10,6 @@ namespace SchiesssportManagerW.Tests
 {
     public class FormatsTests : DataTestFolder
     {
-
         static List<MemberRecord> Members()
         {
             return new List<MemberRecord>
