@@ -261,7 +261,7 @@ namespace SchiesssportManagerW
                 buttons.Controls.Add(cancel); buttons.Controls.Add(apply); root.Controls.Add(buttons, 0, 5); root.SetColumnSpan(buttons, 2);
                 apply.Click += delegate
                 {
-                    W6100NetworkRole role = roles[Array.FindIndex(choices, x => x.Checked) < 0 ? 0 : Array.FindIndex(choices, x => x.Checked)];
+                    W6100NetworkRole role = roles[Math.Max(0, Array.FindIndex(choices, x => x.Checked))];
                     MainForm workspace = active == null || active.host == null || active.host.IsDisposed ? null : active.host;
                     string failure;
                     if (workspace != null && !workspace.TryPrepareClientDisconnect(out failure))
