@@ -6,7 +6,7 @@
 #   spracherkennung.sh FILE "Vorname Anna" "Serie 3 95,4"   each argument is one utterance
 #   spracherkennung.sh FILE                                 each line typed is one utterance
 # FILE is the VoiceInputFile setting in dashboard-w5201.ini, by default spracheingabe.txt
-# in W's data folder (the voice window shows the path).
+# in W's data folder DATEN beside the program folder (the voice window shows the path).
 if [ $# -lt 1 ]; then echo "usage: $0 FILE [UTTERANCE...]" >&2; exit 2; fi
 file="$1"; shift
 if [ $# -gt 0 ]; then
