@@ -57,5 +57,15 @@ namespace SchiesssportManagerW
         };
 
         internal static string T(string key) { return W500Localization.Pick(Texts, key); }
+
+        /// <summary>
+        /// A built-in template shows its texts in the UI language; the copy keeps the Id, so
+        /// choosing it still finds the stored template. Own templates stay as they were written.
+        /// </summary>
+        internal static W2007InvitationTemplateRecord LocalizeBuiltIn(W2007InvitationTemplateRecord t)
+        {
+            if (t == null || !t.BuiltIn || W500Localization.CurrentIndex == 0) return t;
+            return new W2007InvitationTemplateRecord { Id = t.Id, BuiltIn = true, Name = T(t.Name), Subject = T(t.Subject), InvitationText = T(t.InvitationText), MailBody = T(t.MailBody) };
+        }
     }
 }
