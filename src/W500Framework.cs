@@ -102,18 +102,16 @@ namespace SchiesssportManagerW
         /// <summary>
         /// Selection 0 is the previous calendar month, 1 to 3 the last 3, 6 or 12 months up to
         /// today, anything else the free period from/to as given. Returns
-        /// { from, to } as dates.
+        /// { from, to, compareFrom, compareTo }: the comparison period is as long as the chosen
+        /// one (the same number of months, or of days for a free period) and ends the day before it.
         /// </summary>
         internal static DateTime[] Resolve(int selection, DateTime today, DateTime from, DateTime to)
         {
-            today = today.Date;
-            if (selection == 0)
-            {
-                DateTime first = new DateTime(today.Year, today.Month, 1).AddMonths(-1);
-                return new[] { first, first.AddMonths(1).AddDays(-1) };
-            }
-            if (selection >= 1 && selection <= 3) return new[] { today.AddMonths(-MonthsForSelection(selection)).AddDays(1), today };
-            return new[] { from.Date, to.Date };
+            today = today.Date; int months = 0;
+            if (selection == 0) { from = new DateTime(today.Year, today.Month, 1).AddMonths(-1); to = from.AddMonths(1).AddDays(-1); months = 1; }
+            else if (selection >= 1 && selection <= 3) { months = MonthsForSelection(selection); from = today.AddMonths(-months).AddDays(1); to = today; }
+            else { from = from.Date; to = to.Date; }
+            return new[] { from, to, months > 0 ? from.AddMonths(-months) : from.AddDays(-((to - from).Days + 1)), from.AddDays(-1) };
         }
     }
 }
