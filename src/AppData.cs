@@ -500,7 +500,8 @@ namespace SchiesssportManagerW
         }
     }
 
-    internal class DisciplineStage
+    // Public, as DisciplineProfile: W2103CatalogExchange copies profiles with XmlSerializer.
+    public class DisciplineStage
     {
         public string Title { get; set; } = "";
         public string Distance { get; set; } = "";
@@ -510,9 +511,10 @@ namespace SchiesssportManagerW
     }
 
     /// <summary>
-    /// A discipline of the built-in or loaded catalogue (MainForm.5.cs to MainForm.8.cs).
+    /// A discipline of the built-in or loaded catalogue (MainForm.5.cs to MainForm.8.cs). Public
+    /// because W2103CatalogExchange copies it with XmlSerializer.
     /// </summary>
-    internal class DisciplineProfile
+    public class DisciplineProfile
     {
         public string Code { get; set; } = "";
         public string Name { get; set; } = "";

@@ -89,6 +89,9 @@ namespace SchiesssportManagerW
                         XmlSerializer serializer = new XmlSerializer(typeof(DisciplineProfile));
                         using (MemoryStream buffer = new MemoryStream()) { serializer.Serialize(buffer, current); buffer.Position = 0; profile = (DisciplineProfile)serializer.Deserialize(buffer); }
                         profile.CatalogStand = stand; profile.SourceUrl = Text(item, "SourceUrl"); profile.SourceStatus = Text(item, "SourceStatus");
+                        // Built-in profiles leave DetailLevel at Unstructured even with scoring;
+                        // the copy is validated like a catalogue row, so it gets the level its data has.
+                        if (profile.HasNumericScoring && profile.DetailLevel == DisciplineDetailLevel.Unstructured) profile.DetailLevel = profile.Stages.Count > 0 ? DisciplineDetailLevel.FullyModeled : DisciplineDetailLevel.NumericScoring;
                     }
                 }
                 result[key] = profile;
