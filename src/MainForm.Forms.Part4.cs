@@ -363,11 +363,19 @@ namespace SchiesssportManagerW
                 var item = printableItems[pageIndex];
                 // A per-item body text wins over the shared body unless it is blank.
                 string pageBody = string.IsNullOrWhiteSpace(item.BodyText) ? body : item.BodyText;
+                // A printer page is laid out in points: with the default unit (1/100 inch) Mono
+                // places its text 100/72 too far out and clips it away. Mono's preview is right
+                // only in the default unit; Windows is right in both.
+                PrintController controller = doc.PrintController;
+                float scale = controller != null && controller.IsPreview ? 1f : 0.72f;
+                if (scale < 1f) e.Graphics.PageUnit = GraphicsUnit.Point;
                 DrawCertificatePage(
-                    e.Graphics, e.MarginBounds, documentType,
+                    e.Graphics, Rectangle.Round(new RectangleF(e.MarginBounds.X * scale, e.MarginBounds.Y * scale, e.MarginBounds.Width * scale, e.MarginBounds.Height * scale)), documentType,
                     item.Recipient, item.Club, item.ClubLocation, item.ParticipantClub, item.Competition,
                     item.Discipline, item.Result, item.Place, item.Location, item.DateText,
                     leftPath, rightPath, signer, pageBody, item.ValueClass);
+                // Mono hands the same Graphics to the next page, whose watermark needs the default unit.
+                e.Graphics.PageUnit = GraphicsUnit.Display;
                 pageIndex++;
                 e.HasMorePages = pageIndex < printableItems.Count;
             };
