@@ -284,6 +284,11 @@ namespace SchiesssportManagerW
                     bar.Items.Insert(bar.Items.IndexOf(builtIn), print);
                     builtIn.Visible = false;
                 }
+                // Mono's preview has a ToolBar instead, whose print button (Tag 0) does nothing;
+                // there it prints through PrintWithConfiguredPrinter as well, after taking back the
+                // preview controller that Mono leaves on the document.
+                ToolBar monoBar = bar == null ? preview.Controls.OfType<ToolBar>().FirstOrDefault() : null;
+                if (monoBar != null) monoBar.ButtonClick += (sender, e) => { if (!Equals(e.Button.Tag, 0)) return; document.PrintController = new StandardPrintController(); if (PrintWithConfiguredPrinter(document, preview)) preview.Close(); };
                 preview.ShowDialog(owner);
             }
         }
