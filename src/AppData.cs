@@ -380,6 +380,12 @@ namespace SchiesssportManagerW
         public DateTime CreatedAt { get; set; }
         public DateTime ModifiedAt { get; set; }
         public int Revision { get; set; }
+
+        /// <summary>The campaign as the selection lists of 8.5/8.6 show it: date · competition · clubs · created.</summary>
+        public override string ToString()
+        {
+            return string.Join(" · ", new[] { CompetitionDate.ToString("dd.MM.yyyy"), string.IsNullOrWhiteSpace(CompetitionName) ? "Wettkampf ohne Namen" : CompetitionName.Trim(), (Recipients == null ? 0 : Recipients.Count) + " Vereine", "erstellt " + CreatedAt.ToString("dd.MM.yyyy HH:mm") });
+        }
     }
 
     public class ClubDirectoryRecord
