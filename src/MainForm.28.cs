@@ -253,7 +253,9 @@ namespace SchiesssportManagerW
             sb.Append((txtFirstName.Text??"").Trim()).Append('|');
             sb.Append((txtLastName.Text??"").Trim()).Append('|');
             sb.Append((cmbParticipantClub.Text??"").Trim()).Append('|');
-            foreach(var input in seriesValueInputs) sb.Append((input.Text??"").Trim()).Append(';');
+            // Empty boxes at the end are left out: a new discipline rebuilds the boxes with another
+            // count, which is no W-03 input of its own.
+            sb.Append(string.Join(";",seriesValueInputs.Select(input=>(input.Text??"").Trim())).TrimEnd(';'));
             sb.Append('|').Append(chkUseCorrectedTotal!=null && chkUseCorrectedTotal.Checked);
             // Numbers are formatted with the invariant culture, so the snapshot doesn't depend on
             // the current decimal separator.
