@@ -660,6 +660,10 @@ namespace SchiesssportManagerW
                 return;
             }
 
+            // Refilling the grid lets it select a row of its own (Mono selects the first added row);
+            // that is no user selection, so the guard keeps the handler out.
+            bool selectionGuard = w1805SelectionGuard; w1805SelectionGuard = true;
+            try {
             gridParticipants.Rows.Clear();
             // The order is: numeric part, then the text part ignoring case, then last name.
             foreach (var p in current.Participants
@@ -677,6 +681,7 @@ namespace SchiesssportManagerW
                     p.TieDistanceEntered ? p.TieDistanceMm.ToString("0.00") : "",
                     p.Id);
             }
+            } finally { w1805SelectionGuard = selectionGuard; }
 
             var ranking = BuildRanking();
             gridRanking.Rows.Clear();
