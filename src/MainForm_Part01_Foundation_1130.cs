@@ -681,6 +681,8 @@ namespace SchiesssportManagerW
                     p.TieDistanceEntered ? p.TieDistanceMm.ToString("0.00") : "",
                     p.Id);
             }
+            // Only the participant in W-03 stays marked, so a click on any other row selects it.
+            foreach (DataGridViewRow row in gridParticipants.Rows) row.Selected = string.Equals(Convert.ToString(row.Cells["Id"].Value), selectedParticipantId, StringComparison.Ordinal);
             } finally { w1805SelectionGuard = selectionGuard; }
 
             var ranking = BuildRanking();
