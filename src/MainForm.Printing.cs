@@ -26,8 +26,11 @@ namespace SchiesssportManagerW
         private void PrintDocument_PrintPage(object sender, PrintPageEventArgs e)
         {
             Graphics g = e.Graphics;
-            Rectangle area = e.MarginBounds;
-            W6320DemoOutput.DrawWatermark(g, area);
+            W6320DemoOutput.DrawWatermark(g, e.MarginBounds);
+            // The page is laid out in points: with the default unit (1/100 inch) Mono places the
+            // text of a print page 100/72 too far out and clips it away; points are right on both.
+            g.PageUnit = GraphicsUnit.Point;
+            Rectangle area = Rectangle.Round(new RectangleF(e.MarginBounds.X * 0.72f, e.MarginBounds.Y * 0.72f, e.MarginBounds.Width * 0.72f, e.MarginBounds.Height * 0.72f));
             g.TextRenderingHint = TextRenderingHint.AntiAliasGridFit;
             if (printRows == null) printRows = new System.Collections.Generic.List<RankedRow>();
             using (Font titleFont = new Font("Segoe UI", 14f, FontStyle.Bold), infoFont = new Font("Segoe UI", 9f), headFont = new Font("Segoe UI", 8.5f, FontStyle.Bold), bodyFont = new Font("Segoe UI", 8.5f), smallFont = new Font("Segoe UI", 7f))
