@@ -769,6 +769,13 @@ namespace SchiesssportManagerW
                 }
             }
 
+            // Mono's print dialog confirms even when no printer is installed; Print() would then
+            // throw and Mono ends the program.
+            if (!document.PrinterSettings.IsValid)
+            {
+                W500Localization.ShowMessage("Es ist kein Drucker eingerichtet. Bitte einen Drucker oder PDF-Drucker installieren.", "Drucken", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return false;
+            }
             document.Print();
             return true;
         }
