@@ -481,6 +481,9 @@ namespace SchiesssportManagerW
             {
                 if (!IsHandleCreated) CreateHandle();
                 ApplyResponsiveLayout(true);
+                // The form is built with German texts; a stored other language is applied here,
+                // as SetLanguage does for open forms when it is changed later.
+                W500Localization.Apply(this);
                 W400ThemeManager.ApplyNow(this);
                 W5223QualityHardening.Apply(this, dataDirectory);
                 KeepW0102WithoutInternalScrollbar();
