@@ -47,13 +47,16 @@ namespace SchiesssportManagerW
                 state.LastRunUtc = now;
                 try { Write(file, state); } catch { }
             }
-            bool full = state.FullVersion || !W1703EditionConfig.TimeLimited;
-            DateTime expires = state.FirstStartUtc.AddDays(W1703EditionConfig.BaseDays + ExtensionDays * state.ExtensionsUsed);
+            // A recorded unlock counts only while the edition has the code for it, so a state file
+            // that claims one in an edition without codes unlocks nothing.
+            bool full = (state.FullVersion && HasCode(W1703EditionConfig.FullVersionHash)) || !W1703EditionConfig.TimeLimited;
+            int extensions = state.ExtensionsUsed >= 1 && HasCode(W1703EditionConfig.Extension1Hash) ? (state.ExtensionsUsed >= 2 && HasCode(W1703EditionConfig.Extension2Hash) ? 2 : 1) : 0;
+            DateTime expires = state.FirstStartUtc.AddDays(W1703EditionConfig.BaseDays + ExtensionDays * extensions);
             int days = (int)Math.Ceiling((expires - now).TotalDays);
             return new W1703LicenseStatus
             {
                 FirstStartUtc = state.FirstStartUtc, LastRunUtc = state.LastRunUtc, ExpiresUtc = expires,
-                ExtensionsUsed = state.ExtensionsUsed, FullVersion = full, ClockRollbackDetected = rollback,
+                ExtensionsUsed = extensions, FullVersion = full, ClockRollbackDetected = rollback,
                 DaysRemaining = full ? 0 : Math.Max(0, Math.Min(days, W1703EditionConfig.BaseDays + 2 * ExtensionDays)),
                 IsExpired = !full && (rollback || now >= expires)
             };
@@ -91,7 +94,12 @@ namespace SchiesssportManagerW
 
         private static bool Matches(string hash, string expected)
         {
-            return expected != null && expected.Length == 64 && string.Equals(hash, expected, StringComparison.OrdinalIgnoreCase);
+            return HasCode(expected) && string.Equals(hash, expected, StringComparison.OrdinalIgnoreCase);
+        }
+
+        private static bool HasCode(string hash)
+        {
+            return hash != null && hash.Length == 64;
         }
 
         private static W1703LicenseStatus Blocked(DateTime now)

@@ -95,6 +95,12 @@ namespace SchiesssportManagerW.Tests
             Assert.False(status.FullVersion);
             Assert.Equal(0, status.ExtensionsUsed);
             Assert.Equal(W1703EditionConfig.BaseDays, status.DaysRemaining);
+
+            // A state file that claims an unlock this edition has no code for unlocks nothing.
+            string claimed = TrialFile(DateTime.UtcNow.AddDays(-50), DateTime.UtcNow.AddDays(-1));
+            File.WriteAllText(claimed, File.ReadAllText(claimed).Replace("EXTENSIONS_USED=0", "EXTENSIONS_USED=2").Replace("FULL_VERSION=0", "FULL_VERSION=1"));
+            W1703LicenseStatus edited = W1703LicenseManager.Evaluate(claimed);
+            Assert.True(edited.IsExpired && !edited.FullVersion);
         }
 
         private static string B64(string text) { return Convert.ToBase64String(Encoding.UTF8.GetBytes(text)); }
