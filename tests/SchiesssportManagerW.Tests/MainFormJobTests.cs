@@ -59,7 +59,16 @@ namespace SchiesssportManagerW.Tests
     /// </summary>
     public class MainFormJobTests
     {
-        static MainFormJobTests() { Assert.NotNull(TestProductRoot.Path); }
+        /// <summary>
+        /// The program starts as on a fresh installation: other tests may have left a single
+        /// store file in the shared data folder, which the start rightly refuses to complete.
+        /// </summary>
+        static MainFormJobTests()
+        {
+            Assert.NotNull(TestProductRoot.Path);
+            foreach (string file in new[] { W1703DataSeparation.WCompetitionFile(W1703EditionConfig.DataSubfolder), W1703DataSeparation.SharedFile(W1703EditionConfig.DataSubfolder) })
+                if (File.Exists(file)) File.Delete(file);
+        }
 
         static T Get<T>(MainForm form, string field) { return (T)typeof(MainForm).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form); }
 
@@ -69,12 +78,20 @@ namespace SchiesssportManagerW.Tests
             return info.Invoke(form, args);
         }
 
+        /// <summary>The workspace as the program opens it; a message at the start is answered, not left hanging.</summary>
+        static MainForm Open()
+        {
+            MainForm form = null;
+            Ui.Run(() => form = new MainForm(), "OK", "OK");
+            return form;
+        }
+
         static CompetitionRecord Current(MainForm form) { return Get<CompetitionRecord>(form, "current"); }
 
         /// <summary>A new competition (own discipline, 2 series x 10 shots x 10.9) with the named participants.</summary>
         static MainForm CompetitionWith(string name, params object[] participants)
         {
-            MainForm form = new MainForm();
+            MainForm form = Open();
             Ui.Run(() => Call(form, "NewCompetition", false));
             Get<TextBox>(form, "txtCompetitionName").Text = name;
             // The user picks "own discipline" in the list: the pick commits the selection.
@@ -131,7 +148,7 @@ namespace SchiesssportManagerW.Tests
                 Ui.Run(() => Call(form, "SaveCurrentCompetition"), "OK");
                 id = Current(form).Id;
             }
-            using (MainForm reloaded = new MainForm())
+            using (MainForm reloaded = Open())
             {
                 ComboBox history = Get<ComboBox>(reloaded, "cmbHistory");
                 object entry = history.Items.Cast<object>().FirstOrDefault(x => x is CompetitionRecord && ((CompetitionRecord)x).Id == id);
@@ -203,7 +220,7 @@ namespace SchiesssportManagerW.Tests
         public void TrialBannerShowsTheDaysLeftAndExpiryMakesItReadOnly()
         {
             string licence = Path.Combine(TestProductRoot.DataRoot, "lizenz-w1703.dat");
-            using (MainForm form = new MainForm())
+            using (MainForm form = Open())
             {
                 Label banner = Get<Label>(form, "lblDemoBanner");
                 Assert.Contains("noch " + W1703EditionConfig.BaseDays, banner.Text);
@@ -213,7 +230,7 @@ namespace SchiesssportManagerW.Tests
             {
                 string first = DateTime.UtcNow.AddDays(-60).ToString("o", System.Globalization.CultureInfo.InvariantCulture);
                 File.WriteAllText(licence, System.Text.RegularExpressions.Regex.Replace(saved, "FIRST_START_UTC=.*", "FIRST_START_UTC=" + first));
-                using (MainForm form = new MainForm())
+                using (MainForm form = Open())
                 {
                     Assert.Contains("TESTZEIT ABGELAUFEN", Get<Label>(form, "lblDemoBanner").Text);
                     Assert.Contains(Ui.Run(() => Call(form, "AddParticipant"), "OK"), x => x.Length > 0);
