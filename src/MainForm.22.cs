@@ -190,7 +190,7 @@ namespace SchiesssportManagerW
                     {
                         // UseShellExecute opens the HTML file with its associated program instead
                         // of trying to run it.
-                        Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
+                        ShellOpen(path);
                         // On a successful open no message is shown unless the history entry
                         // failed.
                         if (!historyOk)

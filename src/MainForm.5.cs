@@ -103,7 +103,7 @@ namespace SchiesssportManagerW
                 // Written without a BOM, because a BOM would come before the first header line and
                 // could corrupt it.
                 File.WriteAllText(draftPath, mail.ToString(), new UTF8Encoding(false));
-                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(draftPath) { UseShellExecute = true });
+                ShellOpen(draftPath);
                 W500Localization.ShowMessage(W500Localization.ProgramTextForLanguage("Das Standard-E-Mail-Programm wurde mit einem neuen Entwurf und dem Flyer als PDF-Anlage geöffnet.", target), W500Localization.ProgramTextForLanguage("2. Per E-Mail senden", target), MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception ex)
@@ -115,7 +115,7 @@ namespace SchiesssportManagerW
                     DataObject payload = new DataObject();
                     payload.SetData(DataFormats.FileDrop, true, new string[] { path });
                     Clipboard.SetDataObject(payload, true);
-                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mailto:?subject=" + Uri.EscapeDataString(DocumentShareText(target, 1, path))) { UseShellExecute = true });
+                    ShellOpen("mailto:?subject=" + Uri.EscapeDataString(DocumentShareText(target, 1, path)));
                     W500Localization.ShowMessage(W500Localization.ProgramTextForLanguage("Der E-Mail-Entwurf wurde ohne automatische Anlage geöffnet. Der Flyer liegt als Datei in der Zwischenablage und kann mit Strg+V eingefügt werden.", target) + "\n\n" + ex.Message, W500Localization.ProgramTextForLanguage("2. Per E-Mail senden", target), MessageBoxButtons.OK, MessageBoxIcon.Information);
                 }
                 catch (Exception fallbackEx)
@@ -239,6 +239,17 @@ namespace SchiesssportManagerW
         /// </summary>
         static readonly System.Reflection.PropertyInfo W2309DpiProperty = typeof(Control).GetProperty("DeviceDpi");
         static int W2309Dpi(Control control) { return W2309DpiProperty == null ? 0 : (int)W2309DpiProperty.GetValue(control, null); }
+
+        /// <summary>
+        /// Opens a document, folder, URL or mailto link with its associated program. Mono's shell
+        /// start runs programs only (anything else fails with Win32Exception); there xdg-open, the
+        /// desktop's opener, gets the target. Failures reach the caller as before.
+        /// </summary>
+        static internal void ShellOpen(string target)
+        {
+            try { System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(target) { UseShellExecute = true }); }
+            catch (System.ComponentModel.Win32Exception) when (Environment.OSVersion.Platform == PlatformID.Unix) { System.Diagnostics.Process.Start("xdg-open", "\"" + target + "\""); }
+        }
 
         /// <summary>
         /// Converts millimetres to pixels at the current DPI and never returns a negative value.

@@ -340,7 +340,7 @@ namespace SchiesssportManagerW
             // The target is launched before the clipboard is set, so if launching throws, the
             // clipboard is left unchanged. The mailto link carries no attachment. Only the file
             // path is placed on the clipboard.
-            try { Process.Start(new ProcessStartInfo(target) { UseShellExecute = true }); Clipboard.SetText(filePath); W500Localization.ShowMessage(owner, name + " " + W6400Text.T("ShareOpened") + "\r\n\r\n" + filePath, name, MessageBoxButtons.OK, MessageBoxIcon.Asterisk); }
+            try { ShellOpen(target); Clipboard.SetText(filePath); W500Localization.ShowMessage(owner, name + " " + W6400Text.T("ShareOpened") + "\r\n\r\n" + filePath, name, MessageBoxButtons.OK, MessageBoxIcon.Asterisk); }
             catch (Exception ex) { W500Localization.ShowMessage(owner, name + " " + W6400Text.T("ShareFailed") + "\r\n\r\n" + ex.Message, name, MessageBoxButtons.OK, MessageBoxIcon.Error); }
         }
 

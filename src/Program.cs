@@ -66,7 +66,7 @@ namespace SchiesssportManagerW
             }
             // Shell execution opens the file with its associated application. Any failure is shown
             // as a message instead of being thrown.
-            try { System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(path) { UseShellExecute = true }); }
+            try { ShellOpen(path); }
             catch (Exception ex)
             {
                 W500Localization.ShowMessage(W500Localization.ProgramTextForLanguage("Das externe Dokument konnte nicht geöffnet werden.", language) + "\n\n" + ex.Message,
