@@ -38,7 +38,7 @@ namespace SchiesssportManagerW
                 check.Click += delegate { W2300AutoUpdateUi.Check(form, true); }; row.Controls.Add(check);
                 // A failure to open the link is shown in a message box and the dialog stays open.
                 // The exception is never passed to the caller.
-                download.Click += delegate { try { Process.Start(new ProcessStartInfo("https://downloads.example/updates/ww.zip") { UseShellExecute = true }); } catch (Exception ex) { MessageBox.Show(form, W2300UpdateText.T("DownloadFailed") + "\r\n\r\n" + ex.Message, form.Text, MessageBoxButtons.OK, MessageBoxIcon.Error); } }; row.Controls.Add(download);
+                download.Click += delegate { try { MainForm.ShellOpen("https://downloads.example/updates/ww.zip"); } catch (Exception ex) { MessageBox.Show(form, W2300UpdateText.T("DownloadFailed") + "\r\n\r\n" + ex.Message, form.Text, MessageBoxButtons.OK, MessageBoxIcon.Error); } }; row.Controls.Add(download);
                 // The Local button is the only path that sets DialogResult.OK, and it is added
                 // only when includeLocal is true.
                 if (includeLocal) { var local = Button("Local"); local.Click += delegate { form.DialogResult = DialogResult.OK; form.Close(); }; row.Controls.Add(local); }
