@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace SchiesssportManagerW
@@ -95,9 +96,21 @@ namespace SchiesssportManagerW
             root.Controls.Add(work, 0, 2); root.Controls.Add(administration, 1, 2);
 
             status = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleLeft, AutoEllipsis = true, Tag = "NO_LOCALIZE" };
-            Button exit = new Button { Text = "Programm beenden", Dock = DockStyle.Right, Width = 220 };
+            Button exit = new Button { Text = "Programm beenden", Width = 220, Height = 40 };
             exit.Click += delegate { Close(); };
-            root.Controls.Add(status, 0, 3); root.Controls.Add(exit, 1, 3);
+            // W-00-00-81 Farbe: the program theme is the "Theme" entry of dashboard-w5201.ini;
+            // W400ThemeManager's watcher recolours every open window when it changes.
+            ComboBox theme = new ComboBox { Name = "W000081Farbe", AccessibleName = "W-00-00-81 Farbe", DropDownStyle = ComboBoxStyle.DropDownList, Width = 220, Margin = new Padding(3, 9, 12, 3), Tag = "NO_LOCALIZE" };
+            for (int key = 0; key < W400ThemeManager.ThemeCount; key++) theme.Items.Add(W2300StartupText.ColorName(key, W500Localization.CurrentIndex));
+            theme.SelectedIndex = Array.IndexOf(Enumerable.Range(0, W400ThemeManager.ThemeCount).Select(W400ThemeManager.DefinitionAt).ToArray(), W400ThemeManager.Current);
+            theme.SelectedIndexChanged += delegate
+            {
+                try { W1131StartupOptions.WriteNumber(W1131StartupOptions.DefaultSettingsPath, "Theme", theme.SelectedIndex); }
+                catch (Exception ex) { W500Localization.ShowMessage(this, ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error); }
+            };
+            FlowLayoutPanel bottom = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.RightToLeft, WrapContents = false, Margin = new Padding(0) };
+            bottom.Controls.Add(exit); bottom.Controls.Add(theme); bottom.Controls.Add(new Label { Text = "Farbe", AutoSize = true, Margin = new Padding(3, 13, 3, 3) });
+            root.Controls.Add(status, 0, 3); root.Controls.Add(bottom, 1, 3);
             Controls.Add(root);
             RefreshStatus();
             W500Localization.Apply(this);
