@@ -660,6 +660,10 @@ namespace SchiesssportManagerW
                 return;
             }
 
+            // Refilling the grid lets it select a row of its own (Mono selects the first added row);
+            // that is no user selection, so the guard keeps the handler out.
+            bool selectionGuard = w1805SelectionGuard; w1805SelectionGuard = true;
+            try {
             gridParticipants.Rows.Clear();
             // The order is: numeric part, then the text part ignoring case, then last name.
             foreach (var p in current.Participants
@@ -677,6 +681,9 @@ namespace SchiesssportManagerW
                     p.TieDistanceEntered ? p.TieDistanceMm.ToString("0.00") : "",
                     p.Id);
             }
+            // Only the participant in W-03 stays marked, so a click on any other row selects it.
+            foreach (DataGridViewRow row in gridParticipants.Rows) row.Selected = string.Equals(Convert.ToString(row.Cells["Id"].Value), selectedParticipantId, StringComparison.Ordinal);
+            } finally { w1805SelectionGuard = selectionGuard; }
 
             var ranking = BuildRanking();
             gridRanking.Rows.Clear();
@@ -762,6 +769,13 @@ namespace SchiesssportManagerW
                 }
             }
 
+            // Mono's print dialog confirms even when no printer is installed; Print() would then
+            // throw and Mono ends the program.
+            if (!document.PrinterSettings.IsValid)
+            {
+                W500Localization.ShowMessage("Es ist kein Drucker eingerichtet. Bitte einen Drucker oder PDF-Drucker installieren.", "Drucken", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return false;
+            }
             document.Print();
             return true;
         }
