@@ -266,10 +266,7 @@ namespace SchiesssportManagerW
                 }
                 mail.Append("--" + boundary + "--\r\n");
                 File.WriteAllText(path, mail.ToString(), new UTF8Encoding(false));
-                // Mono's shell start runs programs and URLs only (a document gives "Access denied");
-                // there the draft goes to xdg-open.
-                try { Process.Start(new ProcessStartInfo(path) { UseShellExecute = true }); }
-                catch (System.ComponentModel.Win32Exception) when (Environment.OSVersion.Platform == PlatformID.Unix) { Process.Start("xdg-open", "\"" + path + "\""); }
+                MainForm.ShellOpen(path);
                 return true;
             }
             catch { return false; }
