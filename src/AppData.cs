@@ -142,7 +142,9 @@ namespace SchiesssportManagerW
         public string UserCode { get; set; } = "";
         public string MExchangeShooterId { get; set; } = "";
         public bool Active { get; set; } = true;
-        public bool ExternalResultsInOverallStatistics { get; set; }
+        /// <summary>Null until the shooter's choice is asked (SMX import, "Wettkämpfe außerhalb"); then true or false.</summary>
+        public bool? ExternalResultsInOverallStatistics { get; set; }
+        public bool ShouldSerializeExternalResultsInOverallStatistics() { return ExternalResultsInOverallStatistics.HasValue; }
         public bool IsDemo { get; set; }
         public DateTime CreatedAt { get; set; }
         public DateTime ModifiedAt { get; set; }
