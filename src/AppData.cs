@@ -142,7 +142,9 @@ namespace SchiesssportManagerW
         public string UserCode { get; set; } = "";
         public string MExchangeShooterId { get; set; } = "";
         public bool Active { get; set; } = true;
-        public bool ExternalResultsInOverallStatistics { get; set; }
+        /// <summary>Null until the shooter's choice is asked (SMX import, "Wettkämpfe außerhalb"); then true or false.</summary>
+        public bool? ExternalResultsInOverallStatistics { get; set; }
+        public bool ShouldSerializeExternalResultsInOverallStatistics() { return ExternalResultsInOverallStatistics.HasValue; }
         public bool IsDemo { get; set; }
         public DateTime CreatedAt { get; set; }
         public DateTime ModifiedAt { get; set; }
@@ -383,6 +385,12 @@ namespace SchiesssportManagerW
         public DateTime CreatedAt { get; set; }
         public DateTime ModifiedAt { get; set; }
         public int Revision { get; set; }
+
+        /// <summary>The campaign as the selection lists of 8.5/8.6 show it: date · competition · clubs · created.</summary>
+        public override string ToString()
+        {
+            return string.Join(" · ", new[] { CompetitionDate.ToString("dd.MM.yyyy"), string.IsNullOrWhiteSpace(CompetitionName) ? "Wettkampf ohne Namen" : CompetitionName.Trim(), (Recipients == null ? 0 : Recipients.Count) + " Vereine", "erstellt " + CreatedAt.ToString("dd.MM.yyyy HH:mm") });
+        }
     }
 
     public class ClubDirectoryRecord

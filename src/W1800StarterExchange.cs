@@ -266,7 +266,7 @@ namespace SchiesssportManagerW
                 }
                 mail.Append("--" + boundary + "--\r\n");
                 File.WriteAllText(path, mail.ToString(), new UTF8Encoding(false));
-                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
+                MainForm.ShellOpen(path);
                 return true;
             }
             catch { return false; }
