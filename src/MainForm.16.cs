@@ -189,9 +189,7 @@ namespace SchiesssportManagerW
                     // body is not trimmed, which keeps the user's line breaks.
                     string uri = "mailto:?bcc=" + Uri.EscapeDataString(string.Join(",", recipientsList))
                         + "&subject=" + Uri.EscapeDataString(subject.Text.Trim()) + "&body=" + Uri.EscapeDataString(body.Text);
-                    // Mono's shell start refuses URLs ("Cannot find the specified file"); there the
-                    // mailto link goes to xdg-open.
-                    try { try { Process.Start(new ProcessStartInfo(uri) { UseShellExecute = true }); } catch (System.ComponentModel.Win32Exception) when (Environment.OSVersion.Platform == PlatformID.Unix) { Process.Start("xdg-open", "\"" + uri + "\""); } }
+                    try { ShellOpen(uri); }
                     catch (Exception ex)
                     {
                         // A failing clipboard is ignored so that the warning is still shown.
