@@ -84,13 +84,7 @@ namespace SchiesssportManagerW
         internal static void WriteAtomic(string path, string text)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            string temp = path + "." + Guid.NewGuid().ToString("N") + ".tmp";
-            try
-            {
-                File.WriteAllText(temp, text, new UTF8Encoding(false));
-                if (File.Exists(path)) File.Replace(temp, path, null); else File.Move(temp, path);
-            }
-            finally { if (File.Exists(temp)) File.Delete(temp); }
+            W2510FormatsCore.Atomic(path, temp => File.WriteAllText(temp, text, new UTF8Encoding(false)), delegate { });
         }
 
         internal static string Sha256Hex(byte[] bytes)

@@ -24,11 +24,7 @@ namespace SchiesssportManagerW
             { "Removed", new[] { "Das linke Logo wurde entfernt.", "Левый логотип удалён.", "The left logo was removed.", "Het linker logo is verwijderd.", "Le logo gauche a été retiré.", "El logotipo izquierdo se quitó.", "O logótipo esquerdo foi removido.", "Το αριστερό λογότυπο αφαιρέθηκε." } }
         };
 
-        internal static string T(string key)
-        {
-            string[] values; if (!Texts.TryGetValue(key ?? "", out values)) return key ?? "";
-            int i = W500Localization.CurrentIndex; return values[i >= 0 && i < values.Length ? i : 0];
-        }
+        internal static string T(string key) { return W500Localization.Pick(Texts, key); }
 
         internal static bool CanEdit { get { return !W1703EditionConfig.LeftLogoLocked && !W6320Activation.HasLicenseFixedLogos; } }
         internal static string UserLogoPath(string dataSubfolder) { return W1703LogoImages.UserLogoPath(dataSubfolder, true); }
@@ -127,13 +123,10 @@ namespace SchiesssportManagerW
         internal static void SaveUserLogo(string dataSubfolder, bool left, string source)
         {
             if (new FileInfo(source).Length > MaximumFileBytes) throw new InvalidDataException("Das Bild ist größer als 10 MiB.");
-            string target = UserLogoPath(dataSubfolder, left), temp = target + ".tmp";
             using (MemoryStream stream = new MemoryStream(File.ReadAllBytes(source), false))
             using (Image decoded = Image.FromStream(stream))
             using (Bitmap copy = new Bitmap(decoded))
-                copy.Save(temp, ImageFormat.Png);
-            if (File.Exists(target)) File.Delete(target);
-            File.Move(temp, target);
+                W2510FormatsCore.Atomic(UserLogoPath(dataSubfolder, left), temp => copy.Save(temp, ImageFormat.Png), delegate { });
         }
 
         internal static bool RemoveUserLogo(string dataSubfolder, bool left)

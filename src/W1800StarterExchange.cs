@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
 using System.Xml.Serialization;
 
@@ -141,7 +140,6 @@ namespace SchiesssportManagerW
     {
         const string SettingsFile = "W1800-Einstellungen.xml", StoreFile = "W1800-Starteraustausch.xml", PackageEntry = "W-STARTER.xml", HashEntry = "W-STARTER.sha256";
 
-        static string Hash(byte[] bytes) { using (var sha = SHA256.Create()) return BitConverter.ToString(sha.ComputeHash(bytes)).Replace("-", "").ToLowerInvariant(); }
 
         static byte[] ToXml<T>(T value)
         {
@@ -186,7 +184,7 @@ namespace SchiesssportManagerW
                 using (var file = new FileStream(temp, FileMode.CreateNew)) using (var zip = new ZipArchive(file, ZipArchiveMode.Create))
                 {
                     using (Stream entry = zip.CreateEntry(PackageEntry).Open()) entry.Write(xml, 0, xml.Length);
-                    using (var entry = new StreamWriter(zip.CreateEntry(HashEntry).Open(), Encoding.ASCII)) entry.Write(Hash(xml));
+                    using (var entry = new StreamWriter(zip.CreateEntry(HashEntry).Open(), Encoding.ASCII)) entry.Write(W1101Installation.Sha256Hex(xml));
                 }
             }, delegate(string temp)
             {
@@ -210,7 +208,7 @@ namespace SchiesssportManagerW
             }
             catch (InvalidDataException) { throw; }
             catch (Exception ex) { throw new InvalidDataException("Die Datei ist kein W-Starteraustauschpaket: " + ex.Message, ex); }
-            if (!string.Equals(hash, Hash(xml), StringComparison.OrdinalIgnoreCase)) throw new InvalidDataException("Die Prüfsumme (SHA-256) des Pakets stimmt nicht. Die Datei wurde verändert oder ist beschädigt.");
+            if (!string.Equals(hash, W1101Installation.Sha256Hex(xml), StringComparison.OrdinalIgnoreCase)) throw new InvalidDataException("Die Prüfsumme (SHA-256) des Pakets stimmt nicht. Die Datei wurde verändert oder ist beschädigt.");
             W1800StarterPackage package;
             using (var stream = new MemoryStream(xml)) package = FromXml<W1800StarterPackage>(stream);
             if (string.IsNullOrWhiteSpace(package.PackageId) || package.PackageType != "Invitation" && package.PackageType != "Submission") throw new InvalidDataException("Das Paket hat keine gültige Kennung oder keinen gültigen Typ.");
@@ -235,7 +233,7 @@ namespace SchiesssportManagerW
         internal static string StableId(string kind, string a, string b, string c, string d, string e)
         {
             string text = string.Join("\u001f", new[] { kind, a, b, c, d, e }.Select(x => (x ?? "").Trim().ToUpperInvariant()).ToArray());
-            return Hash(Encoding.UTF8.GetBytes(text)).Substring(0, 32);
+            return W1101Installation.Sha256Hex(Encoding.UTF8.GetBytes(text)).Substring(0, 32);
         }
     }
 

@@ -41,15 +41,11 @@ namespace SchiesssportManagerW
             if (catalog == null || string.IsNullOrEmpty(catalog.OriginalText)) throw new InvalidDataException("Kein Masterkatalog zum Schreiben vorhanden.");
             string full = Path.GetFullPath(path);
             Directory.CreateDirectory(Path.GetDirectoryName(full));
-            string temporary = full + ".tmp";
-            try
+            W2510FormatsCore.Atomic(full, temporary => File.WriteAllText(temporary, catalog.OriginalText, new UTF8Encoding(false)), delegate(string temporary)
             {
-                File.WriteAllText(temporary, catalog.OriginalText, new UTF8Encoding(false));
                 if (!string.Equals(Read(temporary).PayloadHash, catalog.PayloadHash, StringComparison.OrdinalIgnoreCase))
                     throw new InvalidDataException("Der geschriebene Masterkatalog stimmt nicht mit dem gelesenen überein.");
-                if (File.Exists(full)) File.Replace(temporary, full, null); else File.Move(temporary, full);
-            }
-            finally { try { if (File.Exists(temporary)) File.Delete(temporary); } catch { } }
+            });
         }
 
         /// <summary>

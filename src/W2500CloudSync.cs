@@ -91,14 +91,11 @@ namespace SchiesssportManagerW
         /// <summary>Writes through a temporary file, then reads the file back and checks it.</summary>
         internal void WriteVerified(string name, W2500Snapshot snapshot)
         {
-            string target = PathOf(name), temporary = target + ".tmp", text = W2500SyncCore.Encode(snapshot);
-            File.WriteAllText(temporary, text, new UTF8Encoding(false));
-            try
+            string text = W2500SyncCore.Encode(snapshot);
+            W2510FormatsCore.Atomic(PathOf(name), temporary => File.WriteAllText(temporary, text, new UTF8Encoding(false)), delegate(string temporary)
             {
                 if (W2500SyncCore.Hash(File.ReadAllText(temporary, new UTF8Encoding(false, true))) != W2500SyncCore.Hash(text)) throw new IOException("Die Sync-Datei wurde nicht korrekt geschrieben: " + name);
-                if (File.Exists(target)) File.Replace(temporary, target, null); else File.Move(temporary, target);
-            }
-            finally { if (File.Exists(temporary)) File.Delete(temporary); }
+            });
             string written = Read(name);
             if (W2500SyncCore.Hash(written) != W2500SyncCore.Hash(text) || W2500SyncCore.Decode(written, snapshot.Group).SnapshotId != snapshot.SnapshotId)
                 throw new IOException("Die Sync-Datei im Cloud-Ordner stimmt nach dem Schreiben nicht: " + name);
@@ -120,8 +117,7 @@ namespace SchiesssportManagerW
 
         internal static string Hash(string text)
         {
-            using (var sha = SHA256.Create())
-                return BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(text ?? ""))).Replace("-", "").ToLowerInvariant();
+            return W1101Installation.Sha256Hex(Encoding.UTF8.GetBytes(text ?? ""));
         }
 
         /// <summary>Parses XML with DTDs and external resolving switched off.</summary>
@@ -384,8 +380,7 @@ namespace SchiesssportManagerW
             lock (Gate)
             {
                 string file = Path.Combine(Folder, "w2500-einstellungen.xml");
-                using (var stream = new FileStream(file + ".tmp", FileMode.Create)) new XmlSerializer(typeof(W2500Settings)).Serialize(stream, settings);
-                if (File.Exists(file)) File.Replace(file + ".tmp", file, null); else File.Move(file + ".tmp", file);
+                W2510FormatsCore.Atomic(file, delegate(string temporary) { using (var stream = new FileStream(temporary, FileMode.Create)) new XmlSerializer(typeof(W2500Settings)).Serialize(stream, settings); }, delegate { });
             }
         }
 
@@ -413,8 +408,7 @@ namespace SchiesssportManagerW
             lock (Gate)
             {
                 string file = Path.Combine(Folder, Path.GetFileName(name));
-                File.WriteAllText(file + ".tmp", W2500SyncCore.Encode(snapshot), new UTF8Encoding(false));
-                if (File.Exists(file)) File.Replace(file + ".tmp", file, null); else File.Move(file + ".tmp", file);
+                W2510FormatsCore.Atomic(file, temporary => File.WriteAllText(temporary, W2500SyncCore.Encode(snapshot), new UTF8Encoding(false)), delegate { });
             }
         }
 

@@ -1,8 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
@@ -41,24 +39,20 @@ namespace SchiesssportManagerW
                 Contract = Contract,
                 ProductVersion = W1703EditionConfig.DisplayVersion,
                 CreatedUtc = DateTime.UtcNow,
-                PayloadSha256 = Sha256(payload),
+                PayloadSha256 = W1101Installation.Sha256Hex(payload),
                 PayloadBase64 = Convert.ToBase64String(payload)
             };
-            string temporary = full + ".tmp";
-            try
+            W2510FormatsCore.Atomic(full, delegate(string temporary)
             {
                 using (FileStream stream = new FileStream(temporary, FileMode.Create, FileAccess.Write, FileShare.None))
                     new XmlSerializer(typeof(W6100FullBackupEnvelope)).Serialize(stream, envelope);
+            }, delegate(string temporary)
+            {
                 AppData check; string error;
                 if (!TryLoadVerifiedFullBackup(temporary, out check, out error))
                     throw new InvalidDataException("Die geschriebene Sicherung ist nicht lesbar: " + error);
-                if (File.Exists(full)) File.Replace(temporary, full, null); else File.Move(temporary, full);
-            }
-            finally
-            {
-                try { if (File.Exists(temporary)) File.Delete(temporary); } catch { }
-            }
-            using (FileStream written = File.OpenRead(full)) return Sha256(written);
+            });
+            return W1703DataSeparation.Sha256File(full);
         }
 
         /// <summary>
@@ -89,7 +83,7 @@ namespace SchiesssportManagerW
                     using (FileStream stream = File.OpenRead(path)) envelope = (W6100FullBackupEnvelope)new XmlSerializer(typeof(W6100FullBackupEnvelope)).Deserialize(stream);
                     if (envelope == null || envelope.Contract != Contract) { error = "Die Sicherung hat ein unbekanntes Format: " + (envelope == null ? "" : envelope.Contract); return false; }
                     byte[] payload = Convert.FromBase64String(envelope.PayloadBase64 ?? "");
-                    if (!string.Equals(Sha256(payload), envelope.PayloadSha256, StringComparison.OrdinalIgnoreCase)) { error = "Die SHA-256-Prüfsumme der Sicherung stimmt nicht. Die Datei ist beschädigt oder verändert."; return false; }
+                    if (!string.Equals(W1101Installation.Sha256Hex(payload), envelope.PayloadSha256, StringComparison.OrdinalIgnoreCase)) { error = "Die SHA-256-Prüfsumme der Sicherung stimmt nicht. Die Datei ist beschädigt oder verändert."; return false; }
                     using (MemoryStream stream = new MemoryStream(payload)) data = (AppData)new XmlSerializer(typeof(AppData)).Deserialize(stream);
                 }
                 else { error = "Die Datei ist keine W-Sicherung (" + root + ")."; return false; }
@@ -129,20 +123,5 @@ namespace SchiesssportManagerW
         }
 
         private static int Count<T>(System.Collections.Generic.List<T> list) { return list == null ? 0 : list.Count; }
-
-        internal static string Sha256(byte[] bytes)
-        {
-            using (SHA256 sha = SHA256.Create()) return Hex(sha.ComputeHash(bytes));
-        }
-
-        private static string Sha256(Stream stream)
-        {
-            using (SHA256 sha = SHA256.Create()) return Hex(sha.ComputeHash(stream));
-        }
-
-        private static string Hex(byte[] hash)
-        {
-            return string.Concat(hash.Select(b => b.ToString("x2", CultureInfo.InvariantCulture)));
-        }
     }
 }

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Linq;
@@ -159,7 +158,7 @@ namespace SchiesssportManagerW
                 string full = Path.Combine(InstallRoot, entry.RelativePath.Replace('/', Path.DirectorySeparatorChar));
                 FileInfo file = new FileInfo(full);
                 if (!file.Exists || file.Length != entry.Size) return false;
-                using (FileStream stream = file.OpenRead()) if (Sha256(stream) != entry.Sha256) return false;
+                if (W1703DataSeparation.Sha256File(full) != entry.Sha256) return false;
                 path = full; pages = entry.Pages; return true;
             }
             catch (IOException) { return false; }
@@ -198,8 +197,7 @@ namespace SchiesssportManagerW
                         string target = Path.Combine(staging, document.RelativePath.Replace('/', Path.DirectorySeparatorChar));
                         Directory.CreateDirectory(Path.GetDirectoryName(target));
                         using (Stream input = entry.Open()) using (FileStream output = File.Create(target)) input.CopyTo(output);
-                        using (FileStream written = File.OpenRead(target))
-                            if (written.Length != document.Size || Sha256(written) != document.Sha256)
+                        if (new FileInfo(target).Length != document.Size || W1703DataSeparation.Sha256File(target) != document.Sha256)
                                 throw new InvalidDataException("Größe oder SHA-256 von " + document.RelativePath + " stimmt nicht mit der Dokumentliste überein.");
                     }
                 }
@@ -233,11 +231,6 @@ namespace SchiesssportManagerW
                 using (FileStream stream = File.OpenRead(file)) return W6328DocumentCatalog.Load(stream);
             }
             catch { return null; }
-        }
-
-        private static string Sha256(Stream stream)
-        {
-            using (SHA256 sha = SHA256.Create()) return string.Concat(sha.ComputeHash(stream).Select(b => b.ToString("x2", CultureInfo.InvariantCulture)));
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Security.Cryptography;
 using System.Text;
 using System.Xml;
 using System.Xml.Linq;
@@ -71,7 +70,7 @@ namespace SchiesssportManagerW
             else
             {
                 string hash = "";
-                try { if (File.Exists(backupPath)) hash = W6400ReportBuilder.Sha256File(backupPath); } catch (Exception ex) { hash = ex.Message; }
+                try { if (File.Exists(backupPath)) hash = W1703DataSeparation.Sha256File(backupPath); } catch (Exception ex) { hash = ex.Message; }
                 text = (verified ? "geprüft: " : "ungeprüft: ") + backupPath + (hash.Length > 0 ? " (SHA-256 " + hash + ")" : " (Datei fehlt)");
             }
             return RecordEvent(dataDirectory, BackupCategory, text, out error);
@@ -189,7 +188,7 @@ namespace SchiesssportManagerW
             string text = string.Join("\n", new[] { record.Code, record.Name, record.WeaponType, record.Caliber, record.Distance, record.TimeText, record.Position, record.Target, record.RuleVersion }
                 .Select(x => (x ?? "").Trim().ToUpperInvariant())
                 .Concat(new[] { record.SeriesCount.ToString(CultureInfo.InvariantCulture), record.ShotsPerSeries.ToString(CultureInfo.InvariantCulture), record.MaxPerShot.ToString("0.####", CultureInfo.InvariantCulture) }));
-            return W6100DataSafety.Sha256(Encoding.UTF8.GetBytes(text));
+            return W1101Installation.Sha256Hex(Encoding.UTF8.GetBytes(text));
         }
 
         /// <summary>
@@ -317,7 +316,7 @@ namespace SchiesssportManagerW
             {
                 using (XmlWriter writer = XmlWriter.Create(buffer, new XmlWriterSettings { Encoding = new UTF8Encoding(false), Indent = false }))
                     new XmlSerializer(typeof(List<CustomDisciplineRecord>)).Serialize(writer, records);
-                return W6100DataSafety.Sha256(buffer.ToArray());
+                return W1101Installation.Sha256Hex(buffer.ToArray());
             }
         }
     }
@@ -424,23 +423,12 @@ namespace SchiesssportManagerW
             string full = Path.GetFullPath(path);
             string directory = Path.GetDirectoryName(full);
             if (!string.IsNullOrEmpty(directory)) Directory.CreateDirectory(directory);
-            string temporary = full + ".tmp";
-            try
+            W2510FormatsCore.Atomic(full, temporary => File.WriteAllText(temporary, text ?? "", new UTF8Encoding(byteOrderMark)), delegate(string temporary)
             {
-                File.WriteAllText(temporary, text ?? "", new UTF8Encoding(byteOrderMark));
                 string back = File.ReadAllText(temporary, Encoding.UTF8);
                 if (!string.Equals(back, text ?? "", StringComparison.Ordinal)) throw new IOException("Die geschriebene Datei stimmt nicht mit dem Inhalt überein: " + full);
-                if (File.Exists(full)) File.Replace(temporary, full, null); else File.Move(temporary, full);
-            }
-            finally { try { if (File.Exists(temporary)) File.Delete(temporary); } catch { } }
-            return Sha256File(full);
-        }
-
-        internal static string Sha256File(string path)
-        {
-            using (SHA256 sha = SHA256.Create())
-            using (FileStream stream = File.OpenRead(path))
-                return string.Concat(sha.ComputeHash(stream).Select(b => b.ToString("x2", CultureInfo.InvariantCulture)));
+            });
+            return W1703DataSeparation.Sha256File(full);
         }
 
         private static string FileLine(string label, string path, bool hash)
@@ -450,7 +438,7 @@ namespace SchiesssportManagerW
                 FileInfo file = new FileInfo(path ?? "");
                 if (string.IsNullOrWhiteSpace(path) || !file.Exists) return label + ": fehlt (" + path + ")";
                 return label + ": " + file.FullName + " · " + file.Length.ToString("N0", CultureInfo.CurrentCulture) + " Bytes · " + file.LastWriteTime.ToString("dd.MM.yyyy HH:mm:ss")
-                    + (hash ? " · SHA-256 " + Sha256File(file.FullName) : "");
+                    + (hash ? " · SHA-256 " + W1703DataSeparation.Sha256File(file.FullName) : "");
             }
             catch (Exception ex) { return label + ": nicht lesbar – " + ex.Message; }
         }
