@@ -46,6 +46,10 @@ namespace SchiesssportManagerW
             {
                 form.Text = W1800Text.T("Schützen melden") + " - " + invitation.CompetitionName; form.StartPosition = FormStartPosition.CenterParent; form.Size = new Size(1180, 760); form.MinimumSize = new Size(900, 600);
                 DataGridView grid = new DataGridView { Dock = DockStyle.Fill, AllowUserToAddRows = false, AllowUserToDeleteRows = false, RowHeadersVisible = false, AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill };
+                // The window's binding context exists before a cell is edited: Mono creates it only
+                // when the first edited combo cell resets its box, and the grid then ends that edit
+                // at once, writing the still empty box's text into the cell.
+                form.BindingContext = new BindingContext();
                 DataGridViewCheckBoxColumn selected = new DataGridViewCheckBoxColumn { Name = "Selected", HeaderText = W1800Text.T("Melden"), FillWeight = 45 }; grid.Columns.Add(selected);
                 grid.Columns.Add("Name", W1800Text.T("Schütze")); grid.Columns.Add("Club", W1800Text.T("Verein"));
                 DataGridViewComboBoxColumn discipline = new DataGridViewComboBoxColumn { Name = "Discipline", HeaderText = W1800Text.T("Disziplin"), FlatStyle = FlatStyle.Flat }; foreach (string item in invitation.AllowedDisciplines) discipline.Items.Add(item); grid.Columns.Add(discipline);

@@ -36,6 +36,13 @@ namespace SchiesssportManagerW
                 grid.Columns.Add(new DataGridViewTextBoxColumn { Name = "Status", HeaderText = W1101Text.T("Preview"), ReadOnly = true });
                 var action = new DataGridViewComboBoxColumn { Name = "Decision", HeaderText = W1101Text.T("Decision"), DisplayMember = "Value", ValueMember = "Key", DataSource = new[] { new KeyValuePair<string, string>("M-Stand", W1101Text.T("MVersion")), new KeyValuePair<string, string>("W-Stand", W1101Text.T("WVersion")), new KeyValuePair<string, string>("Überspringen", W1101Text.T("Skip")) } };
                 grid.Columns.Add(action);
+                // The window's binding context exists before a cell is edited: Mono creates it only
+                // when the first edited combo cell binds its list, and the grid then ends that edit
+                // at once, writing the half-filled box's text ("[M-Stand, M-Stand]") into the cell.
+                dialog.BindingContext = new BindingContext();
+                // Mono binds the edited combo box without selecting the cell's value and commits
+                // whatever the box shows, so the cell's own decision (none for a conflict) is selected.
+                if (Type.GetType("Mono.Runtime") != null) grid.EditingControlShowing += delegate (object s, DataGridViewEditingControlShowingEventArgs ev) { ((ComboBox)ev.Control).SelectedValue = grid.CurrentCell.Value ?? ""; };
                 foreach (var item in items)
                 {
                     int row = grid.Rows.Add(SmxString(item.Incoming, "Id"), SmxString(item.Incoming, "Date"), SmxMobileTypeText(SmxString(item.Incoming, "Type")), W500Localization.ProgramText(item.Status), item.CanApplyIncoming ? (item.Conflict ? null : item.Apply ? "M-Stand" : "Überspringen") : "W-Stand");
@@ -187,6 +194,10 @@ namespace SchiesssportManagerW
                 var ok = new Button { Text = W500Localization.ProgramText("Zuordnung bestätigen"), AutoSize = true };
                 ok.Click += delegate { if (catalog.SelectedIndex >= 0) dialog.DialogResult = DialogResult.OK; };
                 buttons.Controls.Add(cancel); buttons.Controls.Add(ok); dialog.Controls.Add(info); dialog.Controls.Add(catalog); dialog.Controls.Add(buttons); dialog.CancelButton = cancel;
+                // The list binds when the window is created and then selects its first entry, so the
+                // selection is cleared once shown. The localization's list formatting is switched off
+                // here: it formats an entry from its ToString, "[key, value]" for these pairs.
+                dialog.Shown += delegate { catalog.FormattingEnabled = false; catalog.SelectedIndex = -1; };
                 return W400ThemeManager.ShowDialogPrepared(dialog, this) == DialogResult.OK ? ((KeyValuePair<string, string>)catalog.SelectedItem).Key : "";
             }
         }
