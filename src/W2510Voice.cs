@@ -20,6 +20,7 @@ namespace SchiesssportManagerW
         internal string Id { get; private set; }
         internal string Label { get; private set; }
         TextBox text; NumericUpDown number; decimal? seriesMaximum; Func<bool> canEdit;
+        static readonly System.Reflection.FieldInfo MonoOwnEnabled = Type.GetType("Mono.Runtime") == null ? null : typeof(Control).GetField("is_enabled", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 
         internal static W2510VoiceTarget Text(string id, string label, TextBox box, Func<bool> canEdit)
         { return new W2510VoiceTarget { Id = id, Label = label, text = box, canEdit = canEdit }; }
@@ -36,8 +37,12 @@ namespace SchiesssportManagerW
         /// </summary>
         internal string Fill(string value)
         {
-            Control control = (Control)text ?? number;
-            if (control == null || control.IsDisposed || !control.Enabled || (canEdit != null && !canEdit())) return W500Localization.ProgramText("Das Feld ist gerade gesperrt.");
+            Control control = (Control)text ?? number; bool enabled = control != null && control.Enabled;
+            // Mono's ShowDialog sets Enabled to false on the other open forms (Windows leaves
+            // Control.Enabled as it is), so there a field reads as disabled while a dialog such as
+            // 2.2.1 is open. Under Mono only the field and its containers below the form count.
+            if (!enabled && control != null && MonoOwnEnabled != null) { enabled = true; for (Control c = control; c != null && !(c is Form); c = c.Parent) enabled &= (bool)MonoOwnEnabled.GetValue(c); }
+            if (control == null || control.IsDisposed || !enabled || (canEdit != null && !canEdit())) return W500Localization.ProgramText("Das Feld ist gerade gesperrt.");
             if (string.IsNullOrWhiteSpace(value)) return W500Localization.ProgramText("Kein Wert erkannt.");
             if (number == null && seriesMaximum == null) { text.Text = value.Trim(); return null; }
             decimal parsed;

@@ -50,4 +50,21 @@ public class VoiceTests
         Assert.True(Say(targets, "Teilerabstand 12,5"));
         Assert.Equal(12.5m, tie.Value);
     }
+
+    [Fact]
+    public void FieldsBehindAModalDialogAreFilledButALockedFieldIsNot()
+    {
+        // Voice input opened from the modal 2.2.1 window fills the workspace behind it (Mono's
+        // ShowDialog disables the other forms, Windows does not); a field locked itself stays refused.
+        TextBox first = new TextBox(), last = new TextBox { Enabled = false };
+        Form workspace = new Form(), dialog = new Form();
+        workspace.Controls.Add(first); workspace.Controls.Add(last);
+        var targets = new List<W2510VoiceTarget> { W2510VoiceTarget.Text("W-03.20", "Vorname", first, () => true), W2510VoiceTarget.Text("W-03.30", "Nachname", last, () => true) };
+        bool filled = false, refused = false;
+        dialog.Shown += delegate { filled = Say(targets, "Vorname Anna"); refused = !Say(targets, "Nachname Berg"); dialog.Close(); };
+        workspace.Show(); dialog.ShowDialog(workspace); workspace.Close();
+        Assert.True(filled);
+        Assert.True(refused);
+        Assert.Equal("", last.Text);
+    }
 }
