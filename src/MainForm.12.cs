@@ -190,6 +190,10 @@ namespace SchiesssportManagerW
                 BorderStyle = BorderStyle.FixedSingle,
                 Font = new Font("Segoe UI", 9.5f)
             };
+            // Mono docks the number's text box over the whole box, under the spin buttons, so the
+            // right-aligned value is hidden behind them; in front it is docked last and keeps
+            // beside the buttons. Windows places the two itself, side by side.
+            number.Controls.OfType<TextBox>().First().BringToFront();
             ApplyInputFocusStyle(number);
             return number;
         }
