@@ -13,8 +13,9 @@ namespace SchiesssportManagerW
     public partial class MainForm : Form
     {
         private static readonly string[] RankingPrintHeaders = { "Platz", "Startnr.", "Schütze", "Verein", "Wertungsklasse", "Ringe je Serie", "Gesamt", "Gleichstand / Entscheidung" };
-        // Relative column widths of the ranking list; they add up to 100.
-        private static readonly float[] RankingPrintWidths = { 6f, 7f, 19f, 18f, 14f, 18f, 7f, 11f };
+        // Relative column widths of the ranking list; they add up to 100. Each one-word header fits
+        // its column; longer headers and cell texts wrap.
+        private static readonly float[] RankingPrintWidths = { 6f, 8f, 15f, 14f, 16f, 14f, 8f, 19f };
 
         /// <summary>
         /// 7.1 page renderer behind PrintRanking. printRows holds the ranking captured when printing
@@ -34,7 +35,7 @@ namespace SchiesssportManagerW
             g.TextRenderingHint = TextRenderingHint.AntiAliasGridFit;
             if (printRows == null) printRows = new System.Collections.Generic.List<RankedRow>();
             using (Font titleFont = new Font("Segoe UI", 14f, FontStyle.Bold), infoFont = new Font("Segoe UI", 9f), headFont = new Font("Segoe UI", 8.5f, FontStyle.Bold), bodyFont = new Font("Segoe UI", 8.5f), smallFont = new Font("Segoe UI", 7f))
-            using (StringFormat cell = new StringFormat(StringFormatFlags.NoWrap) { Trimming = StringTrimming.EllipsisCharacter, LineAlignment = StringAlignment.Center })
+            using (StringFormat cell = new StringFormat(StringFormatFlags.NoWrap) { Trimming = StringTrimming.EllipsisCharacter, LineAlignment = StringAlignment.Center }, wrap = new StringFormat { LineAlignment = StringAlignment.Center })
             using (SolidBrush text = new SolidBrush(Color.Black), shade = new SolidBrush(Color.FromArgb(226, 232, 240)), band = new SolidBrush(Color.FromArgb(241, 245, 249)))
             using (Pen line = new Pen(Color.FromArgb(148, 163, 184), 0.5f))
             {
@@ -64,13 +65,25 @@ namespace SchiesssportManagerW
                 float[] lefts = new float[RankingPrintWidths.Length];
                 float x = area.Left;
                 for (int i = 0; i < lefts.Length; i++) { lefts[i] = x; x += area.Width * RankingPrintWidths[i] / 100f; }
+                // Cell texts wrap inside their column; a row grows by the lines the wrapping adds.
+                Func<string[], Font, float> heightOf = (values, font) =>
+                {
+                    float height = rowHeight;
+                    for (int i = 0; i < values.Length && i < lefts.Length; i++)
+                    {
+                        SizeF box = new SizeF(area.Width * RankingPrintWidths[i] / 100f - 4, 10000f);
+                        height = Math.Max(height, rowHeight + g.MeasureString(values[i] ?? "", font, box, wrap).Height - g.MeasureString(values[i] ?? "", font, box, cell).Height);
+                    }
+                    return height;
+                };
                 Action<string[], Font, Brush> drawRow = (values, font, background) =>
                 {
-                    if (background != null) g.FillRectangle(background, area.Left, y, area.Width, rowHeight);
+                    float height = heightOf(values, font);
+                    if (background != null) g.FillRectangle(background, area.Left, y, area.Width, height);
                     for (int i = 0; i < values.Length && i < lefts.Length; i++)
-                        g.DrawString(values[i] ?? "", font, text, new RectangleF(lefts[i] + 2, y, area.Width * RankingPrintWidths[i] / 100f - 4, rowHeight), cell);
-                    g.DrawLine(line, area.Left, y + rowHeight, area.Right, y + rowHeight);
-                    y += rowHeight;
+                        g.DrawString(values[i] ?? "", font, text, new RectangleF(lefts[i] + 2, y, area.Width * RankingPrintWidths[i] / 100f - 4, height), wrap);
+                    g.DrawLine(line, area.Left, y + height, area.Right, y + height);
+                    y += height;
                 };
                 drawRow(RankingPrintHeaders.Select(W500Localization.ProgramText).ToArray(), headFont, shade);
                 bool firstOnPage = true;
@@ -78,8 +91,9 @@ namespace SchiesssportManagerW
                 {
                     RankedRow row = printRows[printRowIndex];
                     bool classStarts = firstOnPage || printRowIndex == 0 || !string.Equals(printRows[printRowIndex - 1].ValueClass, row.ValueClass, StringComparison.OrdinalIgnoreCase);
+                    string[] values = { row.Place.ToString(CultureInfo.CurrentCulture), row.StartNumber, row.Name, row.Club, W500Localization.T(row.ValueClass), row.Series, row.Total.ToString("0.##", CultureInfo.CurrentCulture), W500Localization.ProgramText(row.Decision ?? "") };
                     // A class heading is never left alone at the bottom of a page.
-                    float needed = rowHeight * (classStarts ? 2 : 1);
+                    float needed = heightOf(values, bodyFont) + (classStarts ? rowHeight : 0);
                     if (!firstOnPage && y + needed > footerTop) break;
                     if (classStarts)
                     {
@@ -88,7 +102,7 @@ namespace SchiesssportManagerW
                         g.DrawString(W500Localization.T(row.ValueClass) + (continued ? " (" + W500Localization.ProgramText("Fortsetzung") + ")" : ""), headFont, text, new RectangleF(area.Left + 2, y, area.Width - 4, rowHeight), cell);
                         y += rowHeight;
                     }
-                    drawRow(new[] { row.Place.ToString(CultureInfo.CurrentCulture), row.StartNumber, row.Name, row.Club, W500Localization.T(row.ValueClass), row.Series, row.Total.ToString("0.##", CultureInfo.CurrentCulture), W500Localization.ProgramText(row.Decision ?? "") }, bodyFont, null);
+                    drawRow(values, bodyFont, null);
                     printRowIndex++;
                     firstOnPage = false;
                 }
