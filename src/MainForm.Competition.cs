@@ -370,7 +370,8 @@ namespace SchiesssportManagerW
         /// <summary>
         /// W500Localization.SetLanguage has already re-translated every open form. The texts this
         /// form builds in code (title, banner, status, ranking summary, series labels, stand
-        /// warning, profile details) are rebuilt here in the new language.
+        /// warning, profile details, and the header with its drop-down menus and group labels)
+        /// are rebuilt here in the new language.
         /// </summary>
         private void HandleLanguageChanged(object sender, EventArgs e)
         {
@@ -391,6 +392,21 @@ namespace SchiesssportManagerW
                 finally { w1805SelectionGuard = oldGuard; }
             }
             finally { isLoadingControls = oldLoading; }
+            // The header replaces the old one in its cell: translated and coloured like the rest
+            // of the form, its buttons registered in place of the old ones.
+            TableLayoutPanel layout = (TableLayoutPanel)lblDemoBanner.Parent;
+            Control oldHeader = layout.GetControlFromPosition(0, 0), header = BuildHeader();
+            editControls.RemoveAll(oldHeader.Contains);
+            W500Localization.Apply(header); W400ThemeManager.ApplyNow((ScrollableControl)header);
+            layout.Controls.Remove(oldHeader); oldHeader.Dispose(); layout.Controls.Add(header, 0, 0);
+            if (!Enabled)
+            {
+                // Mono disables this form while the language dialog is open, so the header took
+                // the colours of disabled buttons; they are set again once the form is enabled.
+                EventHandler recolour = null;
+                recolour = delegate { if (!Enabled) return; EnabledChanged -= recolour; W5223QualityHardening.Apply(header, dataDirectory); };
+                EnabledChanged += recolour;
+            }
             ApplyLicenseStateToUi();
             UpdateStatus(status);
         }

@@ -53,6 +53,39 @@ namespace SchiesssportManagerW.Tests
             }
         }
 
+        /// <summary>
+        /// The workspace header follows every switch, not only the first one from German: its
+        /// drop-down menus and group labels speak the language chosen last.
+        /// </summary>
+        [Fact]
+        public void WorkspaceHeaderFollowsASecondLanguageSwitch()
+        {
+            W500Localization.Initialize(TestProductRoot.DataRoot, 0);
+            MainForm form = null;
+            Ui.Run(() => form = new MainForm(true), "OK", "OK");
+            using (form)
+                try
+                {
+                    form.PrepareForFirstDisplay();
+                    W500Localization.SetLanguage(2);
+                    W500Localization.SetLanguage(4);
+                    Control header = form.Controls.Find("WMainHeaderMenu", true).Single().Parent;
+                    Assert.Contains(header.Controls.OfType<Label>(), x => x.Text == "1 Travail");
+                    Assert.Equal("3.1 Saisie des résultats - W-03", MenuOf(header, "1.2 ").Items[0].Text);
+                    Assert.Equal("5.6 " + W2520LanText.T("Title"), MenuOf(header, "1.4 ").Items[0].Text);
+                }
+                finally { W500Localization.SetLanguage(0); }
+        }
+
+        /// <summary>The drop-down menu that the header button with this number opens on a click.</summary>
+        static ContextMenuStrip MenuOf(Control header, string number)
+        {
+            Button button = header.Controls.Find("WMainHeaderMenu", false).Single().Controls.OfType<Button>().Single(x => x.Text.StartsWith(number));
+            var events = (System.ComponentModel.EventHandlerList)typeof(System.ComponentModel.Component).GetProperty("Events", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(button);
+            Delegate click = events[typeof(Control).GetField("ClickEvent", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)];
+            return click.GetInvocationList().Where(x => x.Target != null).SelectMany(x => x.Target.GetType().GetFields().Select(f => f.GetValue(x.Target))).OfType<ContextMenuStrip>().Single();
+        }
+
         [Fact]
         public void DistancesAndWeaponTypesCompareInOneSpelling()
         {
