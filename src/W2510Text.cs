@@ -80,7 +80,7 @@ namespace SchiesssportManagerW
     }
 
     /// <summary>
-    /// Texts of the club-list import review. Row states ("New", "Same", "Different", "Duplicate",
+    /// Texts of the club-list import review. Row states ("New", "Identical", "Different", "Duplicate",
     /// "Invalid", "Locked") and the club fields ("Field." + name) are keys too. "Counts" goes to
     /// string.Format with the total, new, updated, kept and open counts.
     /// </summary>
@@ -98,7 +98,7 @@ namespace SchiesssportManagerW
             { "Keep", new[] { "Bestand behalten", "Оставить имеющееся", "Keep existing", "Bestaande behouden", "Conserver l’existant", "Mantener lo existente", "Manter o existente", "Διατήρηση υπάρχοντος" } },
             { "Apply", new[] { "Import übernehmen", "Применить импорт", "Apply import", "Import overnemen", "Appliquer l’import", "Aplicar importación", "Aplicar importação", "Εφαρμογή εισαγωγής" } },
             { "New", new[] { "Neu", "Новый", "New", "Nieuw", "Nouveau", "Nuevo", "Novo", "Νέο" } },
-            { "Same", new[] { "Unverändert", "Без изменений", "Unchanged", "Ongewijzigd", "Inchangé", "Sin cambios", "Inalterado", "Αμετάβλητο" } },
+            { "Identical", new[] { "Unverändert", "Без изменений", "Unchanged", "Ongewijzigd", "Inchangé", "Sin cambios", "Inalterado", "Αμετάβλητο" } },
             { "Different", new[] { "Abweichend", "Отличается", "Different", "Afwijkend", "Différent", "Diferente", "Diferente", "Διαφορετικό" } },
             { "Duplicate", new[] { "Doppelt in der Datei", "Дубликат в файле", "Duplicate in the file", "Dubbel in het bestand", "En double dans le fichier", "Duplicado en el archivo", "Duplicado no ficheiro", "Διπλότυπο στο αρχείο" } },
             { "Invalid", new[] { "Ungültig", "Недопустимо", "Invalid", "Ongeldig", "Non valide", "No válido", "Inválido", "Μη έγκυρο" } },
