@@ -117,8 +117,8 @@ namespace SchiesssportManagerW
         }
 
         /// <summary>
-        /// Removes every record of the demo group and the demo club names; a real record is never
-        /// touched, even when it shares a name with a demo record.
+        /// Removes every record of the demo group and the demo club names, also from the club
+        /// directory; a real record is never touched, even when it shares a name with a demo record.
         /// </summary>
         internal static W1713DemoDataResult Remove(AppData data)
         {
@@ -134,7 +134,9 @@ namespace SchiesssportManagerW
                 Starts = data.StartRegistrations == null ? 0 : data.StartRegistrations.RemoveAll(x => x != null && IsGroup(x.SourceSystem))
             };
             if (data.Memberships != null) data.Memberships.RemoveAll(x => x != null && IsGroup(x.SourceSystem));
-            if (data.Clubs != null) data.Clubs.RemoveAll(x => organizationNames.Contains(x ?? "") && (data.Organizations ?? new List<OrganizationRecord>()).All(o => o == null || !string.Equals(o.Name, x, StringComparison.OrdinalIgnoreCase)));
+            Predicate<string> demoClub = x => organizationNames.Contains(x ?? "") && (data.Organizations ?? new List<OrganizationRecord>()).All(o => o == null || !string.Equals(o.Name, x, StringComparison.OrdinalIgnoreCase));
+            if (data.Clubs != null) data.Clubs.RemoveAll(demoClub);
+            if (data.ClubDirectory != null) data.ClubDirectory.RemoveAll(x => x != null && demoClub(x.Name));
             return result;
         }
 

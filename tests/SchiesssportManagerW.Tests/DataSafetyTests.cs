@@ -74,9 +74,12 @@ namespace SchiesssportManagerW.Tests
         {
             AppData data = Sample();
             data.Clubs.Add("SV Echt");
+            // The program fills the club directory from the club names whenever it loads the data.
+            W31ClubDirectoryTools.EnsureDefaults(data);
             string before = Xml(data);
             Assert.False(W1713DemoData.Exists(data));
             W1713DemoDataResult created = W1713DemoData.CreateOrReplace(data);
+            W31ClubDirectoryTools.EnsureDefaults(data);
             Assert.Equal(new[] { 4, 24, 1, 24 }, new[] { created.Clubs, created.Members, created.Competitions, created.Starts });
             Assert.True(W1713DemoData.Exists(data));
             Assert.False(W1713DemoData.NeedsSharedCompetitionMigration(data));
@@ -87,7 +90,9 @@ namespace SchiesssportManagerW.Tests
 
             // A second run replaces the set instead of doubling it; a lost demo shooter asks for it.
             W1713DemoData.CreateOrReplace(data);
+            W31ClubDirectoryTools.EnsureDefaults(data);
             Assert.Equal(24, data.Members.Count(x => x.IsDemo));
+            Assert.Equal(4, data.ClubDirectory.Count(x => x.Name.StartsWith("DEMO ")));
             data.Members.Remove(data.Members.First(x => x.IsDemo));
             Assert.True(W1713DemoData.NeedsSharedCompetitionMigration(data));
 
