@@ -41,8 +41,13 @@ namespace SchiesssportManagerW
                 // at once, writing the half-filled box's text ("[M-Stand, M-Stand]") into the cell.
                 dialog.BindingContext = new BindingContext();
                 // Mono binds the edited combo box without selecting the cell's value and commits
-                // whatever the box shows, so the cell's own decision (none for a conflict) is selected.
-                if (Type.GetType("Mono.Runtime") != null) grid.EditingControlShowing += delegate (object s, DataGridViewEditingControlShowingEventArgs ev) { ((ComboBox)ev.Control).SelectedValue = grid.CurrentCell.Value ?? ""; };
+                // whatever the box shows, so the cell's own decision (none for a conflict) is selected,
+                // and the shown text it commits (e.g. "W version") is turned back into its key.
+                if (Type.GetType("Mono.Runtime") != null)
+                {
+                    grid.EditingControlShowing += delegate (object s, DataGridViewEditingControlShowingEventArgs ev) { ((ComboBox)ev.Control).SelectedValue = grid.CurrentCell.Value ?? ""; };
+                    grid.CellEndEdit += delegate (object s, DataGridViewCellEventArgs ev) { var cell = grid[ev.ColumnIndex, ev.RowIndex]; foreach (var choice in (KeyValuePair<string, string>[])action.DataSource) if (Equals(cell.Value, choice.Value)) cell.Value = choice.Key; };
+                }
                 foreach (var item in items)
                 {
                     int row = grid.Rows.Add(SmxString(item.Incoming, "Id"), SmxString(item.Incoming, "Date"), SmxMobileTypeText(SmxString(item.Incoming, "Type")), W500Localization.ProgramText(item.Status), item.CanApplyIncoming ? (item.Conflict ? null : item.Apply ? "M-Stand" : "Überspringen") : "W-Stand");
