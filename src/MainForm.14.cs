@@ -429,7 +429,7 @@ namespace SchiesssportManagerW
             for (int i = 0; i < seriesValueInputs.Count; i++) seriesValueInputs[i].Text = i < list.Count ? list[i].ToString("0.##", System.Globalization.CultureInfo.CurrentCulture) : "";
         }
 
-        private List<decimal> ParseSeriesValues(string text)
+        internal static List<decimal> ParseSeriesValues(string text)
         {
             List<decimal> list = new List<decimal>();
             string normalized = (text ?? "").Replace(',', '.');

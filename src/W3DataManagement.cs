@@ -190,6 +190,14 @@ namespace SchiesssportManagerW
                 string name = e.ColumnIndex == 0 ? data.Members.Where(x => x != null && x.Id == id).Select(x => x.FullName).FirstOrDefault() : data.Organizations.Where(x => x != null && x.Id == id).Select(x => x.Name).FirstOrDefault();
                 if (name != null) { e.Value = name; e.FormattingApplied = true; }
             };
+            // Mono's combo cell also stores the chosen name instead of its id; the id takes its place.
+            memberships.CellValueChanged += (s, e) =>
+            {
+                string name = e.RowIndex < 0 || e.ColumnIndex > 1 ? null : memberships.Rows[e.RowIndex].Cells[e.ColumnIndex].Value as string;
+                if (name == null) return;
+                string id = e.ColumnIndex == 0 ? data.Members.Where(x => x != null && x.FullName == name).Select(x => x.Id).FirstOrDefault() : data.Organizations.Where(x => x != null && x.Name == name).Select(x => x.Id).FirstOrDefault();
+                if (id != null) memberships.Rows[e.RowIndex].Cells[e.ColumnIndex].Value = id;
+            };
             TabControl tabs = new TabControl { Dock = DockStyle.Fill };
             tabs.TabPages.Add(Page("Organisationen und Verbände", organizations));
             tabs.TabPages.Add(Page("Mitgliedschaften", memberships));
@@ -238,6 +246,9 @@ namespace SchiesssportManagerW
         {
             data.Organizations.RemoveAll(x => x == null || string.IsNullOrWhiteSpace(x.Name));
             data.Memberships.RemoveAll(x => x == null || string.IsNullOrWhiteSpace(x.MemberId) || string.IsNullOrWhiteSpace(x.OrganizationId));
+            // Under Mono a new row that was entered and left keeps its blank record (see
+            // RecordGrid); the grids read their lists afresh once such rows are dropped.
+            if (RecordGrid.Mono) { ((BindingSource)organizations.DataSource).ResetBindings(false); ((BindingSource)memberships.DataSource).ResetBindings(false); }
             foreach (MembershipRecord membership in data.Memberships)
             {
                 OrganizationRecord owner = data.Organizations.FirstOrDefault(x => x.Id == membership.OrganizationId);
@@ -252,7 +263,7 @@ namespace SchiesssportManagerW
 
         private static DataGridView Grid()
         {
-            return new DataGridView { Dock = DockStyle.Fill, AutoGenerateColumns = false, AllowUserToAddRows = true, AllowUserToDeleteRows = false, RowHeadersWidth = 30, SelectionMode = DataGridViewSelectionMode.CellSelect };
+            return new RecordGrid { Dock = DockStyle.Fill, AutoGenerateColumns = false, AllowUserToAddRows = true, AllowUserToDeleteRows = false, RowHeadersWidth = 30, SelectionMode = DataGridViewSelectionMode.CellSelect };
         }
 
         private static TabPage Page(string text, Control content)
@@ -260,6 +271,31 @@ namespace SchiesssportManagerW
             TabPage page = new TabPage(text) { Padding = new Padding(8) };
             page.Controls.Add(content);
             return page;
+        }
+
+        /// <summary>
+        /// Mono's grid adds the record of its new row through the currency manager as soon as the
+        /// new row is entered, and keeps that row as its new row: the position change of the add
+        /// enters the new row again and adds a second record, ending an edit there moves on to a
+        /// further new row with a further record, and the next add takes back a record still
+        /// pending. Under Mono the record is therefore added here through the binding source and
+        /// committed, so that its row is a plain row above the new row, as Windows shows it. Mono
+        /// never raises DefaultValuesNeeded; it is raised for that row.
+        /// </summary>
+        private sealed class RecordGrid : DataGridView
+        {
+            internal static readonly bool Mono = Type.GetType("Mono.Runtime") != null;
+
+            protected override void OnUserAddedRow(DataGridViewRowEventArgs e)
+            {
+                if (!Mono) { base.OnUserAddedRow(e); return; }
+                BindingSource source = (BindingSource)DataSource;
+                int column = CurrentCell.ColumnIndex;
+                source.AddNew();
+                ((System.ComponentModel.ICancelAddNew)source).EndNew(source.Count - 1);
+                CurrentCell = Rows[source.Count - 1].Cells[column];
+                OnDefaultValuesNeeded(new DataGridViewRowEventArgs(CurrentRow));
+            }
         }
     }
 
@@ -340,9 +376,12 @@ namespace SchiesssportManagerW
             CompetitionRecord competition = grid.Tag as CompetitionRecord;
             if (competition == null || !IsSeries(grid.Columns[e.ColumnIndex])) return;
             string text = Convert.ToString(e.FormattedValue).Trim();
-            decimal value, limit = competition.ShotsPerSeries * (decimal)competition.MaxPerShot;
+            decimal limit = competition.ShotsPerSeries * (decimal)competition.MaxPerShot;
             if (text.Length == 0) return;
-            if (!decimal.TryParse(text, NumberStyles.Number, CultureInfo.CurrentCulture, out value) || value < 0 || (limit > 0 && value > limit))
+            // Read as the workspace reads series values: a comma is the decimal point in any culture.
+            List<decimal> parsed = null;
+            try { parsed = MainForm.ParseSeriesValues(text); } catch (Exception) { }
+            if (parsed == null || parsed.Count != 1 || parsed[0] < 0 || (limit > 0 && parsed[0] > limit))
             {
                 MessageBox.Show(grid.FindForm(), "Bitte einen Serienwert von 0 bis " + limit.ToString("0.##", CultureInfo.CurrentCulture) + " eingeben.", "Zweifachansicht", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 e.Cancel = true;
@@ -356,10 +395,8 @@ namespace SchiesssportManagerW
             ParticipantResult participant = rowIndex < 0 ? null : grid.Rows[rowIndex].Tag as ParticipantResult;
             if (participant == null || participant.HasTotalCorrection) return;
             List<decimal> values = new List<decimal>();
-            decimal value;
             foreach (DataGridViewColumn column in grid.Columns)
-                if (IsSeries(column) && decimal.TryParse(Convert.ToString(grid.Rows[rowIndex].Cells[column.Index].Value), NumberStyles.Number, CultureInfo.CurrentCulture, out value))
-                    values.Add(value);
+                if (IsSeries(column)) values.AddRange(MainForm.ParseSeriesValues(Convert.ToString(grid.Rows[rowIndex].Cells[column.Index].Value)));
             if (participant.SeriesValues != null && participant.SeriesValues.SequenceEqual(values)) return;
             if (!originals.ContainsKey(participant)) originals[participant] = Tuple.Create(participant.SeriesValues, participant.ModifiedAt, participant.Revision);
             participant.SeriesValues = values; participant.ModifiedAt = DateTime.Now; participant.Revision = Math.Max(1, participant.Revision) + 1;
