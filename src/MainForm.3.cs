@@ -40,14 +40,9 @@ namespace SchiesssportManagerW
                 // when the first edited combo cell binds its list, and the grid then ends that edit
                 // at once, writing the half-filled box's text ("[M-Stand, M-Stand]") into the cell.
                 dialog.BindingContext = new BindingContext();
-                // Mono binds the edited combo box without selecting the cell's value and commits
-                // whatever the box shows, so the cell's own decision (none for a conflict) is selected,
-                // and the shown text it commits (e.g. "W version") is turned back into its key.
-                if (Type.GetType("Mono.Runtime") != null)
-                {
-                    grid.EditingControlShowing += delegate (object s, DataGridViewEditingControlShowingEventArgs ev) { ((ComboBox)ev.Control).SelectedValue = grid.CurrentCell.Value ?? ""; };
-                    grid.CellEndEdit += delegate (object s, DataGridViewCellEventArgs ev) { var cell = grid[ev.ColumnIndex, ev.RowIndex]; foreach (var choice in (KeyValuePair<string, string>[])action.DataSource) if (Equals(cell.Value, choice.Value)) cell.Value = choice.Key; };
-                }
+                // Under Mono the edited box shows the cell's own decision (none for a conflict) and
+                // the shown text it commits (e.g. "W version") is turned back into its key.
+                W3DataTools.KeepComboValues(grid);
                 foreach (var item in items)
                 {
                     int row = grid.Rows.Add(SmxString(item.Incoming, "Id"), SmxString(item.Incoming, "Date"), SmxMobileTypeText(SmxString(item.Incoming, "Type")), W500Localization.ProgramText(item.Status), item.CanApplyIncoming ? (item.Conflict ? null : item.Apply ? "M-Stand" : "Überspringen") : "W-Stand");

@@ -140,6 +140,29 @@ namespace SchiesssportManagerW
             };
         }
 
+        /// <summary>
+        /// Mono's combo cell neither selects the cell's value in its box when an edit starts nor
+        /// commits the chosen item's ValueMember: it commits the text the box shows (the first item
+        /// after a mere click into the cell). Under Mono the box selects the cell's own value, and a
+        /// committed display text of a column with a ValueMember is turned back into its value.
+        /// </summary>
+        internal static void KeepComboValues(DataGridView grid)
+        {
+            if (Type.GetType("Mono.Runtime") == null) return;
+            grid.EditingControlShowing += (s, e) => { ComboBox box = e.Control as ComboBox; if (box != null) box.SelectedValue = grid.CurrentCell.Value ?? ""; };
+            grid.CellEndEdit += (s, e) =>
+            {
+                DataGridViewComboBoxColumn column = grid.Columns[e.ColumnIndex] as DataGridViewComboBoxColumn;
+                if (column == null || string.IsNullOrEmpty(column.ValueMember) || !(column.DataSource is System.Collections.IEnumerable)) return;
+                DataGridViewCell cell = grid[e.ColumnIndex, e.RowIndex];
+                foreach (object item in (System.Collections.IEnumerable)column.DataSource)
+                {
+                    System.ComponentModel.PropertyDescriptorCollection properties = System.ComponentModel.TypeDescriptor.GetProperties(item);
+                    if (Equals(cell.Value, properties[column.DisplayMember].GetValue(item))) { cell.Value = properties[column.ValueMember].GetValue(item); return; }
+                }
+            };
+        }
+
         internal static List<T> Clone<T>(List<T> list)
         {
             System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(List<T>));
@@ -190,14 +213,7 @@ namespace SchiesssportManagerW
                 string name = e.ColumnIndex == 0 ? data.Members.Where(x => x != null && x.Id == id).Select(x => x.FullName).FirstOrDefault() : data.Organizations.Where(x => x != null && x.Id == id).Select(x => x.Name).FirstOrDefault();
                 if (name != null) { e.Value = name; e.FormattingApplied = true; }
             };
-            // Mono's combo cell also stores the chosen name instead of its id; the id takes its place.
-            memberships.CellValueChanged += (s, e) =>
-            {
-                string name = e.RowIndex < 0 || e.ColumnIndex > 1 ? null : memberships.Rows[e.RowIndex].Cells[e.ColumnIndex].Value as string;
-                if (name == null) return;
-                string id = e.ColumnIndex == 0 ? data.Members.Where(x => x != null && x.FullName == name).Select(x => x.Id).FirstOrDefault() : data.Organizations.Where(x => x != null && x.Name == name).Select(x => x.Id).FirstOrDefault();
-                if (id != null) memberships.Rows[e.RowIndex].Cells[e.ColumnIndex].Value = id;
-            };
+            W3DataTools.KeepComboValues(memberships);
             TabControl tabs = new TabControl { Dock = DockStyle.Fill };
             tabs.TabPages.Add(Page("Organisationen und Verbände", organizations));
             tabs.TabPages.Add(Page("Mitgliedschaften", memberships));
