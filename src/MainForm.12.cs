@@ -178,7 +178,7 @@ namespace SchiesssportManagerW
 
         private NumericUpDown NewNumber(decimal min, decimal max, decimal value)
         {
-            NumericUpDown number = new NumericUpDown
+            NumericUpDown number = new W3DataTools.NumberBox
             {
                 Dock = DockStyle.Fill,
                 Minimum = min,

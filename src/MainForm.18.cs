@@ -103,9 +103,9 @@ namespace SchiesssportManagerW {
             var selectionButtons = new W10StationaryFlowLayoutPanel(5.0) { Dock = DockStyle.Fill, FlowDirection = FlowDirection.LeftToRight, WrapContents = true, AutoScroll = false, Padding = new Padding(0, 2, 0, 0) };
             var selectRangeLabel = new Label { AutoSize = true, Text = "Plätze je Wertungsklasse:", Margin = new Padding(0, 9, 8, 0), Font = new Font("Segoe UI", 9, FontStyle.Bold) };
             var fromLabel = new Label { AutoSize = true, Text = "von", Margin = new Padding(0, 9, 5, 0) };
-            var numPlaceFrom = new NumericUpDown { Minimum = 1, Maximum = 999, Value = 1, Width = 66, Margin = new Padding(0, 4, 8, 0), TextAlign = HorizontalAlignment.Center };
+            var numPlaceFrom = new W3DataTools.NumberBox { Minimum = 1, Maximum = 999, Value = 1, Width = 66, Margin = new Padding(0, 4, 8, 0), TextAlign = HorizontalAlignment.Center };
             var toLabel = new Label { AutoSize = true, Text = "bis", Margin = new Padding(0, 9, 5, 0) };
-            var numPlaceTo = new NumericUpDown { Minimum = 1, Maximum = 999, Value = 3, Width = 66, Margin = new Padding(0, 4, 8, 0), TextAlign = HorizontalAlignment.Center };
+            var numPlaceTo = new W3DataTools.NumberBox { Minimum = 1, Maximum = 999, Value = 3, Width = 66, Margin = new Padding(0, 4, 8, 0), TextAlign = HorizontalAlignment.Center };
             var selectRangeButton = MakeButton("Bereich auswählen", null, true);
             var selectAllButton = MakeButton("Alle Platzierungen", null, false);
             var clearSelectionButton = MakeButton("Auswahl aufheben", null, false);

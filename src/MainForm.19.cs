@@ -68,7 +68,7 @@ namespace SchiesssportManagerW
                 // The stored count is clamped into 1..8 before assignment, because NumericUpDown
                 // throws when Value lies outside Minimum/Maximum. A stored 0 shows as 1, and a
                 // stored 12 shows as 8.
-                var numGuests = new NumericUpDown { Minimum = 1, Maximum = 8, Value = Math.Max(1, Math.Min(8, data.Settings.AdditionalGuestClubCount)), Width = 100, Anchor = AnchorStyles.Left, TextAlign = HorizontalAlignment.Right };
+                var numGuests = new W3DataTools.NumberBox { Minimum = 1, Maximum = 8, Value = Math.Max(1, Math.Min(8, data.Settings.AdditionalGuestClubCount)), Width = 100, Anchor = AnchorStyles.Left, TextAlign = HorizontalAlignment.Right };
                 numGuests.Controls.OfType<TextBox>().First().BringToFront(); // beside Mono's spin buttons, as in NewNumber
                 extraLayout.Controls.Add(numGuests, 1, 2);
 

@@ -38,7 +38,7 @@ namespace SchiesssportManagerW
                 defaultMode.SelectedItem=settings.DefaultOutputMode;
                 var internalRecipients=new TextBox{Dock=DockStyle.Fill,Text=settings.InternalRecipients};
                 // Clamped because NumericUpDown throws when Value is outside 0..3650.
-                var retention=new NumericUpDown{Dock=DockStyle.Left,Width=140,Minimum=0,Maximum=3650,Value=Math.Min(3650,Math.Max(0,settings.RetentionDays))};
+                var retention=new W3DataTools.NumberBox{Dock=DockStyle.Left,Width=140,Minimum=0,Maximum=3650,Value=Math.Min(3650,Math.Max(0,settings.RetentionDays))};
                 var note=new Label{Dock=DockStyle.Fill,AutoSize=false,TextAlign=ContentAlignment.MiddleLeft,Text="W baut keine Internetverbindung auf und versendet nichts automatisch. E-Mail-Ausgaben werden als Entwurf an Ihr Standard-Mailprogramm übergeben; dort prüfen und senden Sie selbst."};
 
                 AddW2007PairRow(layout,0,"Funktionsschalter",enabled,"Standard-Ausgabe",defaultMode);

@@ -58,6 +58,9 @@ namespace SchiesssportManagerW
                 var incomingText = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill, Tag = "NO_LOCALIZE" };
                 var existingText = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill, Tag = "NO_LOCALIZE" };
                 incomingBox.Controls.Add(incomingText); existingBox.Controls.Add(existingText); compare.Controls.Add(incomingBox, 0, 0); compare.Controls.Add(existingBox, 1, 0);
+                // Mono leaves a multi-line box docked in a group box one line high until a layout
+                // pass after the window is shown; on Windows the pass changes nothing.
+                dialog.Shown += delegate { incomingBox.PerformLayout(); existingBox.PerformLayout(); };
                 Action showComparison = delegate { var selected = grid.CurrentRow == null ? null : grid.CurrentRow.Tag as W1101ExchangePreview; incomingText.Text = selected == null ? "" : W2103ComparisonText(selected.Incoming, null); existingText.Text = selected == null ? "" : W2103ComparisonText(null, selected.Existing); };
                 grid.SelectionChanged += delegate (object s, EventArgs ev) { showComparison(); };
                 var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 55, FlowDirection = FlowDirection.RightToLeft };

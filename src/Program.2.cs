@@ -118,7 +118,7 @@ namespace SchiesssportManagerW
                 discipline.Items.Add(W1800Text.T("Alle Disziplinen"));
                 foreach (string d in data.MobileSessions.Where(x => x != null).Select(x => (x.DisciplineCode + " - " + x.DisciplineName).Trim(' ', '-')).Where(x => !string.IsNullOrWhiteSpace(x)).Distinct(StringComparer.CurrentCultureIgnoreCase).OrderBy(x => x)) discipline.Items.Add(d);
                 discipline.SelectedIndex = 0;
-                NumericUpDown teamSize = new NumericUpDown { Minimum = 2, Maximum = 10, Value = 3, Width = 65 };
+                NumericUpDown teamSize = new W3DataTools.NumberBox { Minimum = 2, Maximum = 10, Value = 3, Width = 65 };
                 Button refresh = MakeButton(W1800Text.T("Aktualisieren"), null, true);
                 Button team = MakeButton(W1800Text.T(""), null, false);
                 Button close = MakeButton("← " + W1800Text.T("Zurück"), null, false);

@@ -163,6 +163,23 @@ namespace SchiesssportManagerW
             };
         }
 
+        /// <summary>
+        /// Number box for fields the user types into. Mono's box marks the next change of its edit
+        /// box as its own rewrite even when the text it writes is unchanged (after Value is read
+        /// following an edit, and when it is shown), so a one-key edit was not parsed. Under Mono
+        /// the mark is dropped once the text is written, as Windows does.
+        /// </summary>
+        internal sealed class NumberBox : NumericUpDown
+        {
+            private static readonly bool Mono = Type.GetType("Mono.Runtime") != null;
+
+            protected override void UpdateEditText()
+            {
+                base.UpdateEditText();
+                if (Mono) ChangingText = false;
+            }
+        }
+
         internal static List<T> Clone<T>(List<T> list)
         {
             System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(List<T>));

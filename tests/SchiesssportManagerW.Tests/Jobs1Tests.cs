@@ -40,6 +40,21 @@ namespace SchiesssportManagerW.Tests
         }
 
         [Fact]
+        public void OneKeyChangeInANumberBoxIsTheValueRead()
+        {
+            using (MainForm form = Open(false))
+            {
+                // Mono kept the value read before when the box rewrote its unchanged text after that read.
+                NumericUpDown priority = Get<NumericUpDown>(form, "numManualPriority");
+                TextBox edit = priority.Controls.OfType<TextBox>().First();
+                edit.Text = "3";
+                Assert.Equal(3m, priority.Value);
+                edit.Text = "4";
+                Assert.Equal(4m, priority.Value);
+            }
+        }
+
+        [Fact]
         public void WorkspaceOpensInTheStoredLanguage()
         {
             W500Localization.Initialize(TestProductRoot.DataRoot, 0);
