@@ -140,6 +140,9 @@ namespace SchiesssportManagerW
             };
         }
 
+        /// <summary>True when the program runs on Mono, whose Windows Forms the workarounds below mend.</summary>
+        internal static readonly bool Mono = Type.GetType("Mono.Runtime") != null;
+
         /// <summary>
         /// Mono's combo cell neither selects the cell's value in its box when an edit starts nor
         /// commits the chosen item's ValueMember: it commits the text the box shows (the first item
@@ -148,7 +151,7 @@ namespace SchiesssportManagerW
         /// </summary>
         internal static void KeepComboValues(DataGridView grid)
         {
-            if (Type.GetType("Mono.Runtime") == null) return;
+            if (!Mono) return;
             grid.EditingControlShowing += (s, e) => { ComboBox box = e.Control as ComboBox; if (box != null) box.SelectedValue = grid.CurrentCell.Value ?? ""; };
             grid.CellEndEdit += (s, e) =>
             {
@@ -171,8 +174,6 @@ namespace SchiesssportManagerW
         /// </summary>
         internal sealed class NumberBox : NumericUpDown
         {
-            private static readonly bool Mono = Type.GetType("Mono.Runtime") != null;
-
             protected override void UpdateEditText()
             {
                 base.UpdateEditText();
@@ -281,7 +282,7 @@ namespace SchiesssportManagerW
             data.Memberships.RemoveAll(x => x == null || string.IsNullOrWhiteSpace(x.MemberId) || string.IsNullOrWhiteSpace(x.OrganizationId));
             // Under Mono a new row that was entered and left keeps its blank record (see
             // RecordGrid); the grids read their lists afresh once such rows are dropped.
-            if (RecordGrid.Mono) { ((BindingSource)organizations.DataSource).ResetBindings(false); ((BindingSource)memberships.DataSource).ResetBindings(false); }
+            if (W3DataTools.Mono) { ((BindingSource)organizations.DataSource).ResetBindings(false); ((BindingSource)memberships.DataSource).ResetBindings(false); }
             foreach (MembershipRecord membership in data.Memberships)
             {
                 OrganizationRecord owner = data.Organizations.FirstOrDefault(x => x.Id == membership.OrganizationId);
@@ -317,11 +318,9 @@ namespace SchiesssportManagerW
         /// </summary>
         private sealed class RecordGrid : DataGridView
         {
-            internal static readonly bool Mono = Type.GetType("Mono.Runtime") != null;
-
             protected override void OnUserAddedRow(DataGridViewRowEventArgs e)
             {
-                if (!Mono) { base.OnUserAddedRow(e); return; }
+                if (!W3DataTools.Mono) { base.OnUserAddedRow(e); return; }
                 BindingSource source = (BindingSource)DataSource;
                 int column = CurrentCell.ColumnIndex;
                 source.AddNew();
