@@ -296,7 +296,7 @@ namespace SchiesssportManagerW
             string normalized = NormalizeDisciplineCode(code);
             // The built-in catalog is checked first, then the disciplines defined in the data.
             if (disciplines.Values.Any(x => NormalizeDisciplineCode(x.Code) == normalized)) return true;
-            return data.CustomDisciplines.Any(x => NormalizeDisciplineCode(x.Code) == normalized);
+            return data.CustomDisciplines.Any(x => x != null && NormalizeDisciplineCode(x.Code) == normalized);
         }
 
         private string PromptText(string title, string labelText, string initial)

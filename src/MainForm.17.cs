@@ -158,7 +158,7 @@ namespace SchiesssportManagerW
                         code.Text = edited.Code;
                         automaticCodeAssigned = true;
                     }
-                    else if (!foreignChanged && data.CustomDisciplines.Any(x => !ReferenceEquals(x, selected) && string.Equals(x.Code, edited.Code, StringComparison.OrdinalIgnoreCase)))
+                    else if (!foreignChanged && data.CustomDisciplines.Any(x => x != null && !ReferenceEquals(x, selected) && string.Equals(x.Code, edited.Code, StringComparison.OrdinalIgnoreCase)))
                     {
                         // Own records, and foreign ones without a semantic change, must keep codes
                         // unique (ignoring case). The selected record is excluded, so re-saving it
@@ -260,7 +260,7 @@ namespace SchiesssportManagerW
             int next = 0;
             foreach (CustomDisciplineRecord item in data.CustomDisciplines)
             {
-                Match match = Regex.Match(item.Code ?? "", @"(\d+)$");
+                Match match = Regex.Match(item == null ? "" : item.Code ?? "", @"(\d+)$");
                 int value;
                 if (match.Success && int.TryParse(match.Groups[1].Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out value)) next = Math.Max(next, value);
             }

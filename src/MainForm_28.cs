@@ -330,7 +330,7 @@ namespace SchiesssportManagerW
             // resolve here by code.
             if (string.Equals(W500Localization.Canonical(cmbFederation.Text), "Eigene Disziplin", StringComparison.OrdinalIgnoreCase))
             {
-                CustomDisciplineRecord custom = data.CustomDisciplines.FirstOrDefault(x => string.Equals(x.Code, code, StringComparison.OrdinalIgnoreCase));
+                CustomDisciplineRecord custom = data.CustomDisciplines.FirstOrDefault(x => x != null && string.Equals(x.Code, code, StringComparison.OrdinalIgnoreCase));
                 if (custom != null) return new DisciplineProfile { Federation = "Eigene Disziplin", WeaponType = custom.WeaponType, Code = custom.Code, Name = custom.Name, Distance = custom.Distance, SeriesCount = custom.SeriesCount, ShotsPerSeries = custom.ShotsPerSeries, MaxPerShot = custom.MaxPerShot, Position = custom.Position, Calibers = custom.Caliber, TimeText = custom.TimeText, Targets = custom.Target, Description = "Benutzerdefinierte Disziplin. " + custom.Note, RuleStatus = "Benutzerdefiniert – keine offizielle Verbandsdisziplin" };
                 return null;
             }
