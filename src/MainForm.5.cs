@@ -509,8 +509,8 @@ namespace SchiesssportManagerW
                 Targets = "mehrere DSU-Zielbilder",
                 Description = "45 Ringschüsse ergeben höchstens 450 Ringe; durch die Zeitwertung beträgt der offizielle Maximalwert 480. Diese Sonderwertung wird nicht als einfache Ringwertung automatisch vorbelegt.",
                 RuleStatus = "DSU-Sporthandbuch 2018 – Sonderwertung codeweise geprüft",
-                TotalShotsFired = DemoDays,
-                CountedShots = DemoDays,
+                TotalShotsFired = 45,
+                CountedShots = 45,
                 MaximumResult = 480,
                 ScoringMode = "Ringwertung mit Zeit-Zu-/Abschlägen; manuelle Wettkampfparameter erforderlich"
             });
