@@ -302,7 +302,12 @@ namespace SchiesssportManagerW
                 // and saved.
                 ReadControlsToCurrent();
                 // Clearing the selection before reading makes ReadParticipantFields issue a new Id
-                // and treat the entry as having no predecessor.
+                // and treat the entry as having no predecessor. A lock held for the dropped
+                // selection is released first.
+                if (!string.IsNullOrWhiteSpace(selectedParticipantId))
+                {
+                    W6100MultiUser.ReleaseParticipantLock(current == null ? "" : current.Id, selectedParticipantId);
+                }
                 selectedParticipantId = null;
                 var participant = ReadParticipantFields();
                 ValidateParticipantUniqueness(participant);

@@ -140,6 +140,22 @@ namespace SchiesssportManagerW.Tests
         }
 
         [Fact]
+        public void AddingAParticipantReleasesTheLockOfTheSelectedOne()
+        {
+            using (MainForm form = CompetitionWith("Sperre", "Anna", "Adler", new[] { 90m, 91m }))
+            {
+                var locks = (Dictionary<string, string>)typeof(W6100MultiUser).GetField("locks", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                string key = Current(form).Id + "/" + Current(form).Participants[0].Id;
+                Get<DataGridView>(form, "gridParticipants").Rows[0].Selected = true;
+                Assert.Contains(key, locks.Keys);
+                Get<TextBox>(form, "txtFirstName").Text = "Bernd";
+                Assert.Empty(Ui.Run(() => Call(form, "AddParticipant")));
+                Assert.Equal(2, Current(form).Participants.Count);
+                Assert.DoesNotContain(key, locks.Keys);
+            }
+        }
+
+        [Fact]
         public void SavedCompetitionIsInTheHistoryAfterReload()
         {
             string id;
