@@ -108,7 +108,7 @@ namespace SchiesssportManagerW
                 // Skips a mobile session that came from a club competition entry whose origin id
                 // is "competitionId:participantId", since that result was already added from the
                 // competition loop.
-                if(session.OriginSystem == "W" && data.Competitions.Any(c => c != null && (c.Participants ?? new List<ParticipantResult>()).Any(p => p != null && c.Id + ":" + p.Id == session.OriginRecordId))) continue;
+                if(session.OriginSystem == "W" && (data.Competitions ?? new List<CompetitionRecord>()).Any(c => c != null && (c.Participants ?? new List<ParticipantResult>()).Any(p => p != null && c.Id + ":" + p.Id == session.OriginRecordId))) continue;
                 string sessionType = TypeKey(session.Type);
                 if(!string.IsNullOrEmpty(type) && type != sessionType) continue;
                 MemberRecord sessionMember;
