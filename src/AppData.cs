@@ -241,9 +241,6 @@ namespace SchiesssportManagerW
 
         /// <summary>"Code – Name", the form ParseDisciplineText (MainForm.14.cs) splits again.</summary>
         public string SelectionText { get { return (Code ?? "").Trim() + " – " + (Name ?? "").Trim(); } }
-
-        /// <summary>The list text: W500Localization formats list entries from ToString, not the DisplayMember.</summary>
-        public override string ToString() { return SelectionText; }
     }
 
     public class ImportLogRecord

@@ -198,9 +198,8 @@ namespace SchiesssportManagerW
                 ok.Click += delegate { if (catalog.SelectedIndex >= 0) dialog.DialogResult = DialogResult.OK; };
                 buttons.Controls.Add(cancel); buttons.Controls.Add(ok); dialog.Controls.Add(info); dialog.Controls.Add(catalog); dialog.Controls.Add(buttons); dialog.CancelButton = cancel;
                 // The list binds when the window is created and then selects its first entry, so the
-                // selection is cleared once shown. The localization's list formatting is switched off
-                // here: it formats an entry from its ToString, "[key, value]" for these pairs.
-                dialog.Shown += delegate { catalog.FormattingEnabled = false; catalog.SelectedIndex = -1; };
+                // selection is cleared once shown.
+                dialog.Shown += delegate { catalog.SelectedIndex = -1; };
                 return W400ThemeManager.ShowDialogPrepared(dialog, this) == DialogResult.OK ? ((KeyValuePair<string, string>)catalog.SelectedItem).Key : "";
             }
         }

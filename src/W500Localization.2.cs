@@ -284,7 +284,7 @@ namespace SchiesssportManagerW
             list.FormattingEnabled = true;
             list.Format += delegate(object sender, ListControlConvertEventArgs e)
             {
-                string original = Convert.ToString(e.ListItem) ?? String.Empty;
+                string original = Convert.ToString(e.Value) ?? String.Empty;
                 string translated;
                 TryTranslateFormattedText(original, out translated);
                 if (!String.Equals(translated, original, StringComparison.Ordinal))

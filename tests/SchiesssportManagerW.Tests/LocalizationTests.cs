@@ -23,7 +23,8 @@ namespace SchiesssportManagerW.Tests
             {
                 var label = new Label { Text = "Datum" };
                 var button = new Button { Text = "1.1.1 Neuer Wettkampf" };
-                form.Controls.Add(label); form.Controls.Add(button);
+                var list = new ComboBox { DisplayMember = "Value" };
+                form.Controls.Add(label); form.Controls.Add(button); form.Controls.Add(list);
                 try
                 {
                     W500Localization.SetLanguage(2);
@@ -36,6 +37,8 @@ namespace SchiesssportManagerW.Tests
                     Assert.Equal("Date", label.Text);
                     Assert.Equal("1.1.1 New competition", button.Text);
                     Assert.Equal("Settings", form.Text);
+                    // A list entry is translated from its display member.
+                    Assert.Equal("Date", list.GetItemText(new KeyValuePair<string, string>("k", "Datum")));
                     // A translated text maps back to its German key; an unknown text stays German.
                     Assert.Equal("Neuer Wettkampf", W500Localization.Canonical("New competition"));
                     Assert.Equal("Völlig unbekannter Text", W500Localization.T("Völlig unbekannter Text"));
