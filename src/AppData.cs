@@ -6,7 +6,7 @@ namespace SchiesssportManagerW
 {
     /// <summary>
     /// The whole W data store. It is written and read with XmlSerializer (W-MandatorInstallation.cs,
-    /// MainForm.30.cs); NormalizeLoadedData (MainForm.13.cs) fills what an older file lacks.
+    /// MainForm.LanReceiver.cs); NormalizeLoadedData (MainForm.DataStore.cs) fills what an older file lacks.
     /// A new record has its 32-hex-digit id at once, because callers add it and read .Id straight
     /// after new; text members start as "". Computed members have no setter, so XmlSerializer
     /// leaves them out of the file.
@@ -239,7 +239,7 @@ namespace SchiesssportManagerW
         public string SourceSystem { get; set; } = "";
         public string RecordStatus { get; set; } = "";
 
-        /// <summary>"Code – Name", the form ParseDisciplineText (MainForm.14.cs) splits again.</summary>
+        /// <summary>"Code – Name", the form ParseDisciplineText (MainForm.ProfileAndSeriesInputs.cs) splits again.</summary>
         public string SelectionText { get { return (Code ?? "").Trim() + " – " + (Name ?? "").Trim(); } }
     }
 
@@ -421,14 +421,14 @@ namespace SchiesssportManagerW
     }
 
     /// <summary>
-    /// The program settings stored in AppData (ShowStandSettings in MainForm.19.cs writes them).
-    /// A blank certificate body text means the built-in wording (MainForm.Forms.Part4.cs).
+    /// The program settings stored in AppData (ShowStandSettings in MainForm.StandSettings.cs writes them).
+    /// A blank certificate body text means the built-in wording (MainForm.CertificateTexts.cs).
     /// </summary>
     public class StandSettings
     {
         /// <summary>The schema the settings dialog writes; older settings get the stand defaults once.</summary>
         internal const int CurrentSchemaVersion = 9;
-        // The distances the settings dialog offers per stand (MainForm.19.cs); all are released by default.
+        // The distances the settings dialog offers per stand (MainForm.StandSettings.cs); all are released by default.
         static readonly string[] DefaultHomeHandgun = { "5 m", "10 m", "15 m", "20 m", "25 m", "50 m" };
         static readonly string[] DefaultHomeLonggun = { "50 m", "100 m" };
         static readonly string[] DefaultAwayHandgun = { "5 m", "10 m", "15 m", "20 m", "25 m", "50 m", "100 m" };
@@ -516,7 +516,7 @@ namespace SchiesssportManagerW
     }
 
     /// <summary>
-    /// A discipline of the built-in or loaded catalogue (MainForm.5.cs to MainForm.8.cs). Public
+    /// A discipline of the built-in or loaded catalogue (MainForm.Constructor.cs, MainForm.DsuProfiles.cs, MainForm.CatalogsAndDashboardReuse.cs and MainForm.CatalogLoading.cs). Public
     /// because W2103CatalogExchange copies it with XmlSerializer.
     /// </summary>
     public class DisciplineProfile
@@ -547,11 +547,11 @@ namespace SchiesssportManagerW
         public DisciplineDetailLevel DetailLevel { get; set; }
         public List<DisciplineStage> Stages { get; set; } = new List<DisciplineStage>();
 
-        /// <summary>"Code – Name", the form ParseDisciplineText (MainForm.14.cs) splits again.</summary>
+        /// <summary>"Code – Name", the form ParseDisciplineText (MainForm.ProfileAndSeriesInputs.cs) splits again.</summary>
         public string SelectionText { get { return (Code ?? "").Trim() + " – " + (Name ?? "").Trim(); } }
 
         /// <summary>
-        /// The complete scoring triple (the "Wertungstrias" of MainForm.8.cs): series count, shots
+        /// The complete scoring triple (the "Wertungstrias" of MainForm.CatalogLoading.cs): series count, shots
         /// per series and maximum per shot are all positive. Only then can results be scored
         /// from the profile.
         /// </summary>
@@ -559,7 +559,7 @@ namespace SchiesssportManagerW
 
         /// <summary>
         /// The short description of the discipline with distance, times, position, calibres and
-        /// course of fire (the "Profil" field help of MainForm.12.cs). Blank values are left out.
+        /// course of fire (the "Profil" field help of MainForm.ControlFactory.cs). Blank values are left out.
         /// </summary>
         public string BuildInfoText()
         {
@@ -597,7 +597,7 @@ namespace SchiesssportManagerW
         public string Decision { get; set; } = "";
     }
 
-    /// <summary>The trial state shown in the banner and dialogs (EvaluateLicense in MainForm.8.cs).</summary>
+    /// <summary>The trial state shown in the banner and dialogs (EvaluateLicense in MainForm.CatalogLoading.cs).</summary>
     internal class DemoLicenseState
     {
         public DateTime FirstStartUtc { get; set; }
@@ -636,8 +636,8 @@ namespace SchiesssportManagerW
     }
 
     /// <summary>
-    /// An entry of the shooter combo of the M exchange views (W1101ShooterCombo, MainForm.W11.cs,
-    /// whose items are W1101ShooterChoice, MainForm.31.cs). A null Member stands for all shooters.
+    /// An entry of the shooter combo of the M exchange views (W1101ShooterCombo, MainForm.ExternalCompetitions.cs,
+    /// whose items are W1101ShooterChoice, MainForm.CloudMerge.cs). A null Member stands for all shooters.
     /// </summary>
     internal class ShooterRow
     {

@@ -9,7 +9,7 @@ namespace SchiesssportManagerW
     {
         /// <summary>
         /// The cloud-folder dialog (routes 9.9 and the dashboard) built on the closure scopes of
-        /// MainForm.W2106.cs and MainForm.33.cs, the fuller of the two versions of this dialog: a
+        /// MainForm.CloudDialog.cs and MainForm.CloudControlsScope.cs, the fuller of the two versions of this dialog: a
         /// folder switch needs confirmation, writes are checked against W2500Authority, the
         /// password is stored protected, and every action is awaited on the UI thread with the
         /// form disabled, restoring the check boxes after a failure or cancel.

@@ -35,7 +35,7 @@ namespace SchiesssportManagerW
         }
 
         /// <summary>
-        /// Closure fields of the decompiled personal-exchange handlers in MainForm.32.cs (bh). The
+        /// Closure fields of the decompiled personal-exchange handlers in MainForm.PersonalExchange.cs (bh). The
         /// handlers stay unwired; their write-back of returned W results lives on in
         /// W1101StoreNativeReturns.
         /// </summary>
@@ -147,7 +147,7 @@ namespace SchiesssportManagerW
 
         /// <summary>
         /// The write-back run just before a return package is written (joined from
-        /// bh.ExportReturnPackage, MainForm.32.cs): returned W results are stored as return
+        /// bh.ExportReturnPackage, MainForm.PersonalExchange.cs): returned W results are stored as return
         /// records, one per origin and recipient, and the member keeps the M identity. A safety
         /// backup comes first and a failed save is rolled back. Returned M records need nothing.
         /// </summary>

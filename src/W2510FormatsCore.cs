@@ -107,7 +107,7 @@ namespace SchiesssportManagerW
         {
             string text = (value ?? "").Trim(); double serial;
             if (DateTime.TryParseExact(text, DateFormats, Inv, DateTimeStyles.AllowWhiteSpaces, out date)) return true;
-            // Only serials between 1 and 100000 are read as spreadsheet dates (as MainForm.15.cs does).
+            // Only serials between 1 and 100000 are read as spreadsheet dates (as MainForm.ExcelRegistrationImport.cs does).
             if (double.TryParse(text, NumberStyles.Float, Inv, out serial) && serial > 1 && serial < 100000) { date = DateTime.FromOADate(serial); return true; }
             return false;
         }
@@ -469,7 +469,7 @@ namespace SchiesssportManagerW
     }
 
     /// <summary>
-    /// Reads the Excel registration (MainForm.15.cs): sheet "Meldung" with the labels Wettkampf,
+    /// Reads the Excel registration (MainForm.ExcelRegistrationImport.cs): sheet "Meldung" with the labels Wettkampf,
     /// Datum and Gastverein in column A and their values in column B; sheet "Schützen" and sheet
     /// "Starts" with one header row each. Sheet names and labels are compared without case and
     /// punctuation; header cells may carry a trailing "*".

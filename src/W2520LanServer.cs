@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 namespace SchiesssportManagerW
 {
     /// <summary>
-    /// The LAN receiver the M app sends an .smx package to (MainForm.30.cs). A small HTTP/1.1
+    /// The LAN receiver the M app sends an .smx package to (MainForm.LanReceiver.cs). A small HTTP/1.1
     /// server on one private address and a free port; every request carries the access code shown
     /// in the dialog as "?code=...":
     ///   POST /paket          body = the .smx JSON (UTF-8, at most 25 MB) → {"id":"…","state":"pending"}

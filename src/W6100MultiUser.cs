@@ -60,7 +60,7 @@ namespace SchiesssportManagerW
     /// The one way MainForm reads and writes its data. A single workstation and the server keep the
     /// authoritative pair w-wettkaempfe.xml / gemeinsame-stammdaten.xml in the data folder
     /// (W1703DataSeparation); every save names the generation it was loaded at, and a save against
-    /// an older generation is refused with "Der Datenstand wurde inzwischen ..." (MainForm.13.cs
+    /// an older generation is refused with "Der Datenstand wurde inzwischen ..." (MainForm.DataStore.cs
     /// turns that into W6100GenerationConflictException). The generation lives in
     /// w6100-generation.txt together with a stamp of both files, so a change made outside this
     /// process also counts as a new generation. A server serves the same store to client

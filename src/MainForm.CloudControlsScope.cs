@@ -16,7 +16,7 @@ namespace SchiesssportManagerW
     public partial class MainForm : Form
     {
         /// <summary>
-        /// The four awaited actions of the cloud-folder dialog (MainForm.W2106.cs), joined into its
+        /// The four awaited actions of the cloud-folder dialog (MainForm.CloudDialog.cs), joined into its
         /// control scope: dialogScope.settingsScope.owner is the form, dialogScope.form the dialog.
         /// </summary>
         private sealed partial class CloudControlsScope
