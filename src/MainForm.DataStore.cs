@@ -177,7 +177,7 @@ private void NormalizeLoadedData(AppData loaded)
                 W6400FreeDisciplineService.EnsureMetadata(customDiscipline);
             }
 
-            // V3.73: Eingehende O-Puster-Sessions normalisieren.
+            // Eingehende O-Puster-Sessions normalisieren.
             foreach (MobileSessionRecord session in loaded.MobileSessions)
             {
                 if (session == null) continue;

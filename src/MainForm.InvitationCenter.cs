@@ -7,7 +7,7 @@ namespace SchiesssportManagerW
 {
     public partial class MainForm
     {
-        /// <summary>V8.0 – zentrale Einladungen und Vereinskommunikation.</summary>
+        /// <summary>Zentrale Einladungen und Vereinskommunikation.</summary>
         private void ShowW2007InvitationCenter()
         {
             // The setting is re-read on every call. If the area is disabled, the user may open the
