@@ -99,7 +99,7 @@ private void NormalizeLoadedData(AppData loaded)
                         participant.CalculatedTotalAtCorrection = 0m;
                         participant.TotalCorrectedAt = DateTime.MinValue;
                     }
-                    // W3101: Ein vorhandener Stechen-Wert gilt im gemeinsamen Datenstand als
+                    // Ein vorhandener Stechen-Wert gilt im gemeinsamen Datenstand als
                     // bereits bestätigt. Ältere O-Puster enthalten noch kein separates Häkchen;
                     // nach dem Laden darf er aber nicht optisch ausgeblendet werden.
                     if (!participant.TieDistanceEntered && participant.TieDistanceMm > 0m)

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 namespace SchiesssportManagerW
 {
     //----------------------------------------------------------
-    // 2.0.0 W-6100: getrennte Sportsparten. Der vorhandene Bestand bleibt Sportschützen.
+    // Getrennte Sportsparten. Der vorhandene Bestand bleibt Sportschützen.
     // Weitere Formate werden nicht vorgetäuscht, sondern erst nach eigenständiger Fertigstellung erreichbar.
     internal sealed class W6100SportModuleDescriptor
     {
@@ -47,7 +47,7 @@ namespace SchiesssportManagerW
     }
 
     //----------------------------------------------------------
-    // 2.0.0 W-6105: Sichtbare DSU-Rechteklarstellung ohne Änderung der Datenlogik.
+    // Sichtbare DSU-Rechteklarstellung ohne Änderung der Datenlogik.
     internal static class W6105EditionNotice
     {
         const string MarkerFile="DSU-LOGO-RECHTEHINWEIS-BESTAETIGT.txt";
@@ -62,8 +62,8 @@ namespace SchiesssportManagerW
             // The marker is checked only after both edition checks pass. While the logo default is
             // off, the marker is neither read nor created.
             if(File.Exists(marker))return;
-            // 11.5.51 W-6213: Der nur beim ersten Start nötige DSU-Hinweis
-            // folgt nun der Sprachwahl der Installation. Vorhandene Prüfmarker
+            // Der nur beim ersten Start nötige DSU-Hinweis
+            // folgt der Sprachwahl der Installation. Vorhandene Prüfmarker
             // werden nicht verändert.
             string[] noticeTexts=new string[]{
 "Das DSU-Logo ist in dieser Ausgabe voreingestellt. Vor einer Verteilung oder öffentlichen Nutzung dieser Ausgabe muss die Freigabe der Deutschen Schießsport Union e.V. für die Logo-Nutzung eingeholt beziehungsweise bestätigt werden.",
