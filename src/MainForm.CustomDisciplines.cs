@@ -22,8 +22,8 @@ namespace SchiesssportManagerW
             {
                 f.Text = W6400Text.T("CustomDisciplineEditor");
                 f.StartPosition = FormStartPosition.CenterParent;
-                f.Size = new Size(1160, 650); // W6.0.2614: Dialog kompakt, damit Bearbeitung und Speichern bei 125 % sichtbar bleiben.
-                f.MinimumSize = new Size(940, 560); // W6.0.2614: Mindestgröße passend zur Dialoghöhe.
+                f.Size = new Size(1160, 650); // Dialog kompakt, damit Bearbeitung und Speichern bei 125 % sichtbar bleiben.
+                f.MinimumSize = new Size(940, 560); // Mindestgröße passend zur Dialoghöhe.
                 f.AutoScaleMode = AutoScaleMode.Dpi;
                 f.AutoScroll = false;
                 W5209ResponsiveLayout.SuppressOuterFormScroll(f);
@@ -48,22 +48,22 @@ namespace SchiesssportManagerW
                     Padding = new Padding(12),
                     GrowStyle = TableLayoutPanelGrowStyle.FixedSize,
                     AutoScroll = false,
-                    AutoScrollMinSize = Size.Empty // W6.0.2614: kein interner Innenscroll; die restlichen Felder und Kontrollen bleiben im Dialog erreichbar.
+                    AutoScrollMinSize = Size.Empty // Kein interner Innenscroll; die restlichen Felder und Kontrollen bleiben im Dialog erreichbar.
                 };
                 grid.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 115)); grid.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50)); grid.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 125)); grid.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50));
                 // Rows 0–5 are fixed at 42 px, row 6 (Bemerkung) takes the remaining height and
                 // row 7 holds the actions. With RowCount 8 and FixedSize, no further row can be
                 // added.
-                for (int r = 0; r < 6; r++) grid.RowStyles.Add(new RowStyle(SizeType.Absolute, 42)); // W6.0.2619: native Feldhöhe statt 44 px, damit die kompakte Maske trotz 72-pt-Schrift nicht durch den Button abgeschnitten wirkt.
+                for (int r = 0; r < 6; r++) grid.RowStyles.Add(new RowStyle(SizeType.Absolute, 42)); // Native Feldhöhe statt 44 px, damit die kompakte Maske trotz 72-pt-Schrift nicht durch den Button abgeschnitten wirkt.
                 grid.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
                 grid.RowStyles.Add(new RowStyle(SizeType.Absolute, 58));
                 TextBox code = NewText(), name = NewText(); ComboBox weapon = NewCombo(); weapon.Items.AddRange(new object[] { "Kurzwaffe", "Langwaffe", "Flinte", "Halbautomatische Flinte", "Druckluft", "Vorderlader" }); W500Localization.SetToolTip(fieldToolTip, code, "Kennung der eigenen Disziplin. Der Punkt ist das bevorzugte Trennzeichen, zum Beispiel K.23.LV. Leerzeichen, Bindestrich und Schrägstrich werden bei der Sortierung ebenfalls erkannt.");
                 TextBox caliber = NewText(), distance = NewText(); NumericUpDown series = NewNumber(1, 100, 1), shots = NewNumber(1, 500, 10), max = NewNumber(1.0m, 100.0m, 10.0m); max.DecimalPlaces = 1;
-                TextBox time = NewText(), position = NewText(), target = NewText(); TextBox note = new TextBox { Dock = DockStyle.Fill, Multiline = true, ScrollBars = ScrollBars.None, WordWrap = true }; // W6.0.2618: Bemerkung nicht als zusätzlichen Innenscroll anbieten; der volle Kompaktdialog ist ebenfalls nicht überlaufend.
+                TextBox time = NewText(), position = NewText(), target = NewText(); TextBox note = new TextBox { Dock = DockStyle.Fill, Multiline = true, ScrollBars = ScrollBars.None, WordWrap = true }; // Bemerkung nicht als zusätzlichen Innenscroll anbieten; der volle Kompaktdialog ist ebenfalls nicht überlaufend.
                 AddCompactPairRow(grid, 0, "", "Kürzel", code, "", "Waffenart", weapon);
                 AddCompactWideRow(grid, 1, "", "Bezeichnung", name);
                 AddCompactPairRow(grid, 2, "", "Kaliber", caliber, "", "Entfernung", distance);
-                // W6.0.2615: Die kompakte Serienleiste lag in der Sortieransicht im Positions-Paar; dadurch
+                // Die kompakte Serienleiste lag in der Sortieransicht im Positions-Paar; dadurch
                 // konnten die zusätzlichen Wettbewerbsfelder überdeckt wirken. Jetzt belegt sie bewusst
                 // die volle Breite der Zeile Serien/Schritte, damit keine Überlagerung mehr möglich ist.
                 TableLayoutPanel inline = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 6, RowCount = 1, Margin = new Padding(0), GrowStyle = TableLayoutPanelGrowStyle.FixedSize };
@@ -73,17 +73,17 @@ namespace SchiesssportManagerW
                 inline.Controls.Add(NewRightLabel("Serien"), 0, 0); inline.Controls.Add(series, 1, 0);
                 inline.Controls.Add(NewRightLabel("Schüsse je Serie"), 2, 0); inline.Controls.Add(shots, 3, 0);
                 inline.Controls.Add(NewRightLabel("Max. je Schuss"), 4, 0); inline.Controls.Add(max, 5, 0);
-                grid.Controls.Add(inline, 0, 3); grid.SetColumnSpan(inline, 4); // W6.0.2618: kein 380-px-Serien-Mindestformat; die gleiche Logik wie im Hauptformular passt auch bei Skalierung 125 %.
+                grid.Controls.Add(inline, 0, 3); grid.SetColumnSpan(inline, 4); // Kein 380-px-Serien-Mindestformat; die gleiche Logik wie im Hauptformular passt auch bei Skalierung 125 %.
                 AddCompactPairRow(grid, 4, "", "Zeit", time, "", "Anschlag", position);
                 AddCompactWideRow(grid, 5, "", "Scheibe", target);
                 AddCompactWideRow(grid, 6, "", "Bemerkung", note);
-                TableLayoutPanel actions = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 4, RowCount = 1, GrowStyle = TableLayoutPanelGrowStyle.FixedSize, AutoScroll = false, Margin = new Padding(0), Padding = new Padding(0) }; // W6.0.2614: vier gleich breite Aktionen statt 760 px, damit 125 % Darstellungsskalierung keine horizontale Überlappung erzwingt.
-                // W6.0.2619: die vier Aktionen benötigen eine komplette 25-%-Spalte; 22/28 % schnitten die 72-pt-Beschriftungen sichtbar ab.
+                TableLayoutPanel actions = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 4, RowCount = 1, GrowStyle = TableLayoutPanelGrowStyle.FixedSize, AutoScroll = false, Margin = new Padding(0), Padding = new Padding(0) }; // Vier gleich breite Aktionen statt 760 px, damit 125 % Darstellungsskalierung keine horizontale Überlappung erzwingt.
+                // Die vier Aktionen benötigen eine komplette 25-%-Spalte; 22/28 % schnitten die 72-pt-Beschriftungen sichtbar ab.
                 for (int percentActionColumn = 0; percentActionColumn < 4; percentActionColumn++) actions.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 25));
                 Button load = MakeButton(W6400Text.T("New"), null, false), save = MakeButton(W6400Text.T("Save"), null, true), hide = MakeButton(W6400Text.T("Hide"), null, false), back = MakeButton(W6400Text.T("Back"), null, false); back.Name = "WCustomDisciplinesBack";
                 foreach (Button actionButton in new[] { load, save, hide, back })
                 {
-                    // W6.0.2614: Feste Schaltflächenmaße verhindern die in der Messung auffällige Kollision;
+                    // Feste Schaltflächenmaße verhindern die in der Messung auffällige Kollision;
                     // die schlanke Buttonhöhe und der vertikale Rand halten Text und Hilfebox bei Skalierung 125 % ohne Rest.
                     actionButton.AutoSize = false; actionButton.MinimumSize = Size.Empty; actionButton.Dock = DockStyle.Fill; actionButton.Margin = new Padding(4, 3, 4, 3);
                     // The column index follows the array order, so the buttons sit in columns 0–3
@@ -217,7 +217,7 @@ namespace SchiesssportManagerW
                     }
                     catch (Exception ex)
                     {
-                        // W6.0.2628: die Editoraktion darf nicht in eine native Exception laufen. Danach wird
+                        // Die Editoraktion darf nicht in eine native Exception laufen. Danach wird
                         // frisch neu geladen, um etwaige Teilzustände des Dateispeichers auszuschließen.
                         string purge = RecoverW6400DisciplineMutation(backup, ex, "Freie-Disziplin-Sichtbarkeit");
                         selected = null;

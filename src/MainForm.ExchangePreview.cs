@@ -165,8 +165,7 @@ namespace SchiesssportManagerW
             // stored choice; it is also asked when no member was resolved.
             if (items.Any(x => x.Apply && SmxString(x.Incoming.Get("SessionSnapshot"), "type") == "meisterschaft"))
             {
-                var resolvedForStatisticsChoice = resolvedMember;
-                if (resolvedForStatisticsChoice == null || resolvedForStatisticsChoice.ExternalResultsInOverallStatistics == null)
+                if (resolvedMember == null || resolvedMember.ExternalResultsInOverallStatistics == null)
                 {
                     var answer = W500Localization.ShowMessage("Sollen die externen Wettkampfergebnisse dieses Schützen in seine vollständige Leistungsstatistik einbezogen werden?\n\nJa: einbeziehen.\nNein: getrennt anzeigen.\nDie Auswahl bleibt im Bereich Wettkämpfe außerhalb änderbar.", "Persönliche Leistungsstatistik", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
                     if (answer == DialogResult.Cancel) return false;

@@ -216,7 +216,7 @@ namespace SchiesssportManagerW
         /// </summary>
         private void ApplyLicenseStateToUi()
         {
-            // W1.10: Einheitliche Lizenzzustände.
+            // Einheitliche Lizenzzustände.
             // - Echte Vollversion: dauerhaft frei, keine Testwarnung.
             // - 45-Tage-Testversion: im Zeitfenster voll bedienbar, danach Nur-Lesen.
             UpdateW1101InputPause();
@@ -300,7 +300,7 @@ namespace SchiesssportManagerW
         /// </summary>
         private void UpdateW1101InputPause()
         {
-            // W1.10/W6.10: Beim Lesezugriff werden bestehende Inhalte gehalten, aber die
+            // Beim Lesezugriff werden bestehende Inhalte gehalten, aber die
             // Bearbeitungselemente der Programmmaske und die Serieneingaben deaktiviert.
             // Der vorherige Freigabezustand wird gemerkt und beim Aufheben wiederhergestellt.
             bool shouldPause = readOnlyMode;
