@@ -120,9 +120,9 @@ namespace SchiesssportManagerW
                 // server. Otherwise another process holds it. The check only sees listeners on
                 // this computer.
                 bool tcpBound = tcp.Any(x => x.Port == 52100);
-                bool udpBound = udp.Any(x => x.Port == 52101);
+                bool udpBound = udp.Any(x => x.Port == W6100MultiUser.DiscoveryPort);
                 result.AppendLine("TCP " + 52100 + ": " + (tcpBound ? (W6100MultiUser.IsServer ? W6400Text.T("ServerListening") : W6400Text.T("AlreadyInUse")) : W6400Text.T("LocallyFree")));
-                result.AppendLine("UDP " + 52101 + ": " + (udpBound ? (W6100MultiUser.IsServer ? W6400Text.T("SearchListening") : W6400Text.T("AlreadyInUse")) : W6400Text.T("LocallyFree")));
+                result.AppendLine("UDP " + W6100MultiUser.DiscoveryPort + ": " + (udpBound ? (W6100MultiUser.IsServer ? W6400Text.T("SearchListening") : W6400Text.T("AlreadyInUse")) : W6400Text.T("LocallyFree")));
             }
             catch (Exception ex) { result.AppendLine(W6400Text.T("PortCheckFailed") + ": " + ex.Message); }
             result.AppendLine();
