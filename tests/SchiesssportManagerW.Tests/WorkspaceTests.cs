@@ -6,8 +6,8 @@ using Xunit;
 
 namespace SchiesssportManagerW.Tests
 {
-    /// <summary>Faults found by running jobs 1-13 from the program's start, through MainForm as the program builds it.</summary>
-    public class Jobs1Tests
+    /// <summary>Workspace faults found by running the program from its start, through MainForm as the program builds it.</summary>
+    public class WorkspaceTests
     {
         static T Get<T>(MainForm form, string field) { return (T)typeof(MainForm).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form); }
 

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SchiesssportManagerW.Tests
 {
-    public class Jobs2Tests : DataTestFolder
+    public class PeriodAndCatalogTests : DataTestFolder
     {
         /// <summary>3.4 and personal development: the period and the comparison period before it, as long as the chosen one.</summary>
         [Fact]

@@ -4,9 +4,9 @@ using Xunit;
 
 namespace SchiesssportManagerW.Tests
 {
-    public class Jobs3Tests
+    public class ExternalStatisticsTests
     {
-        // Jobs 29/30: the SMX import asks whether a shooter's external results count in the overall
+        // The SMX import asks whether a shooter's external results count in the overall
         // statistics only while no choice is stored, so "not asked yet" must survive a save apart
         // from a stored "no".
         [Fact]
