@@ -35,13 +35,13 @@ namespace SchiesssportManagerW
         }
 
         /// <summary>
-        /// Closure fields of the decompiled personal-exchange handlers in MainForm.PersonalExchange.cs (bh). The
+        /// Closure fields of the personal-exchange handlers in MainForm.PersonalExchange.cs. The
         /// handlers stay unwired; their write-back of returned W results lives on in
         /// W1101StoreNativeReturns.
         /// </summary>
-        private sealed partial class bh
+        private sealed partial class PersonalExchangeScope
         {
-            internal ReturnExchangeScope bcl;
+            internal ReturnExchangeScope returnScope;
             internal ComboBox shooter;
             internal DataGridView grid;
             internal Action refresh;
@@ -49,7 +49,7 @@ namespace SchiesssportManagerW
 
         private sealed class ReturnExchangeScope
         {
-            internal MainForm bcj;
+            internal MainForm owner;
             internal bool viaLan;
         }
 
@@ -147,7 +147,7 @@ namespace SchiesssportManagerW
 
         /// <summary>
         /// The write-back run just before a return package is written (joined from
-        /// bh.ExportReturnPackage, MainForm.PersonalExchange.cs): returned W results are stored as return
+        /// PersonalExchangeScope.ExportReturnPackage, MainForm.PersonalExchange.cs): returned W results are stored as return
         /// records, one per origin and recipient, and the member keeps the M identity. A safety
         /// backup comes first and a failed save is rolled back. Returned M records need nothing.
         /// </summary>

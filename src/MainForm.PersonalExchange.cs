@@ -8,7 +8,7 @@ namespace SchiesssportManagerW
 {
     public partial class MainForm : Form
     {
-        private sealed partial class bh
+        private sealed partial class PersonalExchangeScope
         {
             /// <summary>
             /// Read-only mode only shows the expiry notice; client mode returns without any
@@ -16,9 +16,9 @@ namespace SchiesssportManagerW
             /// </summary>
             internal void ExportReturnPackage(object sender, EventArgs e)
             {
-                if (bcl.bcj.readOnlyMode)
+                if (returnScope.owner.readOnlyMode)
                 {
-                    bcl.bcj.ShowExpiredNotice();
+                    returnScope.owner.ShowExpiredNotice();
                     return;
                 }
                 if (W6100MultiUser.ClientModeSelected)
@@ -27,7 +27,7 @@ namespace SchiesssportManagerW
                 }
                 try
                 {
-                    MemberRecord member = bcl.bcj.W1101CurrentMember(shooter);
+                    MemberRecord member = returnScope.owner.W1101CurrentMember(shooter);
                     if (member == null)
                     {
                         return;
@@ -40,7 +40,7 @@ namespace SchiesssportManagerW
                     string recipient = member.MExchangeShooterId;
                     if (string.IsNullOrEmpty(recipient))
                     {
-                        string[] identities = bcl.bcj.data.MobileSessions
+                        string[] identities = returnScope.owner.data.MobileSessions
                             .Where(x => x != null && x.MemberId == member.Id && !string.IsNullOrEmpty(x.ExchangeShooterId))
                             .Select(x => x.ExchangeShooterId)
                             .Distinct(StringComparer.Ordinal)
@@ -86,11 +86,11 @@ namespace SchiesssportManagerW
                         // SingleOrDefault throws if two matching rows exist, and the outer catch
                         // shows that as an error. The remove-then-add in the save callback keeps
                         // it at one row per origin and recipient.
-                        MobileSessionRecord existing = bcl.bcj.data.MobileSessions.SingleOrDefault(x =>
+                        MobileSessionRecord existing = returnScope.owner.data.MobileSessions.SingleOrDefault(x =>
                             x != null && x.OriginSystem == "W" && x.OriginRecordId == origin && x.ExchangeShooterId == recipient);
                         // The participant, not the selected-grid position,
                         // identifies the native place.
-                        List<RankedRow> ranking = W1130Ranking.Build(choice.Competition, bcl.bcj.data);
+                        List<RankedRow> ranking = W1130Ranking.Build(choice.Competition, returnScope.owner.data);
                         RankedRow ranked = ranking.FirstOrDefault(x => x.ParticipantId == choice.Participant.Id);
                         int place = ranked == null ? 0 : ranked.Place;
                         // The total counts only rows of the same value class, e.g. place 3 of 12.
@@ -109,14 +109,14 @@ namespace SchiesssportManagerW
                     }
                     // All changes to the data happen in this callback. The selection above only
                     // builds new objects.
-                    bcl.bcj.W1101ExportMobileSelection(export, () =>
+                    returnScope.owner.W1101ExportMobileSelection(export, () =>
                     {
                         // With only mobile rows there is no backup, no log entry and no save.
                         if (native.Count == 0) return;
                         // Backup and clone are taken before anything is mutated, so the catch can
                         // pass the untouched state to recovery.
-                        string backup = bcl.bcj.CreateW1703ImportSafetyBackup();
-                        AppData previous = bcl.bcj.CloneW1800AppData(bcl.bcj.data);
+                        string backup = returnScope.owner.CreateW1703ImportSafetyBackup();
+                        AppData previous = returnScope.owner.CloneW1800AppData(returnScope.owner.data);
                         try
                         {
                             member.MExchangeShooterId = recipient;
@@ -125,26 +125,26 @@ namespace SchiesssportManagerW
                                 // Any older return row for the same origin and recipient is
                                 // removed first. Adding without this would break the
                                 // SingleOrDefault lookup on the next export.
-                                bcl.bcj.data.MobileSessions.RemoveAll(x =>
+                                returnScope.owner.data.MobileSessions.RemoveAll(x =>
                                     x != null && x.OriginSystem == "W" && x.OriginRecordId == prepared.OriginRecordId && x.ExchangeShooterId == recipient);
-                                bcl.bcj.data.MobileSessions.Add(prepared);
+                                returnScope.owner.data.MobileSessions.Add(prepared);
                             }
-                            bcl.bcj.data.ImportLogs.Add(new ImportLogRecord
+                            returnScope.owner.data.ImportLogs.Add(new ImportLogRecord
                             {
                                 SourceSystem = "W",
                                 ImportType = "W-M-Ergebnisexport",
                                 UpdatedRecords = native.Count,
                                 Details = "Schütze=" + recipient + "; Sicherung=" + backup
                             });
-                            bcl.bcj.SaveData();
+                            returnScope.owner.SaveData();
                         }
                         catch (Exception ex)
                         {
                             // The recovery text is appended to the message, and the original
                             // exception is kept as inner exception.
-                            throw new IOException(ex.Message + bcl.bcj.W1101RecoverExchange(previous, ex, "W-M-Ergebnisexport"), ex);
+                            throw new IOException(ex.Message + returnScope.owner.W1101RecoverExchange(previous, ex, "W-M-Ergebnisexport"), ex);
                         }
-                    }, bcl.viaLan);
+                    }, returnScope.viaLan);
                     // Refresh is skipped when anything above throws. The error is then only shown
                     // as a message.
                     refresh();
@@ -167,7 +167,7 @@ namespace SchiesssportManagerW
 
                 if (grid.SelectedRows[0].Tag is W2103ReturnChoice choice && choice.Mobile != null)
                 {
-                    bcl.bcj.W1101EditMobileSession(choice.Mobile);
+                    returnScope.owner.W1101EditMobileSession(choice.Mobile);
                     refresh();
                 }
                 else
