@@ -76,16 +76,16 @@ namespace SchiesssportManagerW
                     }
                     return height;
                 };
-                Action<string[], Font, Brush> drawRow = (values, font, background) =>
+                Action<string[], Font, Brush, float> drawRow = (values, font, background, height) =>
                 {
-                    float height = heightOf(values, font);
                     if (background != null) g.FillRectangle(background, area.Left, y, area.Width, height);
                     for (int i = 0; i < values.Length && i < lefts.Length; i++)
                         g.DrawString(values[i] ?? "", font, text, new RectangleF(lefts[i] + 2, y, area.Width * RankingPrintWidths[i] / 100f - 4, height), wrap);
                     g.DrawLine(line, area.Left, y + height, area.Right, y + height);
                     y += height;
                 };
-                drawRow(RankingPrintHeaders.Select(W500Localization.ProgramText).ToArray(), headFont, shade);
+                string[] headers = RankingPrintHeaders.Select(W500Localization.ProgramText).ToArray();
+                drawRow(headers, headFont, shade, heightOf(headers, headFont));
                 bool firstOnPage = true;
                 while (printRowIndex < printRows.Count)
                 {
@@ -93,7 +93,7 @@ namespace SchiesssportManagerW
                     bool classStarts = firstOnPage || printRowIndex == 0 || !string.Equals(printRows[printRowIndex - 1].ValueClass, row.ValueClass, StringComparison.OrdinalIgnoreCase);
                     string[] values = { row.Place.ToString(CultureInfo.CurrentCulture), row.StartNumber, row.Name, row.Club, W500Localization.T(row.ValueClass), row.Series, row.Total.ToString("0.##", CultureInfo.CurrentCulture), W500Localization.ProgramText(row.Decision ?? "") };
                     // A class heading is never left alone at the bottom of a page.
-                    float needed = heightOf(values, bodyFont) + (classStarts ? rowHeight : 0);
+                    float height = heightOf(values, bodyFont), needed = height + (classStarts ? rowHeight : 0);
                     if (!firstOnPage && y + needed > footerTop) break;
                     if (classStarts)
                     {
@@ -102,7 +102,7 @@ namespace SchiesssportManagerW
                         g.DrawString(W500Localization.T(row.ValueClass) + (continued ? " (" + W500Localization.ProgramText("Fortsetzung") + ")" : ""), headFont, text, new RectangleF(area.Left + 2, y, area.Width - 4, rowHeight), cell);
                         y += rowHeight;
                     }
-                    drawRow(values, bodyFont, null);
+                    drawRow(values, bodyFont, null, height);
                     printRowIndex++;
                     firstOnPage = false;
                 }
