@@ -20,7 +20,7 @@ namespace SchiesssportManagerW
         internal string Id { get; private set; }
         internal string Label { get; private set; }
         TextBox text; NumericUpDown number; decimal? seriesMaximum; Func<bool> canEdit;
-        static readonly System.Reflection.FieldInfo MonoOwnEnabled = Type.GetType("Mono.Runtime") == null ? null : typeof(Control).GetField("is_enabled", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        static readonly System.Reflection.FieldInfo MonoOwnEnabled = !W3DataTools.Mono ? null : typeof(Control).GetField("is_enabled", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 
         internal static W2510VoiceTarget Text(string id, string label, TextBox box, Func<bool> canEdit)
         { return new W2510VoiceTarget { Id = id, Label = label, text = box, canEdit = canEdit }; }
