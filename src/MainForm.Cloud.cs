@@ -56,7 +56,7 @@ namespace SchiesssportManagerW
 
         /// <summary>
         /// "Test" of the older dialog (ShowW2500OneDrive): the folder must be listable with the
-        /// given settings. It runs on a worker thread and touches no control.
+        /// given settings. The listing runs on a worker thread and touches no control.
         /// </summary>
         private async Task W2500Test(Form owner, W2500Settings settings)
         {
