@@ -166,7 +166,8 @@ namespace SchiesssportManagerW.Tests
         [Fact]
         public void AppDataRoundTripsThroughTheAtomicSave()
         {
-            string path = W1703DataSeparation.WCompetitionFile(W1703EditionConfig.DataSubfolder);
+            // In a folder of its own: a single store file in the data folder would stop the next start of MainForm.
+            string path = System.IO.Path.Combine(TestProductRoot.NewFolder(), System.IO.Path.GetFileName(W1703DataSeparation.WCompetitionFile(W1703EditionConfig.DataSubfolder)));
             AppData data = new AppData();
             data.Clubs.Add("SV Muster");
             W1703DataSeparation.SaveAtomic(data, path);
