@@ -60,8 +60,8 @@ namespace SchiesssportManagerW.Tests
     public class MainFormJobTests
     {
         /// <summary>
-        /// The program starts as on a fresh installation: other tests may have left a single
-        /// store file in the shared data folder, which the start rightly refuses to complete.
+        /// The program starts as on a fresh installation: the stores that other test classes saved
+        /// in the shared data folder are removed.
         /// </summary>
         static MainFormJobTests()
         {
